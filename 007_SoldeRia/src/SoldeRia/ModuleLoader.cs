@@ -152,19 +152,19 @@ namespace SoldeRia
                 switch (moduleName.ToLower())
                 {
                     case "avmodule":
-                        fullClassname = "SMobile.AV.AVGUI";
+                        fullClassname = "SoldeRia.AV.AVGUI";
                         break;
                     case "fwmodule":
-                        fullClassname = "SMobile.FW.FWGUI";
+                        fullClassname = "SoldeRia.FW.FWGUI";
                         break;
                     case "pgmodule":
-                        fullClassname = "SMobile.PG.PGGUI";
+                        fullClassname = "SoldeRia.PG.PGGUI";
                         break;
                     case "scmodule":
-                        fullClassname = "SMobile.SC.SCGUI";
+                        fullClassname = "SoldeRia.SC.SCGUI";
                         break;
                     case "brmodule":
-                        fullClassname = "SMobile.BR.BRGUI";
+                        fullClassname = "SoldeRia.BR.BRGUI";
                         break;
                     default:
                         MessageBox.Show("Invalid module selected. Please reinstall the application.", "Load Error");
@@ -370,7 +370,7 @@ namespace SoldeRia
                         IAVModule m_module = null;
                         try
                         {
-                            object obj_av = assembly.CreateInstance("SMobile.AV.AVModule");
+                            object obj_av = assembly.CreateInstance("SoldeRia.AV.AVModule");
                             m_module = obj_av as IAVModule;
                         }
                         catch (Exception)
@@ -391,7 +391,7 @@ namespace SoldeRia
                         IFWModule m_fwModule = null;
                         try
                         {
-                            object obj_fw = assembly.CreateInstance("SMobile.FW.FWModule");
+                            object obj_fw = assembly.CreateInstance("SoldeRia.FW.FWModule");
                             m_fwModule = obj_fw as IFWModule;
                         }
                         catch (Exception)
@@ -410,7 +410,7 @@ namespace SoldeRia
                         IPGModule m_pgImpl = null;
                         try
                         {
-                            object obj_pg = assembly.CreateInstance("SMobile.PG.PGModule");
+                            object obj_pg = assembly.CreateInstance("SoldeRia.PG.PGModule");
                             m_pgImpl = obj_pg as IPGModule;
                         }
                         catch (Exception)
@@ -429,7 +429,7 @@ namespace SoldeRia
                         ISCModule m_scImpl = null;
                         try
                         {
-                            object obj_sc = assembly.CreateInstance("SMobile.SC.SCModule");
+                            object obj_sc = assembly.CreateInstance("SoldeRia.SC.SCModule");
                             m_scImpl = obj_sc as ISCModule;
                         }
                         catch (Exception)
@@ -448,7 +448,7 @@ namespace SoldeRia
                         IWLModule m_wlImpl = null;
                         try
                         {
-                            object obj_sc = assembly.CreateInstance("SMobile.WL.WLModule");
+                            object obj_sc = assembly.CreateInstance("SoldeRia.WL.WLModule");
                             m_wlImpl = obj_sc as IWLModule;
                         }
                         catch (Exception)
@@ -467,7 +467,7 @@ namespace SoldeRia
                         IBRModule m_brImpl = null;
                         try
                         {
-                            object obj_br = assembly.CreateInstance("SMobile.BR.BRModule");
+                            object obj_br = assembly.CreateInstance("SoldeRia.BR.BRModule");
                             m_brImpl = obj_br as IBRModule;
                         }
                         catch (Exception)

@@ -1,0 +1,167 @@
+// Stand-in for the phone (Windows Mobile API): the device classes the code expects beside its own:
+// SimWrap (the SIM card's phonebook), TAPI.LineType (the kind of phone line, IMEI and IMSI) and
+// DeviceInfo (OS, model and runtime). This machine has no radio and no SIM: the line class is
+// unknown, there is no IMEI or IMSI, and the SIM phonebook holds no entries. DeviceInfo reports
+// this machine's real values.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace SoldeRia.SecurityShield
+{
+    public static class SimWrap
+    {
+        public struct SimPhoneBookEntry
+        {
+            public string lpszAddress;
+            public string lpszText;
+        }
+
+        private const int S_OK = 0;
+        private const int E_FAIL = unchecked((int)0x80004005);
+        // No SIM, so the phonebook has room for no entries and uses none.
+        private const uint PhonebookEntries = 0;
+        private static int lastHandle;
+
+        /// <summary>
+        /// Opens the SIM: lphSim gets a handle for the other calls.
+        /// </summary>
+        public static int SimInitialize(uint dwFlags, int lpfnCallback, uint dwParam, ref int lphSim)
+        {
+            lphSim = Interlocked.Increment(ref lastHandle);
+            return S_OK;
+        }
+
+        public static int SimGetPhonebookStatus(int hSim, uint dwLocation, ref uint numEntries, ref uint usedEntries)
+        {
+            numEntries = PhonebookEntries;
+            usedEntries = PhonebookEntries;
+            return S_OK;
+        }
+
+        /// <summary>
+        /// Entries are numbered from 1; asking for one that is not there fails and leaves entry as is.
+        /// </summary>
+        public static int SimReadPhonebookEntry(int hSim, uint dwLocation, uint dwIndex, ref SimPhoneBookEntry entry)
+        {
+            if (dwIndex < 1 || dwIndex > PhonebookEntries)
+                return E_FAIL;
+            return S_OK;
+        }
+
+        public static int SimDeinitialize(int hSim)
+        {
+            return S_OK;
+        }
+    }
+
+    /// <summary>
+    /// What this machine is and runs.
+    /// </summary>
+    public class DeviceInfo
+    {
+        public string OSVersion
+        {
+            get { return Environment.OSVersion.ToString(); }
+        }
+
+        /// <summary>
+        /// The maker and product from the firmware tables, or the machine type from uname where
+        /// there are none.
+        /// </summary>
+        public string MakeModel
+        {
+            get
+            {
+                string make = ReadDmi("sys_vendor");
+                string model = ReadDmi("product_name");
+                if (model.Length > 0)
+                    return (make + " " + model).Trim();
+                try
+                {
+                    ProcessStartInfo psi = new ProcessStartInfo("uname", "-m");
+                    psi.UseShellExecute = false;
+                    psi.RedirectStandardOutput = true;
+                    using (Process p = Process.Start(psi))
+                    {
+                        string machine = p.StandardOutput.ReadToEnd().Trim();
+                        p.WaitForExit();
+                        return machine;
+                    }
+                }
+                catch (Exception)
+                {
+                    return string.Empty;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The version of the runtime the code runs on.
+        /// </summary>
+        public string CFVersion()
+        {
+            return Environment.Version.ToString();
+        }
+
+        /// <summary>
+        /// The name and release of the runtime, e.g. "Mono 6.8.0.105 (...)".
+        /// </summary>
+        public string CFReleaseName()
+        {
+            return RuntimeInformation.FrameworkDescription;
+        }
+
+        private static string ReadDmi(string name)
+        {
+            string path = Path.Combine("/sys/devices/virtual/dmi/id", name);
+            try
+            {
+                return File.Exists(path) ? File.ReadAllText(path).Trim() : string.Empty;
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+    }
+}
+
+namespace SoldeRia.SecurityShield.TAPI
+{
+    public static class LineType
+    {
+        public enum LineClass
+        {
+            UnknownOrNotPreset,
+            GSMLineClass,
+            CDMALineClass
+        }
+
+        /// <summary>
+        /// This machine has no phone line and no SIM, so the class is unknown.
+        /// </summary>
+        public static LineClass GetLineClass()
+        {
+            return LineClass.UnknownOrNotPreset;
+        }
+
+        /// <summary>
+        /// The radio's serial number (IMEI): there is no radio, so "".
+        /// </summary>
+        public static string GetIMEI()
+        {
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// The SIM's subscriber number (IMSI): there is no SIM, so "".
+        /// </summary>
+        public static string GetIMSI()
+        {
+            return string.Empty;
+        }
+    }
+}
