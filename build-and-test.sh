@@ -5,10 +5,10 @@ cd "$(dirname "$0")"
 export LANG=en_US.UTF-8 MONO_IOMAP=all
 make -s -C stubs/native
 dotnet build SecurityShield.slnx -nologo -v q
-# the tests get a registry of their own, so that they neither see nor change the user's
-export MONO_REGISTRY_PATH="$PWD/bin/test-registry"
-rm -rf "$MONO_REGISTRY_PATH"
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48*/xunit.console.exe | head -1)
+# the tests get a home (and so a registry) of their own, so that they neither see nor change the user's
+export HOME="$PWD/bin/test-home"
+rm -rf "$HOME" && mkdir -p "$HOME"
 status=0
 xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -xml bin/test-results.xml || status=$?
 python3 - <<'PY'

@@ -1,0 +1,170 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using ExtensionAPI;
+using SoldeRia;
+using SoldeRia.CustomControls;
+using SoldeRia.SecurityShield;
+using Xunit;
+
+namespace Tests
+{
+	public class SharedTests
+	{
+		[Fact]
+		public void ControllerClientSendsCommandsStatusAndRestoreToTheService()
+		{
+			ControllerClient control = ControllerClient.GetController();
+			using (Listener service = new Listener())
+			{
+				service.Reply = "7";
+				Assert.True(control.SendCommand(Commands.SetFireWall));
+				Assert.Equal(7, control.GetStatus(Filters.Calls));
+				Assert.True(control.SendFilePath("/tmp/restored.txt"));
+				Assert.Equal(new[] { "com:" + (int)Commands.SetFireWall, "status:" + (int)Filters.Calls, "restore:/tmp/restored.txt" },
+					service.Received.ToArray());
+			}
+			Assert.False(control.SendCommand(Commands.doNothing));
+			Assert.Equal(0, control.GetStatus(Filters.AntiVirus));
+			Assert.Equal("Security Shield", control.Brand);
+		}
+
+		[Fact]
+		public void XlationGivesEnglishTheDefaultSetUnderAnotherCultureAndEmptyForUnknownKeys()
+		{
+			Assert.Equal("Back", Xlation.Instance.Get("XLback"));
+			Assert.Equal(string.Empty, Xlation.Instance.Get("XLnosuchkey"));
+			CultureInfo old = Thread.CurrentThread.CurrentUICulture;
+			try
+			{
+				Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");
+				Xlation french = (Xlation)Activator.CreateInstance(typeof(Xlation), true);
+				Assert.Equal("Back", french.Get("XLback"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentUICulture = old;
+			}
+		}
+
+		[Fact]
+		public void WithoutAValidLicenceNothingIsLicensed()
+		{
+			ControllerClient control = ControllerClient.GetController();
+			ProfileManager profile = ProfileManager.GetProfile();
+			Utility.SetRegistryValue("License", string.Empty);
+			Assert.Equal(LicenseStates.Unknown, control.CheckLicense());
+			Assert.Equal(LicenseStates.Unknown, profile.GetLicenseState());
+			foreach (string forged in new[] { "ABCD-1234", "other-device:key", Utility.GetUniqueID() + ":" })
+			{
+				Utility.SetRegistryValue("License", forged);
+				Assert.Equal(LicenseStates.NotRegistered, control.CheckLicense());
+				Assert.Equal(LicenseStates.NotRegistered, profile.GetLicenseState());
+			}
+			Utility.SetRegistryValue("License", string.Empty);
+		}
+
+		[Fact]
+		public void ProfileIsSavedReloadedAndStamped()
+		{
+			ProfileManager profile = ProfileManager.GetProfile();
+			int reloaded = 0;
+			EventHandler counter = delegate { reloaded++; };
+			profile.ProfileReloaded += counter;
+			try
+			{
+				profile.UpdatePeriodHours = 12;
+				profile.Username = "user@example.com";
+				profile.SetLastValue(LastUpdateTypes.Scanned);
+				File.Copy(FileManagement.GetAbsolutePath("profile.dat"), FileManagement.GetAbsolutePath("profile.saved"), true);
+				profile.UpdatePeriodHours = 48;
+				File.Copy(FileManagement.GetAbsolutePath("profile.saved"), FileManagement.GetAbsolutePath("profile.dat"), true);
+				profile.LoadProfileFromFile();
+				Assert.Equal(1, reloaded);
+				Assert.Equal(12, profile.UpdatePeriodHours);
+				Assert.Equal("user@example.com", profile.Username);
+				DateTime scanned = ProfileManager.ConvertStringToDateTime(profile.LastScanned);
+				Assert.True(Math.Abs((DateTime.Now - scanned).TotalMinutes) < 2);
+				Assert.Equal(DateTime.MinValue, ProfileManager.ConvertStringToDateTime(profile.LastAVUpdated));
+			}
+			finally
+			{
+				profile.ProfileReloaded -= counter;
+				File.Delete(FileManagement.GetAbsolutePath("profile.saved"));
+				profile.UpdatePeriodHours = 24;
+				profile.Username = string.Empty;
+			}
+		}
+
+		[Fact]
+		public void SettingsUpdateEndsWithTheServersErrorOrTheConnectionError()
+		{
+			ProfileManager profile = ProfileManager.GetProfile();
+			using (new Server(8007))
+			{
+				UpdateResult refused = Update(profile);
+				Assert.False(refused.success);
+				Assert.Contains("handset not registered", refused.ErrorMessage);
+			}
+			UpdateResult unreachable = Update(profile);
+			Assert.False(unreachable.success);
+			Assert.NotEqual(string.Empty, unreachable.ErrorMessage);
+		}
+
+		private static UpdateResult Update(ProfileManager profile)
+		{
+			UpdateResult result = new UpdateResult();
+			ManualResetEvent done = new ManualResetEvent(false);
+			result.UpdateCompleted += delegate { done.Set(); };
+			profile.GetUpdateAllSettings(result);
+			Assert.True(done.WaitOne(40000));
+			return result;
+		}
+
+		[Fact]
+		public void BlockListIsSavedAndReloadedFromPgDat()
+		{
+			NumberItem[] items = {
+				new NumberItem(1, "+15551234567", "Spam caller", true, false, false),
+				new NumberItem(2, "12345", "Server short code", false, true, true) };
+			NumberItem.SaveLists(items);
+			NumberItem[] loaded = NumberItem.StaticLoadLists();
+			File.Delete(FileManagement.GetAbsolutePath("pg.dat"));
+			Assert.Equal(2, loaded.Length);
+			Assert.Equal("+15551234567", loaded[0].Number);
+			Assert.Equal("Spam caller", loaded[0].Description);
+			Assert.True(loaded[0].BlockCalls && !loaded[0].BlockMessage && !loaded[0].IsServerRule);
+			Assert.True(loaded[1].IsServerRule && loaded[1].BlockMessage);
+		}
+
+		[Fact]
+		public void FilesAreReadWrittenAppendedAndLogged()
+		{
+			string path = @"logs\shared-test.log";
+			Assert.True(FileManagement.SaveFile(path, "first\r\n", FileMode.Create));
+			Assert.True(FileManagement.SaveFile(path, "second\r\n", FileMode.Append));
+			StringBuilder text = new StringBuilder();
+			Assert.True(FileManagement.ReadFile(path, ref text));
+			Assert.Equal("first\r\nsecond\r\n", text.ToString());
+			StringBuilder again = new StringBuilder();
+			Assert.True(FileManagement.ReadFile(@"logs\Shared-Test.LOG", ref again));
+			Assert.Equal(text.ToString(), again.ToString());
+			byte[] missing = null;
+			Assert.False(FileManagement.ReadFile("no-such-file", ref missing));
+			Assert.Equal(1, FileManagement.Log("Shared test", "a logged line"));
+			Assert.Contains("Shared test\ta logged line", File.ReadAllText(FileManagement.GetAbsolutePath(@"logs\error.log")));
+
+			LogView view = new LogView("shared-test.log");
+			ListView lines = Ui.Field<ListView>(view, "userListBox1");
+			Assert.Equal(new[] { "first", "second" }, new[] { lines.Items[0].Text, lines.Items[1].Text });
+			Assert.Equal(2, lines.Items.Count);
+			Ui.Run(delegate { Ui.Call(view, "menuItem2_Click", null, EventArgs.Empty); }, Ui.Reply(DialogResult.Yes));
+			Assert.False(File.Exists(FileManagement.GetAbsolutePath(path)));
+			view.Dispose();
+		}
+	}
+}
