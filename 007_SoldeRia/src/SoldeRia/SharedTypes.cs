@@ -73,3 +73,7 @@ namespace SoldeRia.Forms
 namespace Launcher.LibraryWrapper
 {
 }
+
+namespace InTheHand.WindowsMobile.Devices
+{
+}
