@@ -124,6 +124,8 @@ public class OwnerDrawnList : Control
 
     public void EnsureVisible(int index)
     {
+        // Items are added to the list directly, so the scroll range is brought up to them first.
+        OnResize(EventArgs.Empty);
         if (index < vs.Value)
         {
             vs.Value = index;
@@ -229,7 +231,8 @@ public class OwnerDrawnList : Control
             vs.LargeChange = items.Count;
             offScreen = new Bitmap(ClientSize.Width - 1, ClientSize.Height - 2);
         }
-        vs.Maximum = items.Count - 1;
+        // Never below zero: a Maximum under the Minimum would pull the Minimum and Value down to -1.
+        vs.Maximum = Math.Max(items.Count - 1, 0);
     }
 
     protected Color CalcTextColor(Color backgroundColor)

@@ -197,6 +197,7 @@ namespace SoldeRia.FW
 					// Convert the body to byte array
 					byte[] utfData = m_encoding.GetBytes(body);
 
+					Directory.CreateDirectory(Path.GetDirectoryName(strPath));
 					// Open stream and write to file
 					using (FileStream stream = File.Open(strPath, fm,
 						FileAccess.Write, FileShare.Read))

@@ -1337,7 +1337,7 @@ namespace SoldeRia.FW
 			this.cbxAll.Size = new System.Drawing.Size(152, 20);
 			this.cbxAll.TabIndex = 3;
 			this.cbxAll.Text = "All";
-			this.cbxAll.CheckStateChanged += new System.EventHandler(this.cbxAll_CheckStateChanged);
+			this.cbxAll.CheckedChanged += new System.EventHandler(this.cbxAll_CheckStateChanged);
 			// 
 			// cbxSingle
 			// 
@@ -1346,7 +1346,7 @@ namespace SoldeRia.FW
 			this.cbxSingle.Size = new System.Drawing.Size(81, 20);
 			this.cbxSingle.TabIndex = 4;
 			this.cbxSingle.Text = "Single";
-			this.cbxSingle.CheckStateChanged += new System.EventHandler(this.cbxSingle_CheckStateChanged);
+			this.cbxSingle.CheckedChanged += new System.EventHandler(this.cbxSingle_CheckStateChanged);
 			// 
 			// txtSingle
 			// 
@@ -1363,7 +1363,7 @@ namespace SoldeRia.FW
 			this.cbxRange.Size = new System.Drawing.Size(152, 20);
 			this.cbxRange.TabIndex = 6;
 			this.cbxRange.Text = "Range";
-			this.cbxRange.CheckStateChanged += new System.EventHandler(this.cbxRange_CheckStateChanged);
+			this.cbxRange.CheckedChanged += new System.EventHandler(this.cbxRange_CheckStateChanged);
 			// 
 			// txtRange1
 			// 
@@ -1457,7 +1457,7 @@ namespace SoldeRia.FW
 			this.cbxIP.Size = new System.Drawing.Size(152, 18);
 			this.cbxIP.TabIndex = 3;
 			this.cbxIP.Text = "All IPs";
-			this.cbxIP.CheckStateChanged += new System.EventHandler(this.cbxIP_CheckStateChanged);
+			this.cbxIP.CheckedChanged += new System.EventHandler(this.cbxIP_CheckStateChanged);
 			// 
 			// lblFirst
 			// 
