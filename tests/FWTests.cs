@@ -251,9 +251,11 @@ namespace Tests
 			FwRuleController.GetRules().Clear();
 			File.WriteAllText(StateFile, "enabled=1\ndefault=block\n");
 			Utility.SetRegistryValue("FWState", 2);
-			FWModule module = new FWModule();
+			ModuleLoader service = new ModuleLoader();
+			service.FindModules();
+			Assert.True(service.StartModule("FWModule"));
 
-			module.SetFirewall();
+			service.SetFireWall();
 			Assert.Equal(new[] { "Server https", "Block ten" }, Descriptions());
 			// Unlicensed here: the level applied is Off whatever the profile says.
 			Assert.StartsWith("enabled=0|", Driver());
@@ -262,7 +264,7 @@ namespace Tests
 
 			// No change, no line.
 			File.Delete(LogFile);
-			module.SetFirewall();
+			service.SetFireWall();
 			Assert.False(File.Exists(LogFile));
 		}
 
