@@ -2,7 +2,7 @@
 // SimWrap (the SIM card's phonebook), TAPI.LineType (the kind of phone line, IMEI and IMSI) and
 // DeviceInfo (OS, model and runtime). This machine has no radio and no SIM: the line class is
 // unknown, there is no IMEI or IMSI, and the SIM phonebook holds no entries. DeviceInfo reports
-// this machine's real values.
+// this machine's real values. A test may put a SIM in (LineType.SetTestSim).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -140,12 +140,15 @@ namespace SoldeRia.SecurityShield.TAPI
             CDMALineClass
         }
 
+        private static LineClass lineClass = LineClass.UnknownOrNotPreset;
+        private static string simImsi = string.Empty;
+
         /// <summary>
-        /// This machine has no phone line and no SIM, so the class is unknown.
+        /// This machine has no phone line and no SIM, so the class is unknown (unless a test set one).
         /// </summary>
         public static LineClass GetLineClass()
         {
-            return LineClass.UnknownOrNotPreset;
+            return lineClass;
         }
 
         /// <summary>
@@ -157,11 +160,21 @@ namespace SoldeRia.SecurityShield.TAPI
         }
 
         /// <summary>
-        /// The SIM's subscriber number (IMSI): there is no SIM, so "".
+        /// The SIM's subscriber number (IMSI): there is no SIM, so "" (unless a test put one in).
         /// </summary>
         public static string GetIMSI()
         {
-            return string.Empty;
+            return simImsi;
+        }
+
+        /// <summary>
+        /// Test hook: the phone's line class and the IMSI of the SIM in it ("" or null: no SIM).
+        /// SetTestSim(LineClass.UnknownOrNotPreset, "") gives back the phone with no SIM.
+        /// </summary>
+        public static void SetTestSim(LineClass line, string imsi)
+        {
+            lineClass = line;
+            simImsi = imsi ?? string.Empty;
         }
     }
 }
