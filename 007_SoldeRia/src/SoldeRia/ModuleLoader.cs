@@ -131,6 +131,14 @@ namespace SoldeRia
         }
 
         /// <summary>
+        /// Gets the loaded module of the given name, or null when it is not loaded
+        /// </summary>
+        public object GetModule(string moduleName)
+        {
+            return m_loadedModules[moduleName.ToLower()];
+        }
+
+        /// <summary>
         /// Gets the number of forms loaded
         /// </summary>
         public int LoadedForms
