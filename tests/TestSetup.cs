@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -17,9 +18,6 @@ namespace Tests
 	/// </summary>
 	sealed class Listener : IDisposable
 	{
-		/// <summary>
-		/// ControllerClient keeps the port it first read, so every test of a run uses this one.
-		/// </summary>
 		public const int Port = 11199;
 		private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, Port);
 		public readonly System.Collections.Generic.List<string> Received = new System.Collections.Generic.List<string>();
@@ -32,9 +30,14 @@ namespace Tests
 			listener.BeginAcceptTcpClient(Accept, null);
 		}
 
+		/// <summary>
+		/// Points ControllerClient at this port; it keeps the port it read last, so that is reset too.
+		/// </summary>
 		public static void UsePort()
 		{
 			SoldeRia.Utility.SetRegistryValue("Syncval", Port);
+			object socket = Ui.Field<object>(SoldeRia.SecurityShield.ControllerClient.GetController(), "socket");
+			socket.GetType().GetField("knownPort", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(socket, 0);
 		}
 
 		private void Accept(IAsyncResult ar)
