@@ -5,6 +5,7 @@ using Microsoft.WindowsMobile.PocketOutlook.MessageInterception;
 using Shared;
 using SoldeRia.CustomControls;
 using ExtensionAPI;
+using SoldeRia.SecurityShield;
 
 namespace SoldeRia.PG
 {

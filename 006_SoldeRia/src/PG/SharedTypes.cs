@@ -1,0 +1,14 @@
+using ExtensionAPI;
+
+namespace SoldeRia.PG
+{
+	/// <summary>
+	/// Asynchronous form of ExtensionAPI.CallFeedBack; CallFilter.FeedbackSent ends its calls.
+	/// </summary>
+	public delegate void Feedback(object sender, FeedbackArgs e);
+}
+
+// PGGUI names it in a using but takes nothing from it.
+namespace Library
+{
+}
