@@ -23,7 +23,7 @@ namespace Microsoft.WindowsMobile.Status
         }
 
         /// <summary>
-        /// For PhoneIncomingCall: the caller's number while a call rings, "" once it has ended.
+        /// For PhoneIncomingCall: the flag's new value, 1 while a call rings, 0 once it has ended.
         /// </summary>
         public object NewValue
         {
@@ -83,6 +83,11 @@ namespace Microsoft.WindowsMobile.Status
 
         public static bool PhoneMissedCall { get; private set; }
 
+        /// <summary>
+        /// The number of the call ringing now, "" while none rings.
+        /// </summary>
+        public static string PhoneIncomingCallerNumber { get; private set; } = string.Empty;
+
         public static string PhoneLastIncomingCallerNumber
         {
             get { return lastCallerNumber; }
@@ -95,15 +100,16 @@ namespace Microsoft.WindowsMobile.Status
 
         /// <summary>
         /// Test hook: a call from number (caller ID name, may be "") starts ringing.
-        /// PhoneIncomingCall turns true and its watchers get the number as NewValue.
+        /// PhoneIncomingCall turns true (NewValue 1) and PhoneIncomingCallerNumber is the number.
         /// </summary>
         public static void SimulateIncomingCall(string number, string name)
         {
             lastCallerNumber = number ?? string.Empty;
             lastCallerName = name ?? string.Empty;
+            PhoneIncomingCallerNumber = lastCallerNumber;
             PhoneCallTalking = false;
             PhoneIncomingCall = true;
-            Raise(SystemProperty.PhoneIncomingCall, lastCallerNumber);
+            Raise(SystemProperty.PhoneIncomingCall, 1);
         }
 
         /// <summary>
@@ -116,7 +122,8 @@ namespace Microsoft.WindowsMobile.Status
             PhoneCallTalking = false;
             PhoneMissedCall = missed;
             PhoneIncomingCall = false;
-            Raise(SystemProperty.PhoneIncomingCall, string.Empty);
+            PhoneIncomingCallerNumber = string.Empty;
+            Raise(SystemProperty.PhoneIncomingCall, 0);
         }
 
         private static void Raise(SystemProperty property, object newValue)

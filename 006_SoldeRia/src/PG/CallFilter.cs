@@ -149,7 +149,7 @@ namespace SoldeRia.PG
                 case SystemProperty.PhoneIncomingCall:
                     if (SystemState.PhoneIncomingCall)
                     {
-                        checkString = args.NewValue.ToString();
+                        checkString = SystemState.PhoneIncomingCallerNumber;
                         // IsBlacklisted rewrites checkString to the cleaned number, or to the
                         // longer list key it matched, so the lookup and log below use that form.
                         if (IsBlacklisted(ref checkString))
