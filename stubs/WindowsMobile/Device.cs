@@ -1,8 +1,8 @@
 // Stand-in for the phone (Windows Mobile API): the device classes the code expects beside its own:
 // SimWrap (the SIM card's phonebook), TAPI.LineType (the kind of phone line, IMEI and IMSI) and
 // DeviceInfo (OS, model and runtime). This machine has no radio and no SIM: the line class is
-// unknown, there is no IMEI or IMSI, and the SIM phonebook holds no entries. DeviceInfo reports
-// this machine's real values.
+// unknown, there is no IMEI or IMSI, and the SIM phonebook holds no entries (a test may put some on it
+// with SimWrap.SimulateSimEntries). DeviceInfo reports this machine's real values.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -21,8 +21,8 @@ namespace SoldeRia.SecurityShield
 
         private const int S_OK = 0;
         private const int E_FAIL = unchecked((int)0x80004005);
-        // No SIM, so the phonebook has room for no entries and uses none.
-        private const uint PhonebookEntries = 0;
+        // No SIM, so the phonebook has no entries until SimulateSimEntries puts some on it.
+        private static SimPhoneBookEntry[] phonebook = new SimPhoneBookEntry[0];
         private static int lastHandle;
 
         /// <summary>
@@ -36,8 +36,8 @@ namespace SoldeRia.SecurityShield
 
         public static int SimGetPhonebookStatus(int hSim, uint dwLocation, ref uint numEntries, ref uint usedEntries)
         {
-            numEntries = PhonebookEntries;
-            usedEntries = PhonebookEntries;
+            numEntries = (uint)phonebook.Length;
+            usedEntries = (uint)phonebook.Length;
             return S_OK;
         }
 
@@ -46,9 +46,18 @@ namespace SoldeRia.SecurityShield
         /// </summary>
         public static int SimReadPhonebookEntry(int hSim, uint dwLocation, uint dwIndex, ref SimPhoneBookEntry entry)
         {
-            if (dwIndex < 1 || dwIndex > PhonebookEntries)
+            if (dwIndex < 1 || dwIndex > phonebook.Length)
                 return E_FAIL;
+            entry = phonebook[dwIndex - 1];
             return S_OK;
+        }
+
+        /// <summary>
+        /// Test hook: the SIM's phonebook holds these entries from now on (none: no entries again).
+        /// </summary>
+        public static void SimulateSimEntries(params SimPhoneBookEntry[] entries)
+        {
+            phonebook = entries ?? new SimPhoneBookEntry[0];
         }
 
         public static int SimDeinitialize(int hSim)

@@ -1,12 +1,14 @@
 // Stand-in for the phone (Windows Mobile API): Microsoft.WindowsMobile.Forms.ChooseContactDialog, the
 // phone's contact picker. It shows a small form listing every number of every contact in the
-// PocketOutlook store, one row per contact and number. The form is named "ChooseContactDialog"
+// PocketOutlook store, one row per contact and number, and then the SIM phonebook's entries (field
+// SimMobileTelephoneNumber, no contact). The form is named "ChooseContactDialog"
 // (in Application.OpenForms), its list "contactList", its buttons "okButton" and "cancelButton".
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.WindowsMobile.PocketOutlook;
+using SoldeRia.SecurityShield;
 
 namespace Microsoft.WindowsMobile.Forms
 {
@@ -96,6 +98,21 @@ namespace Microsoft.WindowsMobile.Forms
                     }
                 }
                 os.Dispose();
+
+                int hSim = 0;
+                uint numEntries = 0, usedEntries = 0;
+                SimWrap.SimInitialize(0, 0, 0, ref hSim);
+                SimWrap.SimGetPhonebookStatus(hSim, 0, ref numEntries, ref usedEntries);
+                for (uint i = 1; i <= usedEntries; i++)
+                {
+                    SimWrap.SimPhoneBookEntry entry = default(SimWrap.SimPhoneBookEntry);
+                    if (SimWrap.SimReadPhonebookEntry(hSim, 0, i, ref entry) != 0)
+                        continue;
+                    ListViewItem item = new ListViewItem(new string[] { entry.lpszText, entry.lpszAddress, "SIM" });
+                    item.Tag = new KeyValuePair<Contact, ContactProperty>(null, ContactProperty.SimMobileTelephoneNumber);
+                    list.Items.Add(item);
+                }
+                SimWrap.SimDeinitialize(hSim);
 
                 Button ok = new Button();
                 ok.Name = "okButton";

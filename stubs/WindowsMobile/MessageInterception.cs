@@ -99,10 +99,12 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
         /// <summary>
         /// Test hook for an incoming SMS: raises MessageReceived on every interceptor not yet
         /// disposed whose condition the message matches. (On the phone the message store delivers
-        /// messages.)
+        /// messages.) Returns true when such an interceptor's action deleted the message, so that it
+        /// never reaches the inbox.
         /// </summary>
-        public static void DeliverSms(SmsMessage msg)
+        public static bool DeliverSms(SmsMessage msg)
         {
+            bool deleted = false;
             MessageInterceptor[] targets;
             lock (live)
                 targets = live.ToArray();
@@ -112,8 +114,12 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
                 if (mi.disposed || handler == null)
                     continue;
                 if (mi.MessageCondition == null || mi.MessageCondition.Matches(msg))
+                {
                     handler(mi, new MessageInterceptorEventArgs(msg));
+                    deleted |= mi.InterceptionAction == InterceptionAction.NotifyAndDelete;
+                }
             }
+            return deleted;
         }
     }
 }
