@@ -1,13 +1,9 @@
 // Stand-in for the phone (Windows Mobile API): the device classes the code expects beside its own:
 // SimWrap (the SIM card's phonebook), TAPI.LineType (the kind of phone line, IMEI and IMSI) and
 // DeviceInfo (OS, model and runtime). This machine has no radio and no SIM: the line class is
-<<<<<<< HEAD
 // unknown, there is no IMEI or IMSI, and the SIM phonebook holds no entries. DeviceInfo reports
-// this machine's real values. A test may put a SIM in (LineType.SetTestSim).
-=======
-// unknown, there is no IMEI or IMSI, and the SIM phonebook holds no entries (a test may put some on it
-// with SimWrap.SimulateSimEntries). DeviceInfo reports this machine's real values.
->>>>>>> pg
+// this machine's real values. A test may put a SIM in (LineType.SetTestSim) and entries on its
+// phonebook (SimWrap.SimulateSimEntries).
 using System;
 using System.Diagnostics;
 using System.IO;
