@@ -83,7 +83,7 @@ namespace SoldeRia.SecurityShield
 		public bool PGLocked { get { return m_settings.m_pgLocked; } }
 		public bool DeviceLocked { get { return m_settings.DeviceLocked; } }
 		public string DatabaseVersion { get { return m_settings.VirusDBVersion; } }
-		public string SOAPURL { get { return m_settings.SoapURL; } }
+		public string SOAPURL { get { return GetServerUrl(); } }
 		public string LastAVUpdated { get { return m_settings.LastUpdated; } }
 		public string LastScanned { get { return m_settings.LastScanned; } }
 
