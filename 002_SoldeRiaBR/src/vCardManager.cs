@@ -280,7 +280,7 @@ namespace SoldeRia.BR
 						}
 					}
 				}
-				else if (cline.StartsWith("n"))
+				else if (cline.StartsWith("n:") || cline.StartsWith("n;"))
 				{
 					Match m = Regex.Match(contactLines[i], @"n;(.*):(.*)", RegexOptions.IgnoreCase);
 					string[] contactRaw;
