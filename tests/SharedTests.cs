@@ -34,6 +34,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ModuleLoaderFindsModulesReadsTheirNameAndIconAndLeavesUnloadedOnesAlone()
+		{
+			ModuleLoader loader = new ModuleLoader();
+			Assert.True(loader.FindModules());
+			Assert.Contains("fwmodule", loader.GetFoundModules());
+			Assert.DoesNotContain("scmodule", loader.GetFoundModules());
+			Assert.Equal("Firewall", ModuleLoader.GetDescriptiveName("FWModule"));
+			Assert.Equal("Firewall", ModuleLoader.GetDescriptiveName("fwmodule"));
+			Assert.Equal(32, loader.GetBitmap("pgmodule").Width);
+			Assert.Equal(454, ModuleLoader.GetBitmap("CustomizationDll", "454x86_banner.png").Width);
+			Assert.False(loader.StartForm("SCModule"));
+			loader.ScanFolder("/tmp");
+			loader.ReloadPGData();
+			Assert.Equal(0, loader.LoadedModules);
+			Assert.Equal(0, loader.GetFileScanningStatus());
+		}
+
+		[Fact]
 		public void XlationGivesEnglishTheDefaultSetUnderAnotherCultureAndEmptyForUnknownKeys()
 		{
 			Assert.Equal("Back", Xlation.Instance.Get("XLback"));
