@@ -41,10 +41,10 @@ namespace SoldeRia.SecurityShield
 
 
 			ProfileManager p = ProfileManager.GetProfile();
-			string imei;
+			string imei = string.Empty;
 			string imsi = string.Empty;
 			string msisdn = SoldeRia.Utility.GetMSISDN();
-			SoldeRia.Utility.GetIMEIIMSI(out imei, out imsi);
+			SoldeRia.Utility.GetIMEIIMSI(ref imei, ref imsi);
 			
 			listView1.Items.Add(new ListViewItem("To contact technical support, email"));
 			listView1.Items.Add(new ListViewItem("mobile_support@vendor.example"));
