@@ -149,6 +149,8 @@ namespace SoldeRia
 
 		private void Form1_Load(object sender, EventArgs e)
 		{
+			// A desktop shows the form at its designed size and raises no Resize: lay it out once
+			Form1_Resize(this, EventArgs.Empty);
 			AddRegistrationControls();
 			this.registrationControl1.Focus();
 		}

@@ -148,6 +148,7 @@ namespace SoldeRia.SecurityShield
 
 					mnuMenu.MenuItems.Add(menuItem6);	// Applications
 					mnuMenu.MenuItems.Add(mnuMenu_ApplicationUpdate);
+					mnuMenu.MenuItems.Add(menuItem8);	// update license (PIN renewal)
 					menuItem6.MenuItems.Add(menuItem5);	// check for updates
 					menuItem6.MenuItems.Add(menuItem4);	// application update
 					mnuMenu.MenuItems.Add(menuItem7);	// Application settings menu
@@ -405,6 +406,9 @@ namespace SoldeRia.SecurityShield
 
 		private void LauncherForm_Load(object sender, System.EventArgs e)
 		{
+			// A desktop shows the form at its designed size and raises no Resize: lay it out once
+			LauncherForm_Resize(this, EventArgs.Empty);
+
 			// Give focus to the launcher control so user has better usability
 			this.launcher1.Focus();
 
