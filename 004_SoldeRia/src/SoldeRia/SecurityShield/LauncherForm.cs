@@ -441,12 +441,12 @@ namespace SoldeRia.SecurityShield
 					bAgreeToEULA = true;  
 				}
 
-				// Closing from Load ends the application when the agreement is declined or
-				// dismissed, and returning here keeps the licence check from running for a user
-				// who did not agree.
+				// Closing ends the application when the agreement is declined or dismissed, and
+				// returning here keeps the licence check from running for a user who did not agree.
+				// The close is posted: Mono cannot close a form inside its Load.
 				if (bAgreeToEULA == false)
 				{
-					this.Close();
+					this.BeginInvoke(new MethodInvoker(this.Close));
 					return;
 				}
 			}
