@@ -131,7 +131,8 @@ namespace Tests
 			Assert.NotNull(Ui.Field<PictureBox>(form, "pictureBoxLogo").Image);
 			PictureBox banner = Ui.Field<PictureBox>(form, "pictureBoxBanner");
 			Assert.True(banner.Visible);
-			Assert.Equal(227, banner.Image.Width);
+			Assert.Equal(banner.Image.Size, banner.Size);
+			Assert.Equal(form.ClientSize.Height, banner.Bottom);
 			ListView list = Ui.Field<ListView>(Ui.Field<LauncherControl>(form, "launcher1"), "listSecurityShield");
 			Assert.Empty(list.Items);
 
@@ -160,9 +161,15 @@ namespace Tests
 		public void LicenceCheckAtStartRegistersANewDevice()
 		{
 			// no stored credentials: the registration dialog opens
-			bool dialog = false;
-			LauncherForm form = Start(Ui.With(delegate(Form f) { dialog = f is EnterpriseRegistration; f.Close(); }));
+			bool dialog = false, laidOut = false;
+			LauncherForm form = Start(Ui.With(delegate(Form f)
+			{
+				dialog = f is EnterpriseRegistration;
+				laidOut = Ui.Field<Control>(f, "registrationControl1").Top == Ui.Field<Label>(f, "labelHeading").Bottom;
+				f.Close();
+			}));
 			Assert.True(dialog);
+			Assert.True(laidOut);
 			form.Close();
 
 			// stored credentials: registers silently, the server refuses and the reason is shown and logged
