@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections;
 using System.IO;
 using System.Linq;
@@ -440,68 +439,29 @@ namespace Tests
 		[Fact]
 		public void ModulesAreListedAndStartedOnlyBehindTheLicence()
 		{
-			string module = Path.Combine(Utility.GetAppDir(), "SCModule.dll");
-			BuildModule(module);
-			try
-			{
-				// not licensed: the list stays empty, and a click offers registration
-				LauncherForm form = Start(Cancel);
-				LauncherControl launcher = Ui.Field<LauncherControl>(form, "launcher1");
-				Assert.Empty(Ui.Field<ListView>(launcher, "listSecurityShield").Items);
-				bool dialog = false;
-				Ui.Run(delegate { Click(launcher, "listSecurityShield_ItemActivate"); },
-					Ui.Reply(DialogResult.Yes), Ui.With(delegate(Form f) { dialog = f is EnterpriseRegistration; f.Close(); }));
-				Assert.StartsWith("Not Registered: ", Ui.Shown[0]);
-				Assert.True(dialog);
-				form.Close();
+			// not licensed: the list stays empty, and a click offers registration
+			LauncherForm form = Start(Cancel);
+			LauncherControl launcher = Ui.Field<LauncherControl>(form, "launcher1");
+			Assert.Empty(Ui.Field<ListView>(launcher, "listSecurityShield").Items);
+			bool dialog = false;
+			Ui.Run(delegate { Click(launcher, "listSecurityShield_ItemActivate"); },
+				Ui.Reply(DialogResult.Yes), Ui.With(delegate(Form f) { dialog = f is EnterpriseRegistration; f.Close(); }));
+			Assert.StartsWith("Not Registered: ", Ui.Shown[0]);
+			Assert.True(dialog);
+			form.Close();
 
-				// what the list calls for a licensed device
-				ModuleLoader loader = new ModuleLoader();
-				Assert.True(loader.FindModules());
-				Assert.Contains("scmodule", loader.GetFoundModules());
-				Assert.Equal("Site Check", ModuleLoader.GetDescriptiveName("scmodule"));
-				Assert.Equal(32, loader.GetBitmap("scmodule").Width);
-				string shown = null;
-				bool started = false;
-				Ui.Run(delegate { started = loader.StartForm("SCModule"); },
-					Ui.With(delegate(Form f) { shown = f.GetType().FullName; f.Close(); }));
-				Assert.True(started);
-				Assert.Equal("SoldeRia.SC.SCGUI", shown);
-			}
-			finally
-			{
-				File.Delete(module);
-			}
-		}
-
-		/// <summary>
-		/// A module file of the kind ModuleLoader looks for (there is no SC module in the code): its
-		/// form class, its caption in SCModule.strings.xml and its icon.
-		/// </summary>
-		private static void BuildModule(string path)
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "scmodule-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			try
-			{
-				string strings = Path.Combine(dir, "SCModule.strings.xml");
-				string icon = Path.Combine(dir, "SCModule.32x32.icon.png");
-				File.WriteAllText(strings, "<strings>Site Check</strings>");
-				using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(32, 32))
-				{
-					b.Save(icon, System.Drawing.Imaging.ImageFormat.Png);
-				}
-				CompilerParameters p = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll" }, path);
-				p.EmbeddedResources.Add(strings);
-				p.EmbeddedResources.Add(icon);
-				CompilerResults r = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(p,
-					"namespace SoldeRia.SC { public class SCGUI : System.Windows.Forms.Form { } }");
-				Assert.Empty(r.Errors);
-			}
-			finally
-			{
-				Directory.Delete(dir, true);
-			}
+			// what the list calls for a licensed device
+			ModuleLoader loader = new ModuleLoader();
+			Assert.True(loader.FindModules());
+			Assert.Contains("brmodule", loader.GetFoundModules());
+			Assert.Equal("Backup and Restore", ModuleLoader.GetDescriptiveName("brmodule"));
+			Assert.Equal(32, loader.GetBitmap("brmodule").Width);
+			string shown = null;
+			bool started = false;
+			Ui.Run(delegate { started = loader.StartForm("BRModule"); },
+				Ui.With(delegate(Form f) { shown = f.GetType().FullName; f.Close(); }));
+			Assert.True(started);
+			Assert.Equal("SoldeRia.BR.BRGUI", shown);
 		}
 	}
 }

@@ -323,6 +323,7 @@ namespace Tests
 			ProfileManager pm = ProfileManager.GetProfile();
 			int reloads = 0;
 			EventHandler reloaded = delegate { reloads++; };
+			Profile.ForgetClosedForms();
 			pm.ProfileReloaded += reloaded;
 			try
 			{

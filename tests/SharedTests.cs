@@ -90,6 +90,7 @@ namespace Tests
 		public void ProfileIsSavedReloadedAndStamped()
 		{
 			ProfileManager profile = ProfileManager.GetProfile();
+			Profile.ForgetClosedForms();
 			int reloaded = 0;
 			EventHandler counter = delegate { reloaded++; };
 			profile.ProfileReloaded += counter;

@@ -76,4 +76,20 @@ namespace Tests
 			listener.Stop();
 		}
 	}
+
+	static class Profile
+	{
+		/// <summary>
+		/// Forgets the handlers that forms of earlier tests left on the profile's events: those
+		/// forms are closed, and a reload would call them.
+		/// </summary>
+		public static void ForgetClosedForms()
+		{
+			foreach (string name in new[] { "ProfileReloaded", "ProfileModified" })
+			{
+				typeof(SoldeRia.SecurityShield.ProfileManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)
+					.SetValue(SoldeRia.SecurityShield.ProfileManager.GetProfile(), null);
+			}
+		}
+	}
 }
