@@ -270,7 +270,7 @@ namespace SoldeRia.AV {
 		public void LoadSettings() {			
 			this.cmbAVStatus.SelectedIndex = (profman.FileScanning) ? 0 : 1;
 			this.checkBoxCardScan.Checked = profman.CardScanning;
-			int time = profman.GetPeriod(Periods.IMMEDIATE);
+			int time = profman.GetPeriod(Periods.AVUpdate);
 			// If no option has exactly this many hours, the current selection is kept.
 			for (int ii = 0; ii < periodBox.Items.Count; ii++) {
 				if (((TimePeriod) periodBox.Items[ii]).Hours == time) {

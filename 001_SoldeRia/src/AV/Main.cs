@@ -663,7 +663,7 @@ namespace SoldeRia.AV
 			bool status = false;
 			try
 			{
-				status = m_control.GetStatus(ExtensionAPI.Filters.AntiVirus) != ExtensionAPI.Errors.FeatureOff;
+				status = m_control.GetStatus(ExtensionAPI.Filters.AntiVirus) != (int)ExtensionAPI.Errors.FeatureOff;
 			}
 			catch(Exception)
 			{

@@ -263,7 +263,7 @@ namespace SoldeRia.CustomControls
 			if(cancelScan == false)
 			{
 				ProfileManager prof = ProfileManager.GetProfile();
-				prof.SetLastValue(LastUpdateTypes.lastScanTime);
+				prof.SetLastValue(LastUpdateTypes.Scanned);
 				string str = xl.Get("XLscancompleted2");//"Scan completed - \n";
 				str += xl.Get("XLvirusesdetecte2");//"Viruses detected: {0}";
 				LogInfo(string.Format(str, m_virusesFound.ToString()));
