@@ -28,7 +28,7 @@ namespace SoldeRia.CustomControls
 		DirectoryPicker directoryPicker;
 		ScanningControl m_scanning;
 		string m_logFile;
-		string m_scanPath = "\\";
+		string m_scanPath = Utility.GetRootFolder();
 
 		ManualResetEvent m_mre = new ManualResetEvent(true);
 		ManualResetEvent m_reportGatheration = new ManualResetEvent(true);

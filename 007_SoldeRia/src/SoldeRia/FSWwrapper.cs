@@ -18,7 +18,7 @@ namespace SoldeRia
         public FSWWrapper(bool watchFiles, bool watchCards)
         {
             // The default watches the whole device from the root, for every file name.
-            path = @"\";
+            path = Utility.GetRootFolder();
             filter = @"*.*";
 
             watcher = new FileSystemWatcher(path, filter);

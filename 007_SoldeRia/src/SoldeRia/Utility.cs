@@ -176,6 +176,15 @@ namespace SoldeRia
 		}
 
 		/// <summary>
+		/// The phone's root folder "\" is the folder named by the setting SHIELD_ROOT, default the
+		/// user's home.
+		/// </summary>
+		public static string GetRootFolder()
+		{
+			return GetSetting("SHIELD_ROOT", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+		}
+
+		/// <summary>
 		/// Storage cards are the folders under the folder named by the setting SHIELD_CARDS.
 		/// </summary>
 		public static string[] GetStorageCardNames()

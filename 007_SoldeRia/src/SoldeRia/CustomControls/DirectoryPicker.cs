@@ -32,7 +32,7 @@ namespace SoldeRia.CustomControls
             //
 
             this.InitializeComponent();
-            m_selectedPath = @"\";
+            m_selectedPath = Utility.GetRootFolder();
 
             TreeNode MyNode = new TreeNode(@"\");
             try
@@ -155,12 +155,12 @@ namespace SoldeRia.CustomControls
         /// <summary>
         /// Maps tree paths to file-system paths: "My Device" becomes "\", and "My Device\Windows"
         /// loses the 9-character prefix to become "\Windows"; a doubled leading slash is cut to
-        /// one.
+        /// one. The phone's "\" is the root folder of this machine (Utility.GetRootFolder).
         /// </summary>
         private string stripExtraSlash(string inPath)
         {
             if(inPath.Equals("My Device"))
-                return @"\";
+                return Utility.GetRootFolder();
 
             if(inPath.StartsWith("My Device"))
             {
@@ -168,10 +168,9 @@ namespace SoldeRia.CustomControls
             }
             if(inPath.Length > 1 && inPath.Substring(1,1) == @"\")
             {
-                return inPath.Substring(1,inPath.Length-1);
+                inPath = inPath.Substring(1,inPath.Length-1);
             }
-            else
-                return inPath;
+            return Path.Combine(Utility.GetRootFolder(), inPath.TrimStart('\\').Replace('\\', '/'));
         }
 
         #region Component Designer generated code
