@@ -213,7 +213,10 @@ public class OwnerDrawnList : Control
         int visibleCount;
 
         Size clientSize = ClientSize;
-        // ItemHeight must be positive before the first resize or this division fails.
+        // ItemHeight must be positive before the first resize or this division fails. Mono makes
+        // the handle, and sends a first resize, while the subclass constructor is still running.
+        if (ItemHeight <= 0)
+            return;
         visibleCount = clientSize.Height / ItemHeight;
         vs.Bounds = new Rectangle(ClientSize.Width - scrollWidth, 0, scrollWidth, ClientSize.Height);
         if (items.Count > visibleCount)
@@ -229,7 +232,8 @@ public class OwnerDrawnList : Control
             vs.LargeChange = items.Count;
             offScreen = new Bitmap(ClientSize.Width - 1, ClientSize.Height - 2);
         }
-        vs.Maximum = items.Count - 1;
+        // Never below zero: a Maximum under the Minimum would pull the Minimum and Value down to -1.
+        vs.Maximum = Math.Max(items.Count - 1, 0);
     }
 
     protected Color CalcTextColor(Color backgroundColor)

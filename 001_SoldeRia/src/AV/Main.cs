@@ -211,7 +211,8 @@ namespace SoldeRia.AV
 
 		/// <summary>
 		/// Profile events and the scanning form can call this off the UI thread, so the work is
-		/// marshalled through Invoke. A form that is already disposed is skipped silently.
+		/// marshalled through Invoke. A form that is already disposed (its handle gone) is skipped
+		/// silently.
 		/// </summary>
 		private void UpdateLabels()
 		{
@@ -225,7 +226,7 @@ namespace SoldeRia.AV
 				UpdateLabelsInvoked();
 				return;
 			}
-			catch (System.ObjectDisposedException)
+			catch (System.InvalidOperationException)
 			{
 				return;
 			}
@@ -964,11 +965,12 @@ namespace SoldeRia.AV
 
 		/// <summary>
 		/// m_DisplayList keeps the dialog from being reopened. While it is open, further adds only
-		/// refresh it. After it closes, srf is cleared so the next Add builds a fresh form, and the
-		/// once-per-list flag is reset.
+		/// refresh it. After it closes, srf is cleared so the next Add or display builds a fresh
+		/// form, and the once-per-list flag is reset.
 		/// </summary>
 		public void DisplayList()
 		{
+			EnsureFormIsLoaded();
 			if( !m_DisplayList && srf != null)
 			{
 				m_DisplayList = true;
@@ -1005,12 +1007,13 @@ namespace SoldeRia.AV
 
 		/// <summary>
 		/// The original path is read before deletion so it can still be logged after the quarantine
-		/// record is gone.
+		/// record is gone. A detected file that was not quarantined comes as its path.
 		/// </summary>
 		bool DeleteThis(string id)
 		{
 			bool success = false;
-			string filename = Quarantine.GetQuarantinedFile(id).OriginalFilePath;
+			QuarantinedFile qf = Quarantine.GetQuarantinedFile(id);
+			string filename = (qf != null) ? qf.OriginalFilePath : id;
 
 			try
 			{
