@@ -36,10 +36,11 @@ namespace SoldeRia.SecurityShield
 
             m_dbPath = FileManagement.GetAbsolutePath(@"viruses.db");
 
+            // Loaded before the list takes its size: the list lays out its rows when it is resized.
+            LoadVirusList();
+
             listBox1.Parent = this;
             listBox1.Bounds = new Rectangle( 0, label1.Height, ClientRectangle.Width, ClientRectangle.Height - label1.Height );
-
-            LoadVirusList();
 
 		}
         #endregion // ctor/dtor
