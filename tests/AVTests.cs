@@ -447,7 +447,9 @@ namespace Tests
 				}
 				else if (f is VirusDBLog)
 				{
-					lines.Add(string.Join("|", Ui.Field<ArrayList>(Ui.Field<UserListBox>(f, "listBox1"), "items").Cast<string>()));
+					UserListBox list = Ui.Field<UserListBox>(f, "listBox1");
+					Assert.Equal(2, typeof(OwnerDrawnList).GetProperty("DrawCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list));
+					lines.Add(string.Join("|", Ui.Field<ArrayList>(list, "items").Cast<string>()));
 				}
 				return false;
 			});
