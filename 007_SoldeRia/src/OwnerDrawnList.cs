@@ -215,7 +215,10 @@ public class OwnerDrawnList : Control
         int visibleCount;
 
         Size clientSize = ClientSize;
-        // ItemHeight must be positive before the first resize or this division fails.
+        // ItemHeight must be positive before the first resize or this division fails. Mono makes
+        // the handle, and sends a first resize, while the subclass constructor is still running.
+        if (ItemHeight <= 0)
+            return;
         visibleCount = clientSize.Height / ItemHeight;
         vs.Bounds = new Rectangle(ClientSize.Width - scrollWidth, 0, scrollWidth, ClientSize.Height);
         if (items.Count > visibleCount)
