@@ -349,22 +349,25 @@ namespace Tests
 			long before = File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0;
 			string busy = null, after = null, cancelled = null;
 
-			using (new Server(8001))
+			OnScreen(delegate(Form gui)
 			{
-				OnScreen(delegate(Form gui)
+				MenuItem menu = Ui.Field<MenuItem>(gui, "mnuMenu");
+				using (new Server(8001))
 				{
-					MenuItem menu = Ui.Field<MenuItem>(gui, "mnuMenu");
 					Activate(gui, 2);
 					busy = menu.Text;
 					Assert.True(WaitFor(() => Ui.AnyShown("The following error occurred: handset not registered")));
 					Assert.True(WaitFor(() => menu.Text == "Menu"));
+				}
+				using (new SlowServer(8011))
+				{
 					Activate(gui, 2);
 					Ui.Call(gui, "mnuMenu_Popup", null, EventArgs.Empty);
 					cancelled = menu.Text;
 					Assert.True(WaitFor(() => Ui.AnyShown("The following error occurred: Update Cancelled")));
 					after = menu.Text;
-				}, f => false);
-			}
+				}
+			}, f => false);
 
 			Assert.Equal("Cancel", busy);
 			Assert.Equal("Menu", cancelled);
@@ -401,7 +404,7 @@ namespace Tests
 					ComboBox status = Ui.Field<ComboBox>(f, "cmbAVStatus");
 					CheckBox card = Ui.Field<CheckBox>(f, "checkBoxCardScan");
 					ComboBox hours = Ui.Field<ComboBox>(f, "periodBox");
-					seen.Add(string.Join(",", status.SelectedIndex, card.Checked, ((TimePeriod)hours.SelectedItem).Hours,
+					seen.Add(string.Join(",", status.SelectedIndex, card.Checked, ((SoldeRia.AV.TimePeriod)hours.SelectedItem).Hours,
 						status.Enabled, card.Enabled, Ui.Field<MenuItem>(f, "menuItem1").Enabled));
 					status.SelectedIndex = 0;
 					card.Checked = false;

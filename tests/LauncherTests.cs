@@ -391,6 +391,9 @@ namespace Tests
 				Assert.Equal(t.Get("XLupdateerror") + ": " + t.Get("XLthefollowinger2") + " handset not registered\r\n\r\n" + t.Get("XLpleasetryagain"), Ui.Shown[1]);
 				Assert.Contains("Update Error\thandset not registered", ErrorLog());
 
+			}
+			using (new SlowServer(Port + 10))
+			{
 				// a second click while it runs cancels it
 				string during = null;
 				Ui.RunUntil(delegate { settings.PerformClick(); during = settings.Text; settings.PerformClick(); }, finished, Cancel);

@@ -63,4 +63,41 @@ namespace Tests
 			process.WaitForExit();
 		}
 	}
+
+	/// <summary>
+	/// A server that takes each connection and drops it two seconds later without an answer, so
+	/// that an update is still in progress when the user cancels it.
+	/// </summary>
+	sealed class SlowServer : IDisposable
+	{
+		private readonly TcpListener listener;
+
+		public SlowServer(int port)
+		{
+			listener = new TcpListener(System.Net.IPAddress.Loopback, port);
+			listener.Start();
+			listener.BeginAcceptTcpClient(Accept, null);
+			Environment.SetEnvironmentVariable("SHIELD_SOAP_URL", "http://127.0.0.1:" + port + "/solderia/services/smservice");
+		}
+
+		private void Accept(IAsyncResult ar)
+		{
+			try
+			{
+				TcpClient client = listener.EndAcceptTcpClient(ar);
+				listener.BeginAcceptTcpClient(Accept, null);
+				Thread.Sleep(2000);
+				client.Close();
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("SHIELD_SOAP_URL", "http://127.0.0.1:1/solderia/services/smservice");
+			listener.Stop();
+		}
+	}
 }
