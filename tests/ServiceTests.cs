@@ -1,6 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
@@ -9,8 +7,14 @@ using System.Text;
 using System.Threading;
 using ExtensionAPI;
 using Microsoft.Win32;
-using Shared;
+using Microsoft.WindowsMobile.PocketOutlook;
+using Microsoft.WindowsMobile.PocketOutlook.MessageInterception;
 using SoldeRia;
+using SoldeRia.AV;
+using SoldeRia.BR;
+using SoldeRia.CustomControls;
+using SoldeRia.FW;
+using SoldeRia.PG;
 using SoldeRia.SecurityShield;
 using SoldeRia.SecurityShield.TAPI;
 using Xunit;
@@ -18,113 +22,109 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The calls the module stand-ins got, in order, joined by ",".
+	/// The background service with the real modules of bin/ as it finds and starts them. Each test
+	/// has its own folder as the phone's root and storage cards, and puts back the data files,
+	/// registry values and profile it changes.
 	/// </summary>
-	class CallLog
-	{
-		private readonly List<string> calls = new List<string>();
-		public void Add(string call) { lock (calls) calls.Add(call); }
-		public void Clear() { lock (calls) calls.Clear(); }
-		public string Text { get { lock (calls) return string.Join(",", calls.ToArray()); } }
-	}
-
-	// Test stand-ins for the AV, PG and FW modules (their own issues build the real ones): they
-	// record what the service calls.
-	class StandInAV : IAVModule, ICommandPasser
-	{
-		private readonly CallLog log;
-		private bool files = true, cards = true;
-		public DateTime Expiration;
-		/// <summary>When set, ReinitDB waits for it and then sends PauseScanning back through ControllerClient.</summary>
-		public ManualResetEvent SendBack;
-		public StandInAV(CallLog log) { this.log = log; }
-		public bool ScanFiles { get { return files; } set { files = value; log.Add("ScanFiles " + value); } }
-		public bool ScanCards { get { return cards; } set { cards = value; log.Add("ScanCards " + value); } }
-		public void ReinitDB()
-		{
-			log.Add("ReinitDB");
-			if (SendBack != null && SendBack.WaitOne(5000))
-				ControllerClient.GetController().SendCommand(Commands.PauseScanning);
-		}
-		public void PauseCardScans(bool pause) { log.Add("PauseCardScans " + pause); }
-		public void AddTemporaryScanningExclusion(string filename, DateTime expiration) { log.Add("Exclude " + filename); Expiration = expiration; }
-		public void ScanDirectory(string path) { }
-		public void ScanFile(string path) { }
-		public void ScanStorageCards() { }
-		public string Name { get { return "AV stand-in"; } }
-		public void StartScan(int id, string path, ScanEventCallback sec) { }
-		public void CancelScan(int id) { }
-		public int GetActiveThreatVirusCount() { return 0; }
-		public int GetQuarantineVirusCount() { return 0; }
-		public void ShowQuarantineUI() { }
-		public SendCommandDelegate CommandDelegate { set { } }
-	}
-
-	class StandInPG : IPGModule, ICommandPasser
-	{
-		private readonly CallLog log;
-		public StandInPG(CallLog log) { this.log = log; }
-		public bool CallBlock { get; private set; }
-		public bool MessageBlock { get; private set; }
-		public bool ShortcodeBlock { get; private set; }
-		public int LoadLists() { log.Add("LoadLists"); return 0; }
-		public bool SetCallBlock(bool enable) { CallBlock = enable; log.Add("SetCallBlock " + enable); return true; }
-		public bool SetMessageBlock(bool enable) { MessageBlock = enable; log.Add("SetMessageBlock " + enable); return true; }
-		public bool SetShortcodeBlock(bool enable) { ShortcodeBlock = enable; log.Add("SetShortcodeBlock " + enable); return true; }
-		public string Name { get { return "PG stand-in"; } }
-		public SendCommandDelegate CommandDelegate { set { } }
-	}
-
-	class StandInFW : IFWModule, ICommandPasser
-	{
-		private readonly CallLog log;
-		public StandInFW(CallLog log) { this.log = log; }
-		public void SetFirewall() { log.Add("SetFirewall"); }
-		public string Name { get { return "FW stand-in"; } }
-		public SendCommandDelegate CommandDelegate { set { } }
-	}
-
-	public class ServiceTests
+	public class ServiceTests : IDisposable
 	{
 		private const int TestPort = 11457;
-		private const string StopAll = "ScanFiles False,ScanCards False,SetCallBlock False,SetMessageBlock False,SetShortcodeBlock False,SetFirewall";
+		// Test.Worm for the engine stand-in: "AVTE", any run of bytes, "SIGN"
+		private const string Infected = "head AVTE middle SIGN tail";
+		private const string Spammer = "5550107777", Texter = "5550108888";
+		private static readonly string App = Utility.GetAppDir();
+		private static readonly string Db = Path.Combine(App, "viruses.db");
+		private static readonly string FwState = Path.Combine(App, "fwctrl.state");
+		private static readonly string FwLog = Path.Combine(App, "logs", "firewall.log");
+		private static readonly string[] KeptFiles = { "profile.dat", "viruses.db", "q.dat", "pg.dat", "fwctrl.state",
+			"logs/antivirus.log", "logs/antispam.log", "logs/firewall.log" };
+		private static readonly string[] KeptValues = { "Syncval", "FWState", "Scode", "IgnoreCallFiltering" };
 
-		// A module file of a kind the code names but has no module for (SC), compiled by the test:
-		// the service finds it beside itself and starts it like any other.
-		private const string SCStandIn = @"namespace SoldeRia.SC {
-			public class SCModule : Shared.ISCModule, Shared.ICommandPasser {
-				public string Name { get { return ""SC stand-in""; } }
-				public bool EmailEnabled { get { return true; } }
-				public bool SMSEnabled { get { return true; } }
-				public bool MMSEnabled { get { return true; } }
-				public bool VoiceEnabled { get { return true; } }
-				public bool PictureEnabled { get { return true; } }
-				public bool BrowserPicMonEnabled { get { return true; } }
-				public void SetInterfaceState(ExtensionAPI.ControlInterfaces i, bool enable) { }
-				public void SendAppControlLog(ExtensionAPI.LogTypes logType) { }
-				public Shared.SendCommandDelegate CommandDelegate { set { } }
-			} }";
+		private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+		private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+		private readonly List<ModuleLoaderService> services = new List<ModuleLoaderService>();
+		// the phone's root (watched while file scanning is on) and, beside it, the storage cards
+		private readonly string root = Path.Combine(Path.GetTempPath(), "servicetests-" + Guid.NewGuid().ToString("N"), "root");
+		private readonly string previousRoot = Environment.GetEnvironmentVariable("SHIELD_ROOT");
+		private readonly string previousCards = Environment.GetEnvironmentVariable("SHIELD_CARDS");
 
-		/// <summary>
-		/// A service (not started) whose ModuleLoader holds the AV, PG and FW stand-ins.
-		/// </summary>
-		private static ModuleLoaderService NewService(CallLog log, out ModuleLoader loader)
+		public ServiceTests()
 		{
-			ModuleLoaderService service = new ModuleLoaderService();
-			loader = Ui.Field<ModuleLoader>(service, "m_loader");
-			Hashtable table = Ui.Field<Hashtable>(loader, "m_loadedModules");
-			table["avmodule"] = new StandInAV(log);
-			table["pgmodule"] = new StandInPG(log);
-			table["fwmodule"] = new StandInFW(log);
-			return service;
+			Profile.ForgetClosedForms();
+			DeleteValue("License");
+			foreach (string path in Array.ConvertAll(KeptFiles, name => Path.Combine(App, name)))
+				files[path] = File.Exists(path) ? File.ReadAllBytes(path) : null;
+			using (RegistryKey key = Key())
+				foreach (string name in KeptValues)
+					values[name] = key.GetValue(name);
+			ClearFilters();
+			Directory.CreateDirectory(Path.Combine(root, "..", "cards", "card1"));
+			Directory.CreateDirectory(root);
+			Environment.SetEnvironmentVariable("SHIELD_ROOT", root);
+			Environment.SetEnvironmentVariable("SHIELD_CARDS", Path.Combine(root, "..", "cards"));
+		}
+
+		public void Dispose()
+		{
+			foreach (ModuleLoaderService service in services)
+			{
+				// every filter, watcher and timer of the test's services off, a paused card scan let go
+				service.Dispatch(Commands.RevokeLicense);
+				service.Dispatch(Commands.ResumeScanning);
+				Scheduler.GetInstance().TimerHit -= service.Dispatch;
+			}
+			ClearFilters();
+			foreach (QuarantinedFile qf in Quarantine.GetQuarantineList())
+				if (qf.OriginalFilePath.StartsWith(root))
+					Quarantine.DeleteFromQuarantine(qf.ID);
+			foreach (KeyValuePair<string, byte[]> file in files)
+			{
+				if (file.Value == null)
+					File.Delete(file.Key);
+				else
+					File.WriteAllBytes(file.Key, file.Value);
+			}
+			using (RegistryKey key = Key())
+			{
+				foreach (KeyValuePair<string, object> value in values)
+				{
+					if (value.Value == null)
+						key.DeleteValue(value.Key, false);
+					else
+						key.SetValue(value.Key, value.Value);
+				}
+			}
+			Profile.ForgetClosedForms();
+			ProfileManager.GetProfile().LoadProfileFromFile();
+			ForgetPort();
+			Environment.SetEnvironmentVariable("SHIELD_ROOT", previousRoot);
+			Environment.SetEnvironmentVariable("SHIELD_CARDS", previousCards);
+			Directory.Delete(Path.GetDirectoryName(root), true);
+		}
+
+		// The blocking lists are singletons shared with the PG tests: emptied.
+		private static void ClearFilters()
+		{
+			CallFilter.GetInstance().ClearList();
+			MessageFilter.GetInstance().ClearList();
+		}
+
+		// ControllerClient keeps the port it used last: it reads registry Syncval again.
+		private static void ForgetPort()
+		{
+			object socket = Ui.Field<object>(ControllerClient.GetController(), "socket");
+			socket.GetType().GetField("knownPort", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(socket, 0);
+		}
+
+		private static RegistryKey Key()
+		{
+			return Registry.CurrentUser.CreateSubKey(@"Software\SoldeRia\SecurityShield");
 		}
 
 		private static void DeleteValue(string name)
 		{
-			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\SoldeRia\SecurityShield"))
-			{
+			using (RegistryKey key = Key())
 				key.DeleteValue(name, false);
-			}
 		}
 
 		private static void SetProfile(string field, object value)
@@ -139,6 +139,76 @@ namespace Tests
 			pm.FileScanning = pm.FileScanning;
 		}
 
+		// A service as Main makes it (not started), with a profile that allows every module and turns on
+		// file scanning, call and message blocking and the high firewall; no virus database, no block
+		// list, and a firewall left running (High) from before.
+		private ModuleLoaderService NewService(out ModuleLoader loader)
+		{
+			foreach (string field in new[] { "m_avEnabled", "m_fwEnabled", "m_pgEnabled", "m_brEnabled", "m_fileScanning", "m_callBlock", "m_messageBlock" })
+				SetProfile(field, true);
+			foreach (string field in new[] { "m_scEnabled", "m_cardScanning", "m_shortcodeBlock" })
+				SetProfile(field, false);
+			SetProfile("m_firewallLevel", (ushort)FirewallLevels.High);
+			SaveProfile();
+			File.Delete(Db);
+			File.Delete(FileManagement.GetAbsolutePath("pg.dat"));
+			FirewallOn();
+			ModuleLoaderService service = new ModuleLoaderService();
+			services.Add(service);
+			loader = Ui.Field<ModuleLoader>(service, "m_loader");
+			return service;
+		}
+
+		private static void FirewallOn()
+		{
+			File.WriteAllText(FwState, "enabled=1\ndefault=block\n");
+			Utility.SetRegistryValue("FWState", (int)FirewallLevels.High);
+			File.Delete(FwLog);
+		}
+
+		// The driver's switch as the stand-in keeps it, the level stored, and whether the change to Off
+		// was logged.
+		private static string Firewall()
+		{
+			bool logged = File.Exists(FwLog) && File.ReadAllText(FwLog).Contains("Mode changed to Off");
+			return File.ReadAllText(FwState).Split('\n')[0] + " FWState=" + Utility.GetRegistryValue("FWState", -1) + (logged ? " logged" : "");
+		}
+
+		private static void WriteDb()
+		{
+			File.WriteAllText(Db, Utility.Encrypt("7:Test.Worm=41565445*5349474e;\r\n"));
+		}
+
+		private string Plant(string relative)
+		{
+			string path = Path.Combine(root, relative);
+			File.WriteAllText(path, Infected);
+			return path;
+		}
+
+		// Scans the file with the service's AV module and waits for the end: true when the file is still
+		// there (not found infected, so not quarantined).
+		private static bool Survives(ModuleLoader loader, string file)
+		{
+			using (ManualResetEvent done = new ManualResetEvent(false))
+			{
+				loader.ScanWithFeedback(7, file, (id, path, finished, percent) => { if (finished) done.Set(); });
+				Assert.True(done.WaitOne(10000));
+			}
+			return File.Exists(file);
+		}
+
+		private static void SaveList(params string[] numbers)
+		{
+			NumberItem.SaveLists(Array.ConvertAll(numbers, n => new NumberItem((ushort)(Array.IndexOf(numbers, n) + 1), n, n, true, true, false)));
+		}
+
+		// True when the SMS from the number is deleted by the blocking.
+		private static bool Blocked(string from)
+		{
+			return MessageInterceptor.DeliverSms(new SmsMessage { From = new Recipient("+1" + from), Body = "Win a prize" });
+		}
+
 		private static bool WaitFor(Func<bool> done)
 		{
 			DateTime end = DateTime.Now.AddSeconds(10);
@@ -147,19 +217,22 @@ namespace Tests
 			return done();
 		}
 
-		private static string ErrorLogSince(long length)
+		// The launcher's call, on a thread of its own: ControllerClient waits for the service's close
+		// without a time limit.
+		private static T Launcher<T>(Func<T> call)
 		{
-			string path = FileManagement.GetAbsolutePath(@"logs\error.log");
-			if (!File.Exists(path))
-				return string.Empty;
-			string text = File.ReadAllText(path);
-			return length < text.Length ? text.Substring((int)length) : string.Empty;
+			T result = default(T);
+			Thread thread = new Thread(() => result = call());
+			thread.IsBackground = true;
+			thread.Start();
+			Assert.True(thread.Join(10000));
+			return result;
 		}
 
-		private static long ErrorLogLength()
+		private static string ErrorLog()
 		{
 			string path = FileManagement.GetAbsolutePath(@"logs\error.log");
-			return File.Exists(path) ? File.ReadAllText(path).Length : 0;
+			return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
 		}
 
 		[Fact]
@@ -169,192 +242,207 @@ namespace Tests
 			Assert.Equal(11100, ModuleLoaderService.GetPort());
 			Assert.Equal(11100, Utility.GetRegistryValue("Syncval", 0));
 			Utility.SetRegistryValue("Syncval", TestPort);
-			DeleteValue("License");
 
 			// The recurring settings update comes from the profile: 0 hours is never.
 			Scheduler scheduler = Scheduler.GetInstance();
 			ProfileManager pm = ProfileManager.GetProfile();
+			ModuleLoader loader;
+			ModuleLoaderService service = NewService(out loader);
 			scheduler.UnregisterRecurringEvent(Commands.sh_get_settings, true);
 			pm.UpdatePeriodHours = 0;
-			new ModuleLoaderService().Start();
+			ModuleLoader other;
+			NewService(out other).Start();
 			Assert.Throws<TimerNotSetException>(() => scheduler.GetRecurringEventPeriod(Commands.sh_get_settings));
-
-			CallLog log = new CallLog();
-			ModuleLoader loader;
-			ModuleLoaderService service = NewService(log, out loader);
 			pm.UpdatePeriodHours = 3;
 			service.Start();
 			Assert.Equal(TimeSpan.FromHours(3), scheduler.GetRecurringEventPeriod(Commands.sh_get_settings));
 			scheduler.UnregisterRecurringEvent(Commands.sh_get_settings, true);
-			pm.UpdatePeriodHours = 24;
 			service.Listen(ModuleLoaderService.GetPort());
-
 			ControllerClient cc = ControllerClient.GetController();
-			object socket = Ui.Field<object>(cc, "socket");
-			FieldInfo knownPort = socket.GetType().GetField("knownPort", BindingFlags.NonPublic | BindingFlags.Instance);
-			knownPort.SetValue(socket, 0);
-			StandInAV av = (StandInAV)loader.GetModule("AVModule");
-			StandInPG pg = (StandInPG)loader.GetModule("PGModule");
-			try
+			ForgetPort();
+
+			// status: started without licence, no module runs
+			Assert.Equal(new[] { (int)Errors.FeatureOff, (int)Errors.FeatureOff }, Launcher(() => new[] { cc.GetStatus(Filters.AntiVirus), cc.GetStatus(Filters.Calls) }));
+
+			// behind the check: the states of the modules' filters
+			SetProfile("m_messageBlock", false);
+			service.LoadModules();
+			Assert.Equal(new[] { 1, 1, 0 }, Launcher(() => new[] { cc.GetStatus(Filters.AntiVirus), cc.GetStatus(Filters.Calls), cc.GetStatus(Filters.Messages) }));
+
+			// com: the reply closes the connection before the command runs: with the engine busy
+			// (its lock held) the AV screen's Reinit is answered, and the database loads after.
+			WriteDb();
+			object engine = typeof(AVCore).GetField("engineLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			lock (engine)
 			{
-				// com: the reply closes the connection before the command runs, so the module, which
-				// sends a command back through ControllerClient meanwhile, is answered too.
-				log.Clear();
-				av.SendBack = new ManualResetEvent(false);
-				Thread launcher = new Thread(() => cc.SendCommand(Commands.ReloadAVDatabase));
-				launcher.Start();
-				Assert.True(launcher.Join(10000));
-				av.SendBack.Set();
-				Assert.True(WaitFor(() => log.Text == "ReinitDB,PauseCardScans True"), log.Text);
-
-				// status: the state of the filter, or FeatureOff without its module
-				av.ScanFiles = true;
-				pg.SetCallBlock(true);
-				pg.SetMessageBlock(false);
-				Assert.Equal(1, cc.GetStatus(Filters.AntiVirus));
-				Assert.Equal(1, cc.GetStatus(Filters.Calls));
-				Assert.Equal(0, cc.GetStatus(Filters.Messages));
-				av.ScanFiles = false;
-				Assert.Equal(0, cc.GetStatus(Filters.AntiVirus));
-
-				// restore: the file is excluded from scanning for a few minutes before the reply
-				log.Clear();
-				Assert.True(cc.SendFilePath("/tmp/restored file.txt"));
-				Assert.Equal("Exclude /tmp/restored file.txt", log.Text);
-				Assert.InRange(av.Expiration, DateTime.Now.AddMinutes(4), DateTime.Now.AddMinutes(6));
-
-				Ui.Field<Hashtable>(loader, "m_loadedModules").Remove("avmodule");
-				Assert.Equal((int)Errors.FeatureOff, cc.GetStatus(Filters.AntiVirus));
-
-				// Every connection is closed after its reply.
-				using (TcpClient raw = new TcpClient("127.0.0.1", TestPort))
-				{
-					raw.ReceiveTimeout = 5000;
-					byte[] msg = Encoding.ASCII.GetBytes("status:" + (int)Filters.Calls + "<EOF>");
-					raw.GetStream().Write(msg, 0, msg.Length);
-					Assert.Equal("1", new StreamReader(raw.GetStream(), Encoding.ASCII).ReadToEnd());
-				}
+				Assert.True(Launcher(() => cc.SendCommand(Commands.Reinit)));
 			}
-			finally
+			string probe = Plant("probe.exe");
+			Assert.True(WaitFor(() => !Survives(loader, probe)));
+
+			// restore: the file the AV screen puts back is left alone by the service's scans (and
+			// its watcher) for a few minutes
+			string restored = Path.Combine(root, "restored file.exe");
+			Assert.True(Launcher(() => cc.SendFilePath(restored)));
+			File.WriteAllText(restored, Infected);
+			Assert.True(Survives(loader, restored));
+			Dictionary<string, DateTime> exclusions = (Dictionary<string, DateTime>)typeof(Quarantine)
+				.GetField("m_exclusions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.InRange(exclusions[restored], DateTime.Now.AddMinutes(4), DateTime.Now.AddMinutes(6));
+
+			// Every connection is closed after its reply.
+			using (TcpClient raw = new TcpClient("127.0.0.1", TestPort))
 			{
-				knownPort.SetValue(socket, 0);
-				DeleteValue("Syncval");
+				raw.ReceiveTimeout = 5000;
+				byte[] msg = Encoding.ASCII.GetBytes("status:" + (int)Filters.Calls + "<EOF>");
+				raw.GetStream().Write(msg, 0, msg.Length);
+				Assert.Equal("1", new StreamReader(raw.GetStream(), Encoding.ASCII).ReadToEnd());
 			}
 		}
 
 		[Fact]
 		public void ModulesStartOnlyWithAValidLicence()
 		{
-			DeleteValue("License");
-			SetProfile("m_avEnabled", false);
-			SetProfile("m_fwEnabled", false);
-			SetProfile("m_pgEnabled", false);
-			SetProfile("m_brEnabled", false);
-			SetProfile("m_scEnabled", true);
-			SetProfile("m_fileScanning", true);
-			SetProfile("m_cardScanning", false);
-			SetProfile("m_callBlock", true);
-			SetProfile("m_messageBlock", true);
-			SetProfile("m_shortcodeBlock", false);
-			SaveProfile();
-
-			string sc = Path.Combine(Utility.GetAppDir(), "SCModule.dll");
-			CompilerParameters options = new CompilerParameters(new string[] { Path.Combine(Utility.GetAppDir(), "SoldeRia.dll") }, sc);
-			CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, SCStandIn);
-			Assert.False(compiled.Errors.HasErrors);
-			try
-			{
-				CallLog log = new CallLog();
-				ModuleLoader loader;
-				ModuleLoaderService service = NewService(log, out loader);
-				foreach (Commands command in new Commands[] { Commands.Init, Commands.sh_reload_modules })
-				{
-					log.Clear();
-					service.Dispatch(command);
-					Assert.Null(loader.GetModule("SCModule"));
-					Assert.Equal(3, loader.LoadedModules);
-					Assert.Equal(StopAll, log.Text);
-				}
-
-				// behind the check: the module found is started, and the profile applied
-				log.Clear();
-				service.LoadModules();
-				Assert.IsAssignableFrom<ISCModule>(loader.GetModule("SCModule"));
-				Assert.Equal(63, loader.GetControlAppStatus());
-				Assert.Equal("ScanFiles True,ScanCards False,SetCallBlock True,SetMessageBlock True,SetShortcodeBlock False,LoadLists,SetFirewall", log.Text);
-			}
-			finally
-			{
-				File.Delete(sc);
-				SetProfile("m_scEnabled", false);
-				SaveProfile();
-			}
-		}
-
-		[Theory]
-		[InlineData(Commands.ReloadAVDatabase, "ReinitDB")]
-		[InlineData(Commands.Reinit, "ReinitDB")]
-		[InlineData(Commands.ReloadFilterLists, "LoadLists")]
-		[InlineData(Commands.PassPGEvent, "LoadLists")]
-		[InlineData(Commands.SetFireWall, "SetFirewall")]
-		[InlineData(Commands.PauseScanning, "PauseCardScans True")]
-		[InlineData(Commands.ResumeScanning, "PauseCardScans False")]
-		[InlineData(Commands.RevokeLicense, StopAll)]
-		[InlineData(Commands.doNothing, "")]
-		[InlineData(Commands.CaptureGPS, "")]
-		[InlineData(Commands.ResetSD, "")]
-		public void EachCommandReachesItsCall(Commands command, string calls)
-		{
-			CallLog log = new CallLog();
 			ModuleLoader loader;
-			long logged = ErrorLogLength();
-			NewService(log, out loader).Dispatch(command);
-			Assert.Equal(calls, log.Text);
-			if (calls.Length == 0)
-				Assert.Contains("Command not served: " + command, ErrorLogSince(logged));
+			ModuleLoaderService service = NewService(out loader);
+			SaveList(Spammer);
+			string logged = ErrorLog();
+			foreach (Commands command in new Commands[] { Commands.Init, Commands.sh_reload_modules })
+			{
+				service.Dispatch(command);
+				Assert.Equal(0, loader.LoadedModules);
+			}
+			Assert.Contains("Modules not started, licence: ", ErrorLog().Substring(logged.Length));
+			Assert.False(Blocked(Spammer));
+			Assert.Equal("enabled=1 FWState=2", Firewall());
+
+			// behind the check: the modules found are started (there is no SC module file), and the
+			// profile applied to them
+			service.LoadModules();
+			AVModule av = Assert.IsType<AVModule>(loader.GetModule("AVModule"));
+			PGModule pg = Assert.IsType<PGModule>(loader.GetModule("PGModule"));
+			Assert.IsType<FWModule>(loader.GetModule("FWModule"));
+			Assert.IsType<BRModule>(loader.GetModule("BRModule"));
+			Assert.Null(loader.GetModule("SCModule"));
+			Assert.True(av.ScanFiles);
+			Assert.False(av.ScanCards);
+			Assert.True(pg.CallBlock && pg.MessageBlock);
+			Assert.False(pg.ShortcodeBlock);
+			Assert.Equal(0, Utility.GetRegistryValue("Scode", -1));
+			Assert.True(Blocked(Spammer));
+			// unlicensed, the firewall module turns the driver off whatever the profile's level
+			Assert.Equal("enabled=0 FWState=0 logged", Firewall());
+
+			// a start without licence stops what runs
+			FirewallOn();
+			service.Dispatch(Commands.Init);
+			Assert.False(av.ScanFiles || pg.CallBlock || pg.MessageBlock);
+			Assert.False(Blocked(Spammer));
+			Assert.Equal("enabled=0 FWState=0 logged", Firewall());
 		}
 
 		[Fact]
-		public void ProfileCommandsReloadTheProfileAndApplyNothingWithoutLicence()
+		public void AntivirusCommandsReachTheModule()
 		{
-			DeleteValue("License");
-			SetProfile("m_callBlock", true);
+			ModuleLoader loader;
+			ModuleLoaderService service = NewService(out loader);
+			service.LoadModules();
+			string probe = Plant("probe.exe");
+			Assert.True(Survives(loader, probe));
+
+			// ReloadAVDatabase, Reinit: the engine takes viruses.db as it is now
+			WriteDb();
+			service.Dispatch(Commands.ReloadAVDatabase);
+			Assert.False(Survives(loader, probe));
+
+			// PauseScanning holds the storage card scans until ResumeScanning
+			string onCard = Plant(Path.Combine("..", "cards", "card1", "game.exe"));
+			service.Dispatch(Commands.PauseScanning);
+			loader.ScanCards();
+			Thread.Sleep(500);
+			Assert.True(File.Exists(onCard));
+			service.Dispatch(Commands.ResumeScanning);
+			Assert.True(WaitFor(() => !File.Exists(onCard)));
+
+			File.Delete(Db);
+			service.Dispatch(Commands.Reinit);
+			probe = Plant("probe.exe");
+			Assert.True(Survives(loader, probe));
+		}
+
+		[Fact]
+		public void FilterFirewallAndLicenceCommandsReachTheirModules()
+		{
+			ModuleLoader loader;
+			ModuleLoaderService service = NewService(out loader);
+			service.LoadModules();
+			Assert.False(Blocked(Spammer));
+
+			// ReloadFilterLists, PassPGEvent: the PG module takes pg.dat as it is now
+			SaveList(Spammer);
+			service.Dispatch(Commands.ReloadFilterLists);
+			Assert.True(Blocked(Spammer));
+			Assert.False(Blocked(Texter));
+			SaveList(Spammer, Texter);
+			service.Dispatch(Commands.PassPGEvent);
+			Assert.True(Blocked(Texter));
+
+			// SetFireWall: applied again, so without licence the driver goes off
+			FirewallOn();
+			service.Dispatch(Commands.SetFireWall);
+			Assert.Equal("enabled=0 FWState=0 logged", Firewall());
+
+			// RevokeLicense: every filter off
+			FirewallOn();
+			Utility.SetRegistryValue("Scode", 42);
+			service.Dispatch(Commands.RevokeLicense);
+			Assert.Equal(0, loader.GetFileScanningStatus());
+			PGModule pg = (PGModule)loader.GetModule("PGModule");
+			Assert.False(pg.CallBlock || pg.MessageBlock || pg.ShortcodeBlock);
+			Assert.Equal(0, Utility.GetRegistryValue("Scode", -1));
+			Assert.False(Blocked(Spammer));
+			Assert.Equal("enabled=0 FWState=0 logged", Firewall());
+		}
+
+		[Fact]
+		public void ProfileCommandsReloadTheProfileAndOthersDoNothingWithoutLicence()
+		{
+			ModuleLoader loader;
+			ModuleLoaderService service = NewService(out loader);
+			service.LoadModules();
+			PGModule pg = (PGModule)loader.GetModule("PGModule");
+			// the file says no call blocking, the profile in memory still does
+			SetProfile("m_callBlock", false);
 			SaveProfile();
+			SetProfile("m_callBlock", true);
 			ProfileManager pm = ProfileManager.GetProfile();
 			int reloads = 0;
-			EventHandler reloaded = delegate { reloads++; };
-			Profile.ForgetClosedForms();
-			pm.ProfileReloaded += reloaded;
-			try
+			pm.ProfileReloaded += delegate { reloads++; };
+			string logged = ErrorLog();
+			foreach (Commands command in new Commands[] { Commands.ReloadProfileFromFile, Commands.sh_reload_profile,
+				Commands.sh_get_profile, Commands.refreshProfile, Commands.ReloadSettings,
+				Commands.doNothing, Commands.CaptureGPS, Commands.ResetSD })
 			{
-				CallLog log = new CallLog();
-				ModuleLoader loader;
-				ModuleLoaderService service = NewService(log, out loader);
-				foreach (Commands command in new Commands[] { Commands.ReloadProfileFromFile, Commands.sh_reload_profile,
-					Commands.sh_get_profile, Commands.refreshProfile, Commands.ReloadSettings })
-				{
-					service.Dispatch(command);
-				}
-				Assert.Equal(5, reloads);
-				Assert.Equal("", log.Text);
+				service.Dispatch(command);
 			}
-			finally
-			{
-				pm.ProfileReloaded -= reloaded;
-			}
+			Assert.Equal(5, reloads);
+			Assert.False(pm.CallBlocking);
+			// nothing applied to the modules
+			Assert.True(pg.CallBlock && pg.MessageBlock);
+			Assert.Equal(1, loader.GetFileScanningStatus());
+			foreach (Commands command in new Commands[] { Commands.doNothing, Commands.CaptureGPS, Commands.ResetSD })
+				Assert.Contains("Command not served: " + command, ErrorLog().Substring(logged.Length));
 		}
 
 		[Fact]
 		public void SettingsCommandAsksTheServer()
 		{
 			SetProfile("m_soapUrl", "");
-			long logged = ErrorLogLength();
+			string logged = ErrorLog();
 			using (new Server(8457))
 			{
-				CallLog log = new CallLog();
-				ModuleLoader loader;
-				NewService(log, out loader).Dispatch(Commands.sh_get_settings);
-				Assert.True(WaitFor(() => ErrorLogSince(logged).Contains("sh_get_settings\thandset not registered")), ErrorLogSince(logged));
+				new ModuleLoaderService().Dispatch(Commands.sh_get_settings);
+				Assert.True(WaitFor(() => ErrorLog().Substring(logged.Length).Contains("sh_get_settings\thandset not registered")), ErrorLog().Substring(logged.Length));
 			}
 		}
 
@@ -393,9 +481,7 @@ namespace Tests
 				// the device slept.
 				scheduler.Enqueue(TimeSpan.FromHours(1), Commands.SetFireWall);
 				Ui.Field<Dictionary<Commands, DateTime>>(scheduler, "m_events")[Commands.SetFireWall] = DateTime.Now.AddSeconds(-1);
-				CallLog log = new CallLog();
-				ModuleLoader loader;
-				NewService(log, out loader).Dispatch(Commands.ResumeScheduledCommand);
+				new ModuleLoaderService().Dispatch(Commands.ResumeScheduledCommand);
 				Assert.Single(times(Commands.SetFireWall));
 				Assert.False(scheduler.IsEnqueued(Commands.SetFireWall));
 			}
