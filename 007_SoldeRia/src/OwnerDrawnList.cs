@@ -215,8 +215,8 @@ public class OwnerDrawnList : Control
         int visibleCount;
 
         Size clientSize = ClientSize;
-        // ItemHeight must be positive before the first resize or this division fails. Mono makes
-        // the handle, and sends a first resize, while the subclass constructor is still running.
+        // Nothing to lay out until ItemHeight is set: Mono makes the handle, and sends a first
+        // resize, while the subclass constructor is still running.
         if (ItemHeight <= 0)
             return;
         visibleCount = clientSize.Height / ItemHeight;
