@@ -18,8 +18,8 @@ namespace OpenNETCF.Runtime.InteropServices
     }
 
     /// <summary>
-    /// Little-endian layout: bool 4 bytes, byte 1, short/ushort 2, int/uint/float 4, long/ulong/double 8,
-    /// enums as their underlying type, strings at their SizeConst, padded with NULs.
+    /// Little-endian layout: bool 4 bytes, ushort 2, uint/float 4, strings at their SizeConst, padded
+    /// with NULs.
     /// </summary>
     public abstract class AdvancedMarshaler
     {
@@ -68,15 +68,9 @@ namespace OpenNETCF.Runtime.InteropServices
                 switch (Type.GetTypeCode(field.FieldType))
                 {
                     case TypeCode.Boolean: writer.Write((bool)value ? 1 : 0); break;
-                    case TypeCode.Byte: writer.Write(Convert.ToByte(value)); break;
-                    case TypeCode.Int16: writer.Write(Convert.ToInt16(value)); break;
-                    case TypeCode.UInt16: writer.Write(Convert.ToUInt16(value)); break;
-                    case TypeCode.Int32: writer.Write(Convert.ToInt32(value)); break;
-                    case TypeCode.UInt32: writer.Write(Convert.ToUInt32(value)); break;
-                    case TypeCode.Int64: writer.Write(Convert.ToInt64(value)); break;
-                    case TypeCode.UInt64: writer.Write(Convert.ToUInt64(value)); break;
+                    case TypeCode.UInt16: writer.Write((ushort)value); break;
+                    case TypeCode.UInt32: writer.Write((uint)value); break;
                     case TypeCode.Single: writer.Write((float)value); break;
-                    case TypeCode.Double: writer.Write((double)value); break;
                     case TypeCode.String:
                         byte[] text = new byte[FieldSize(field)];
                         string s = (string)value;
@@ -105,28 +99,19 @@ namespace OpenNETCF.Runtime.InteropServices
             BinaryReader reader = new BinaryReader(new MemoryStream(data));
             foreach (FieldInfo field in GetFields())
             {
-                Type type = field.FieldType;
                 object value = null;
-                switch (Type.GetTypeCode(type))
+                switch (Type.GetTypeCode(field.FieldType))
                 {
                     case TypeCode.Boolean: value = reader.ReadInt32() != 0; break;
-                    case TypeCode.Byte: value = reader.ReadByte(); break;
-                    case TypeCode.Int16: value = reader.ReadInt16(); break;
                     case TypeCode.UInt16: value = reader.ReadUInt16(); break;
-                    case TypeCode.Int32: value = reader.ReadInt32(); break;
                     case TypeCode.UInt32: value = reader.ReadUInt32(); break;
-                    case TypeCode.Int64: value = reader.ReadInt64(); break;
-                    case TypeCode.UInt64: value = reader.ReadUInt64(); break;
                     case TypeCode.Single: value = reader.ReadSingle(); break;
-                    case TypeCode.Double: value = reader.ReadDouble(); break;
                     case TypeCode.String:
                         string s = StringEncoding().GetString(reader.ReadBytes(FieldSize(field)));
                         int end = s.IndexOf('\0');
                         value = end < 0 ? s : s.Substring(0, end);
                         break;
                 }
-                if (type.IsEnum)
-                    value = Enum.ToObject(type, value);
                 field.SetValue(this, value);
             }
         }
@@ -154,20 +139,12 @@ namespace OpenNETCF.Runtime.InteropServices
         {
             switch (Type.GetTypeCode(field.FieldType))
             {
-                case TypeCode.Byte:
-                    return 1;
-                case TypeCode.Int16:
                 case TypeCode.UInt16:
                     return 2;
                 case TypeCode.Boolean:
-                case TypeCode.Int32:
                 case TypeCode.UInt32:
                 case TypeCode.Single:
                     return 4;
-                case TypeCode.Int64:
-                case TypeCode.UInt64:
-                case TypeCode.Double:
-                    return 8;
                 case TypeCode.String:
                     CustomMarshalAsAttribute size = (CustomMarshalAsAttribute)Attribute.GetCustomAttribute(field, typeof(CustomMarshalAsAttribute));
                     if (size == null)

@@ -15,11 +15,9 @@ namespace ProfileServer
     {
         const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
 
-        static readonly string[] LicenceCalls = { "registerHandset", "registerHandsetPin", "registerHandsetPin2",
-            "updateLicensePin", "authenticate", "authenticateByUUID", "registerClientKey" };
+        static readonly string[] LicenceCalls = { "registerHandset", "updateLicensePin" };
 
-        static readonly string[] OneWayCalls = { "reportHandsetVirus", "reportHandsetViruses", "reportHandsetAlert",
-            "reportHandsetGPSLocation", "reportHandsetRevokedApp", "postSIMID", "updateSIMID" };
+        static readonly string[] OneWayCalls = { "reportHandsetVirus" };
 
         static string backupDir;
 

@@ -8,7 +8,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace SoldeRia.SecurityShield
 {
@@ -24,14 +23,13 @@ namespace SoldeRia.SecurityShield
         private const int E_FAIL = unchecked((int)0x80004005);
         // No SIM, so the phonebook has no entries until SimulateSimEntries puts some on it.
         private static SimPhoneBookEntry[] phonebook = new SimPhoneBookEntry[0];
-        private static int lastHandle;
 
         /// <summary>
         /// Opens the SIM: lphSim gets a handle for the other calls.
         /// </summary>
         public static int SimInitialize(uint dwFlags, int lpfnCallback, uint dwParam, ref int lphSim)
         {
-            lphSim = Interlocked.Increment(ref lastHandle);
+            lphSim = 1;
             return S_OK;
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for the phone (Windows Mobile API): Microsoft.WindowsMobile.PocketOutlook, the phone's
 // contacts and calendar, and the SmsMessage that the message interceptors hand on.
 // Contacts and appointments are kept in one file, pocketoutlook.xml, in the folder of this assembly
-// (the app folder). Adding an item to Items or calling Update() on an item writes the file at once;
-// a new OutlookSession reads it back.
+// (the app folder). Adding an item to Items writes the file at once; a new OutlookSession reads it
+// back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -206,7 +206,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook
 
         internal void Load(T item)
         {
-            item.session = session;
             items.Add(item);
         }
 
@@ -240,22 +239,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook
     /// </summary>
     public abstract class PimItem
     {
-        internal OutlookSession session;
         private Dictionary<string, string> text = new Dictionary<string, string>();
-
-        /// <summary>
-        /// Writes the item to the file: its session's file, or, for an item not yet stored, the
-        /// file of a new session to whose folder it is added.
-        /// </summary>
-        public void Update()
-        {
-            if (session != null)
-                session.Save();
-            else if (this is Contact)
-                new OutlookSession().Contacts.Items.Add((Contact)this);
-            else
-                new OutlookSession().Appointments.Items.Add((Appointment)this);
-        }
 
         internal string Get([CallerMemberName] string name = null)
         {
@@ -269,12 +253,11 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         }
 
         /// <summary>
-        /// A copy that belongs to no session until it is added.
+        /// A copy with its own text fields.
         /// </summary>
         internal PimItem CloneItem()
         {
             PimItem copy = (PimItem)MemberwiseClone();
-            copy.session = null;
             copy.text = new Dictionary<string, string>(text);
             return copy;
         }

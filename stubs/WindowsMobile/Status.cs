@@ -15,20 +15,6 @@ namespace Microsoft.WindowsMobile.Status
 
     public class ChangeEventArgs : EventArgs
     {
-        private readonly object newValue;
-
-        internal ChangeEventArgs(object newValue)
-        {
-            this.newValue = newValue;
-        }
-
-        /// <summary>
-        /// For PhoneIncomingCall: the flag's new value, 1 while a call rings, 0 once it has ended.
-        /// </summary>
-        public object NewValue
-        {
-            get { return newValue; }
-        }
     }
 
     public class SystemState
@@ -100,7 +86,7 @@ namespace Microsoft.WindowsMobile.Status
 
         /// <summary>
         /// Test hook: a call from number (caller ID name, may be "") starts ringing.
-        /// PhoneIncomingCall turns true (NewValue 1) and PhoneIncomingCallerNumber is the number.
+        /// PhoneIncomingCall turns true and PhoneIncomingCallerNumber is the number.
         /// </summary>
         public static void SimulateIncomingCall(string number, string name)
         {
@@ -109,7 +95,7 @@ namespace Microsoft.WindowsMobile.Status
             PhoneIncomingCallerNumber = lastCallerNumber;
             PhoneCallTalking = false;
             PhoneIncomingCall = true;
-            Raise(SystemProperty.PhoneIncomingCall, 1);
+            Raise(SystemProperty.PhoneIncomingCall);
         }
 
         /// <summary>
@@ -123,10 +109,10 @@ namespace Microsoft.WindowsMobile.Status
             PhoneMissedCall = missed;
             PhoneIncomingCall = false;
             PhoneIncomingCallerNumber = string.Empty;
-            Raise(SystemProperty.PhoneIncomingCall, 0);
+            Raise(SystemProperty.PhoneIncomingCall);
         }
 
-        private static void Raise(SystemProperty property, object newValue)
+        private static void Raise(SystemProperty property)
         {
             List<KeyValuePair<SystemState, ChangeEventHandler>> targets = new List<KeyValuePair<SystemState, ChangeEventHandler>>();
             lock (watching)
@@ -138,7 +124,7 @@ namespace Microsoft.WindowsMobile.Status
                 }
             }
             foreach (KeyValuePair<SystemState, ChangeEventHandler> t in targets)
-                t.Value(t.Key, new ChangeEventArgs(newValue));
+                t.Value(t.Key, new ChangeEventArgs());
         }
     }
 }
