@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.WindowsMobile.PocketOutlook;
 using Microsoft.WindowsMobile.PocketOutlook.MessageInterception;
@@ -25,7 +21,6 @@ namespace Tests
 	/// </summary>
 	public class PGTests : IDisposable
 	{
-		private const int ServicePort = 11606;
 		private static readonly string Log = FileManagement.GetAbsolutePath(@"logs\antispam.log");
 		private static readonly string PgDat = FileManagement.GetAbsolutePath("pg.dat");
 
@@ -52,77 +47,24 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The service stand-in: takes each command the launcher side sends, until disposed.
+		/// Whether the command reached the service's listener.
 		/// </summary>
-		private sealed class Service : IDisposable
+		private static bool Seen(Listener service, ExtensionAPI.Commands command)
 		{
-			private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, ServicePort);
-			private readonly List<string> received = new List<string>();
-			private readonly object client;
+			lock (service.Received)
+				return service.Received.Contains("com:" + (int)command);
+		}
 
-			public Service()
+		/// <summary>
+		/// How many times the command came, and forgets what came.
+		/// </summary>
+		private static int Took(Listener service, ExtensionAPI.Commands command)
+		{
+			lock (service.Received)
 			{
-				// ControllerClient keeps the port it first used: point it at this one
-				client = typeof(ControllerClient).GetField("socket", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ControllerClient.GetController());
-				Port(ServicePort);
-				listener.Start();
-				new Thread(Serve) { IsBackground = true }.Start();
-			}
-
-			private void Port(int port)
-			{
-				Utility.SetRegistryValue("Syncval", port);
-				client.GetType().GetField("knownPort", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, port);
-			}
-
-			private void Serve()
-			{
-				try
-				{
-					while (true)
-					{
-						using (TcpClient c = listener.AcceptTcpClient())
-						{
-							c.ReceiveTimeout = 5000;
-							NetworkStream s = c.GetStream();
-							StringBuilder sb = new StringBuilder();
-							byte[] buf = new byte[256];
-							int n;
-							while (sb.ToString().IndexOf("<EOF>") < 0 && (n = s.Read(buf, 0, buf.Length)) > 0)
-								sb.Append(Encoding.ASCII.GetString(buf, 0, n));
-							lock (received)
-								received.Add(sb.ToString());
-						}
-					}
-				}
-				catch (Exception)
-				{
-				}
-			}
-
-			public bool Seen(ExtensionAPI.Commands command)
-			{
-				lock (received)
-					return received.Contains("com:" + (int)command + "<EOF>");
-			}
-
-			/// <summary>
-			/// How many times the command came, and forgets what came.
-			/// </summary>
-			public int Took(ExtensionAPI.Commands command)
-			{
-				lock (received)
-				{
-					int count = received.FindAll(m => m == "com:" + (int)command + "<EOF>").Count;
-					received.Clear();
-					return count;
-				}
-			}
-
-			public void Dispose()
-			{
-				listener.Stop();
-				Port(0);
+				int count = service.Received.FindAll(m => m == "com:" + (int)command).Count;
+				service.Received.Clear();
+				return count;
 			}
 		}
 
@@ -200,7 +142,7 @@ namespace Tests
 		{
 			SavePg(new NumberItem(1, "5550101111", "Server rule", true, true, true),
 				new NumberItem(2, "5550102222", "Bob", true, true, false));
-			using (Service service = new Service())
+			using (Listener service = new Listener())
 			{
 				PGGUI gui = new PGGUI();
 				gui.Show();
@@ -219,14 +161,14 @@ namespace Tests
 				Assert.False(eve.BlockCalls);
 				Assert.True(eve.BlockMessage);
 				Assert.Equal(4, eve.ID); // the cancelled dialog took 3
-				Assert.Equal(1, service.Took(ExtensionAPI.Commands.PassPGEvent));
+				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
 
 				// Edit Selected
 				Select(gui, "Bob");
 				Ui.Run(() => Ui.Call(gui, "menuItem5_Click", null, EventArgs.Empty), Fill("Robert", "5550102229"));
 				Assert.Contains("Robert|5550102229", Rows(gui));
 				Assert.Equal("5550102229", Stored("Robert").Number);
-				Assert.Equal(1, service.Took(ExtensionAPI.Commands.PassPGEvent));
+				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
 
 				// a server entry opens read-only
 				Select(gui, "Server rule");
@@ -246,7 +188,7 @@ namespace Tests
 				Assert.Equal(new[] { "Server rule|5550101111", "Eve|1 (555) 010-3333 " }, Rows(gui));
 				Assert.Null(Stored("Robert"));
 				Assert.True(Stored("Server rule").IsServerRule);
-				Assert.Equal(1, service.Took(ExtensionAPI.Commands.PassPGEvent));
+				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
 				gui.Close();
 			}
 		}
@@ -270,7 +212,7 @@ namespace Tests
 			Contact ann = new Contact { FirstName = "Ann", LastName = "Lee", MobileTelephoneNumber = "555-010-4444", HomeTelephoneNumber = "555-010-5555" };
 			new OutlookSession().Contacts.Items.Add(ann);
 			SimWrap.SimulateSimEntries(new SimWrap.SimPhoneBookEntry { lpszText = "Sim Sam", lpszAddress = "5550106666" });
-			using (Service service = new Service())
+			using (Listener service = new Listener())
 			{
 				PGGUI gui = new PGGUI();
 				gui.Show();
@@ -280,7 +222,7 @@ namespace Tests
 				Assert.Equal(new[] { "Lee, Ann (Home)|555-010-5555", "Lee, Ann (Mobile)|555-010-4444", "(SIM)|5550106666" }, Rows(gui));
 				Assert.Equal("555-010-4444", Stored("Lee, Ann (Mobile)").Number);
 				Assert.Equal("5550106666", Stored("(SIM)").Number);
-				Assert.Equal(2, service.Took(ExtensionAPI.Commands.PassPGEvent));
+				Assert.Equal(2, Took(service, ExtensionAPI.Commands.PassPGEvent));
 				gui.Close();
 			}
 		}
@@ -293,7 +235,7 @@ namespace Tests
 			Utility.SetRegistryValue("IgnoreCallFiltering", "0");
 			object settings = typeof(ProfileManager).GetField("m_settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(profile);
 			FieldInfo locked = settings.GetType().GetField("m_pgLocked");
-			using (Service service = new Service())
+			using (Listener service = new Listener())
 			{
 				PGGUI gui = new PGGUI();
 				bool[] enabled = null;
@@ -311,7 +253,7 @@ namespace Tests
 				Assert.True(profile.CallBlocking && profile.MessageBlocking && profile.ShortcodeBlocking);
 				Assert.Equal(42, Utility.GetRegistryValue("Scode", -1));
 				Assert.True(PGModule.GetIgnoreCallRegVal());
-				Assert.Equal(1, service.Took(ExtensionAPI.Commands.ReloadSettings));
+				Assert.Equal(1, Took(service, ExtensionAPI.Commands.ReloadSettings));
 
 				locked.SetValue(settings, true);
 				try
@@ -404,12 +346,12 @@ namespace Tests
 			// a missed call from an unlisted number, with the prompt on: Yes blocks it
 			loader.SetCallFiltering(true);
 			Utility.SetRegistryValue("IgnoreCallFiltering", "1");
-			using (Service service = new Service())
+			using (Listener service = new Listener())
 			{
-				Ui.RunUntil(() => Call("+15550101234", "Stranger", true), () => service.Seen(ExtensionAPI.Commands.PassPGEvent), Ui.Reply(DialogResult.Yes));
+				Ui.RunUntil(() => Call("+15550101234", "Stranger", true), () => Seen(service, ExtensionAPI.Commands.PassPGEvent), Ui.Reply(DialogResult.Yes));
 				Assert.Equal(new[] { "Confirmation: Do you want to add +15550101234 to your blocked numbers?" }, Ui.Shown);
 				Assert.Equal("5550101234", Stored("Stranger").Number);
-				Assert.Equal(1, service.Took(ExtensionAPI.Commands.PassPGEvent));
+				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
 			}
 			Utility.SetRegistryValue("IgnoreCallFiltering", "0");
 		}

@@ -13,11 +13,9 @@ namespace Tests
 	sealed class Server : IDisposable
 	{
 		private readonly Process process;
-		public readonly int Port;
 
 		public Server(int port)
 		{
-			Port = port;
 			string exe = Path.Combine(SoldeRia.Utility.GetAppDir(), "ProfileServer.exe");
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + port);
 			info.UseShellExecute = false;

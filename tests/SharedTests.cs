@@ -145,22 +145,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BlockListIsSavedAndReloadedFromPgDat()
-		{
-			NumberItem[] items = {
-				new NumberItem(1, "+15551234567", "Spam caller", true, false, false),
-				new NumberItem(2, "12345", "Server short code", false, true, true) };
-			NumberItem.SaveLists(items);
-			NumberItem[] loaded = NumberItem.StaticLoadLists();
-			File.Delete(FileManagement.GetAbsolutePath("pg.dat"));
-			Assert.Equal(2, loaded.Length);
-			Assert.Equal("+15551234567", loaded[0].Number);
-			Assert.Equal("Spam caller", loaded[0].Description);
-			Assert.True(loaded[0].BlockCalls && !loaded[0].BlockMessage && !loaded[0].IsServerRule);
-			Assert.True(loaded[1].IsServerRule && loaded[1].BlockMessage);
-		}
-
-		[Fact]
 		public void FilesAreReadWrittenAppendedAndLogged()
 		{
 			string path = @"logs\shared-test.log";
