@@ -221,7 +221,7 @@ namespace SoldeRia.AV
 		}
 
 		/// <summary>
-		/// Until the expiration the scans leave alone the file, or every file under the folder.
+		/// Until the expiration the scans leave alone the file.
 		/// </summary>
 		public static void AddTemporaryScanningExclusion(string filename, DateTime expiration)
 		{
@@ -245,7 +245,7 @@ namespace SoldeRia.AV
 					{
 						m_exclusions.Remove(name);
 					}
-					else if (path == name || path.StartsWith(name.TrimEnd('/') + "/"))
+					else if (path == name)
 					{
 						excluded = true;
 					}

@@ -105,7 +105,6 @@ namespace SoldeRia.SecurityShield
 			try
 			{
 				StateObject state = new StateObject();
-				state.workSocket = handler;
 				handler.ReceiveTimeout = 5000;
 				string content = string.Empty;
 				while (content.IndexOf("<EOF>") < 0)
