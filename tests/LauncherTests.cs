@@ -436,6 +436,7 @@ namespace Tests
 			}));
 			Assert.Equal(168, shownHours);
 			Assert.False(shownRoaming);
+			Assert.True(form.Enabled);
 			form.Close();
 		}
 

@@ -73,6 +73,8 @@ namespace Tests
 				service.Dispatch(Commands.ResumeScanning);
 				Scheduler.GetInstance().TimerHit -= service.Dispatch;
 			}
+			// no settings polling left from a start or a profile reload
+			Scheduler.GetInstance().UnregisterRecurringEvent(Commands.sh_get_settings, true);
 			ClearFilters();
 			foreach (QuarantinedFile qf in Quarantine.GetQuarantineList())
 				if (qf.OriginalFilePath.StartsWith(root))
@@ -432,6 +434,31 @@ namespace Tests
 			Assert.Equal(1, loader.GetFileScanningStatus());
 			foreach (Commands command in new Commands[] { Commands.doNothing, Commands.CaptureGPS, Commands.ResetSD })
 				Assert.Contains("Command not served: " + command, ErrorLog().Substring(logged.Length));
+		}
+
+		[Fact]
+		public void ProfileReloadFollowsANewUpdatePeriod()
+		{
+			Scheduler scheduler = Scheduler.GetInstance();
+			ProfileManager pm = ProfileManager.GetProfile();
+			pm.UpdatePeriodHours = 24;
+			ModuleLoader loader;
+			ModuleLoaderService service = NewService(out loader);
+			service.Start();
+
+			// Application Settings saves a new period, then has the service reload the profile.
+			pm.UpdatePeriodHours = 12;
+			service.Dispatch(Commands.sh_get_profile);
+			Dictionary<Commands, TimeSpan> recurring = Ui.Field<Dictionary<Commands, TimeSpan>>(scheduler, "m_recurring");
+			Assert.Equal(new Dictionary<Commands, TimeSpan> { { Commands.sh_get_settings, TimeSpan.FromHours(12) } }, recurring);
+			Assert.InRange(Ui.Field<Dictionary<Commands, DateTime>>(scheduler, "m_events")[Commands.sh_get_settings],
+				DateTime.Now.AddHours(11.9), DateTime.Now.AddHours(12));
+
+			// Never: no more polling
+			pm.UpdatePeriodHours = 0;
+			service.Dispatch(Commands.sh_get_profile);
+			Assert.Empty(recurring);
+			Assert.False(scheduler.IsEnqueued(Commands.sh_get_settings));
 		}
 
 		[Fact]

@@ -101,6 +101,7 @@ namespace SoldeRia.AV {
 			this.periodBox.Location = new System.Drawing.Point(74, 123);
 			this.periodBox.Name = "periodBox";
 			this.periodBox.Size = new System.Drawing.Size(99, 22);
+			this.periodBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.periodBox.TabIndex = 5;
 			this.periodBox.Visible = false;
 			// 
@@ -148,6 +149,7 @@ namespace SoldeRia.AV {
 			this.cmbAVStatus.Location = new Point(107, 48);
 			this.cmbAVStatus.Name = "cmbAVStatus";
 			this.cmbAVStatus.Size = new Size(69, 22);
+			this.cmbAVStatus.DropDownStyle = ComboBoxStyle.DropDownList;
 			this.cmbAVStatus.TabIndex = 0;								
 			// 
 			// AVSettings

@@ -146,6 +146,7 @@ namespace SoldeRia.CustomControls
 			this.lblSecurity.Text = "Security level:";
 			this.cmbSecurity.Location = new System.Drawing.Point(142, 51);
 			this.cmbSecurity.Size = new System.Drawing.Size(100,22);
+			this.cmbSecurity.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.lblHeading.Font = new System.Drawing.Font("Tahoma", 15F, System.Drawing.FontStyle.Bold);
 			this.lblHeading.Location = new System.Drawing.Point(0, 1);
 			this.lblHeading.Size = new System.Drawing.Size(240, 34);

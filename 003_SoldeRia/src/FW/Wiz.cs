@@ -1280,6 +1280,7 @@ namespace SoldeRia.FW
 			this.cbxRule.Location = new System.Drawing.Point(4, 69);
 			this.cbxRule.Name = "cbxRule";
 			this.cbxRule.Size = new System.Drawing.Size(100, 22);
+			this.cbxRule.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbxRule.TabIndex = 2;
 			// 
 			// lblPage
@@ -1404,6 +1405,7 @@ namespace SoldeRia.FW
 			this.cbxTCPUDP.Location = new System.Drawing.Point(5, 59);
 			this.cbxTCPUDP.Name = "cbxTCPUDP";
 			this.cbxTCPUDP.Size = new System.Drawing.Size(100, 22);
+			this.cbxTCPUDP.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbxTCPUDP.TabIndex = 1;
 			// 
 			// panel2

@@ -93,6 +93,7 @@ namespace SoldeRia.SecurityShield
 			this.periodBox.Location = new System.Drawing.Point(74, 50);
 			this.periodBox.Name = "periodBox";
 			this.periodBox.Size = new System.Drawing.Size(99, 22);
+			this.periodBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.periodBox.TabIndex = 2;
 
 			// checkBox1

@@ -401,6 +401,7 @@ namespace SoldeRia.SecurityShield
 			{
 				SetForegroundWindow(wnd);
 				m_appSettings.Dispose();
+				m_appSettings = null;
 			}
 		}
 

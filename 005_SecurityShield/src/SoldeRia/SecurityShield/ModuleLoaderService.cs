@@ -58,15 +58,24 @@ namespace SoldeRia.SecurityShield
 			Dispatch(Commands.Init);
 
 			m_scheduler.TimerHit += new CommandDelegate(Dispatch);
-			if (m_profman.UpdatePeriodHours > 0)
-			{
-				m_scheduler.RegisterRecurringEvent(new TimeSpan(m_profman.UpdatePeriodHours, 0, 0), Commands.sh_get_settings);
-			}
+			ScheduleSettingsUpdate();
 			m_scheduler.QuickTimerCheck();
 
 			m_sim = new SIMManager();
 			m_sim.CommandDelegate = new SendCommandDelegate(Dispatch);
 			m_sim.ProcessProfile(m_sim.GetSimState());
+		}
+
+		/// <summary>
+		/// The settings are asked of the server every period of the profile; never for 0 hours.
+		/// </summary>
+		private void ScheduleSettingsUpdate()
+		{
+			m_scheduler.UnregisterRecurringEvent(Commands.sh_get_settings, true);
+			if (m_profman.UpdatePeriodHours > 0)
+			{
+				m_scheduler.RegisterRecurringEvent(new TimeSpan(m_profman.UpdatePeriodHours, 0, 0), Commands.sh_get_settings);
+			}
 		}
 
 		#region Listener
@@ -240,6 +249,7 @@ namespace SoldeRia.SecurityShield
 					case Commands.sh_get_profile:
 					case Commands.refreshProfile:
 						m_profman.LoadProfileFromFile();
+						ScheduleSettingsUpdate();
 						if (Licensed())
 						{
 							ApplyProfile();
