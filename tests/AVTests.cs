@@ -17,7 +17,8 @@ namespace Tests
 {
 	/// <summary>
 	/// The antivirus module: its screen as the launcher opens it, its background part as the service
-	/// starts it. Each test has its own folder as the phone's root and makes its own viruses.db.
+	/// starts it. Each test has its own folder as the phone's root and starts from the shipped
+	/// viruses.db (the EICAR test file's signature), which it may replace; it is put back after.
 	/// </summary>
 	public class AVTests : IDisposable
 	{
@@ -26,6 +27,7 @@ namespace Tests
 		const string Infected = "head AVTE middle SIGN tail";
 		static readonly string App = Utility.GetAppDir();
 		static readonly string Db = Path.Combine(App, "viruses.db");
+		static readonly byte[] ShippedDb = File.ReadAllBytes(Db);
 		static readonly string AVLog = Path.Combine(App, "logs", "antivirus.log");
 		static readonly string QFolder = Path.Combine(App, "quarantine");
 		static Exception failure;
@@ -48,7 +50,7 @@ namespace Tests
 
 		static void Clean()
 		{
-			File.Delete(Db);
+			File.WriteAllBytes(Db, ShippedDb);
 			File.Delete(Path.Combine(App, "q.dat"));
 			File.Delete(AVLog);
 			if (File.Exists(QFolder))
@@ -206,8 +208,8 @@ namespace Tests
 		[Fact]
 		public void FullScanQuarantinesAndListsTheInfectedFile()
 		{
-			WriteDb(Signatures);
-			string infected = MakeFile("docs/game.exe", Infected);
+			// the database as the build ships it
+			string infected = MakeFile("docs/game.exe", @"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
 			string clean = MakeFile("notes.txt", "nothing here");
 			int total = -1, listed = -1;
 			string lastScan = null;
@@ -246,7 +248,7 @@ namespace Tests
 			Assert.True(File.Exists(clean));
 			QuarantinedFile qf = Quarantine.GetQuarantineList().Single();
 			Assert.Equal(infected, qf.OriginalFilePath);
-			Assert.Equal("Test.Worm", qf.VirusName);
+			Assert.Equal("EICAR-Test-File", qf.VirusName);
 			Assert.True(File.Exists(qf.QuarantinePath));
 			Assert.Contains("Detected virus: " + infected, File.ReadAllText(AVLog));
 			Assert.Equal(DateTime.Now.ToString("MMM dd, yyyy"), lastScan.Substring(0, 12));
@@ -442,6 +444,8 @@ namespace Tests
 				version.SetValue(Settings(), "5");
 				File.WriteAllText(Db, Utility.Encrypt(Signatures).Substring(0, 13));
 				Ui.Call(gui, "menuItem3_Click", null, EventArgs.Empty);
+				File.Delete(Db);
+				Ui.Call(gui, "menuItem3_Click", null, EventArgs.Empty);
 			}, delegate(Form f)
 			{
 				if (f is LogView)
@@ -458,7 +462,7 @@ namespace Tests
 			});
 
 			Assert.Equal(new[] { "2024-01-02 03:04 Started scanning /x", "Test.Worm|Other.Trojan",
-				"Virus database not found.|Please update immediately." }, lines);
+				"Virus database not found.|Please update immediately.", "Virus database not found.|Please update immediately." }, lines);
 			Assert.True(Ui.AnyShown("The virus database is corrupt"));
 			Assert.Equal("0", ProfileManager.GetProfile().DatabaseVersion);
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -165,6 +166,10 @@ namespace Tests
 			ListView lines = Ui.Field<ListView>(view, "userListBox1");
 			Assert.Equal(new[] { "first", "second" }, new[] { lines.Items[0].Text, lines.Items[1].Text });
 			Assert.Equal(2, lines.Items.Count);
+			// laid out on opening: the list below the title, as wide as the window
+			view.Show();
+			Label title = Ui.Field<Label>(view, "labelTitle");
+			Assert.Equal(new Rectangle(0, title.Bottom, view.ClientSize.Width, view.ClientSize.Height - title.Bottom), lines.Bounds);
 			Ui.Run(delegate { Ui.Call(view, "menuItem2_Click", null, EventArgs.Empty); }, Ui.Reply(DialogResult.Yes));
 			Assert.False(File.Exists(FileManagement.GetAbsolutePath(path)));
 			view.Dispose();

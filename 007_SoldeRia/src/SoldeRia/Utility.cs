@@ -210,6 +210,11 @@ namespace SoldeRia
 		/// </summary>
 		public static string Decrypt(string data)
 		{
+			// a missing file reads as "": no ciphertext
+			if (data.Trim().Length == 0)
+			{
+				throw new FormatException("No ciphertext");
+			}
 			return Encoding.UTF8.GetString(RC4(Encoding.UTF8.GetBytes(CryptKey), Convert.FromBase64String(data.Trim())));
 		}
 

@@ -290,6 +290,8 @@ namespace SoldeRia.SecurityShield
 
 		private void LogView_Load(object sender, EventArgs e)
 		{
+			// A desktop shows the form at its designed size and raises no Resize: lay it out once
+			LogView_Resize(this, EventArgs.Empty);
 			userListBox1.Focus();
 		}
 
