@@ -250,7 +250,6 @@ namespace Tests
 			ProfileManager pm = ProfileManager.GetProfile();
 			ModuleLoader loader;
 			ModuleLoaderService service = NewService(out loader);
-			scheduler.UnregisterRecurringEvent(Commands.sh_get_settings, true);
 			pm.UpdatePeriodHours = 0;
 			ModuleLoader other;
 			NewService(out other).Start();
@@ -258,7 +257,6 @@ namespace Tests
 			pm.UpdatePeriodHours = 3;
 			service.Start();
 			Assert.Equal(TimeSpan.FromHours(3), scheduler.GetRecurringEventPeriod(Commands.sh_get_settings));
-			scheduler.UnregisterRecurringEvent(Commands.sh_get_settings, true);
 			service.Listen(ModuleLoaderService.GetPort());
 			ControllerClient cc = ControllerClient.GetController();
 			ForgetPort();
