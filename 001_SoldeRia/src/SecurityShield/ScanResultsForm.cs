@@ -364,6 +364,7 @@ namespace SoldeRia.SecurityShield
             // menuItemAppRemoval2
             // 
             this.menuItemAppRemoval2.Text = "View Application Removal";
+            this.menuItemAppRemoval2.Click += new System.EventHandler(this.menuItemAppRemoval_Click);
             // 
             // ScanResultsForm
             // 
@@ -485,6 +486,7 @@ namespace SoldeRia.SecurityShield
                 this.Menu = mainMenuRemoveApp;
                 this.menuItem10.Enabled = ( purgatoryControlPurgatory.Count > 0 );
                 this.menuItem9.Enabled = ( purgatoryControlQuarantine.Count > 0 );
+                activeThreatCount = purgatoryControlPurgatory.Count;
 
             }
             else if ( purgatoryControlPurgatory.Count > 0 )
