@@ -24,8 +24,11 @@ namespace SoldeRia.AV {
         }
 
         public bool AddFileToQuarantine(ref QuarantinedFile qfile) {
-            // Replaces the given object's ID until it is non-empty and unused. Generated keys are
-            // lower case.
+            // Replaces the given object's ID until it is non-empty and unused. Given and generated
+            // keys are lower case.
+            if (qfile.ID != null) {
+                qfile.ID = qfile.ID.ToLower();
+            }
             while (qfile.ID == null || (qfile.ID.Length == 0 || m_data.ContainsKey(qfile.ID))) {
                 qfile.ID = GenerateKey();
             }
@@ -109,8 +112,9 @@ namespace SoldeRia.AV {
             metaSerializer.UnknownNode += new XmlNodeEventHandler(serializer_UnknownNode);
             metaSerializer.UnknownAttribute += new XmlAttributeEventHandler(serializer_UnknownAttribute);
             List<QuarantinedFile> deserializedData;
-            // Any failure to open or parse the file leaves an empty store, and the next save
-            // overwrites the file with that store.
+            // A missing or unparsable file leaves an empty store, and the next save overwrites
+            // the file with that store. A file that cannot be opened fails the load and keeps the
+            // store as it was.
             try {
                 using (FileStream metaFile = new FileStream(m_metaFilePath, FileMode.Open)) {
                     deserializedData = (List<QuarantinedFile>)metaSerializer.Deserialize(metaFile);
@@ -122,8 +126,7 @@ namespace SoldeRia.AV {
                 m_data = new Dictionary<string, QuarantinedFile>();
                 return;
             } catch (Exception) {
-                m_data = new Dictionary<string, QuarantinedFile>();
-                return;
+                throw;
             }
             
             Dictionary<string, QuarantinedFile> newDict = new Dictionary<string, QuarantinedFile>();
