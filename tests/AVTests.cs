@@ -601,6 +601,38 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AppRemovalViewCountsTheDetectedThreatsAndLeadsBackToThem()
+		{
+			ScanResultsForm srf = new ScanResultsForm();
+			srf.Add(VirusDetection.ParseVirus("/phone/spy.exe", "142:Spy.App"), true);
+			srf.Add(VirusDetection.ParseVirus("/phone/worm.exe", "7:Test.Worm"), false);
+			int during = -1;
+			bool back = false;
+
+			Drive(() => srf.ShowDialog(), delegate(Form f)
+			{
+				if (f == srf)
+				{
+					during = srf.ActiveThreatCount();
+					Ui.Field<MenuItem>(f, "menuItem10").PerformClick();
+					Ui.Field<MenuItem>(f, "menuItemAppRemoval2").PerformClick();
+					back = f.Menu == Ui.Field<MainMenu>(f, "mainMenuRemoveApp");
+					Ui.Call(f, "menuItemDone_Click", null, EventArgs.Empty);
+					return true;
+				}
+				if (IsBox(f, "Are you sure"))
+				{
+					f.DialogResult = DialogResult.Yes;
+					return true;
+				}
+				return false;
+			});
+			srf.Dispose();
+			Assert.Equal(1, during);
+			Assert.True(back);
+		}
+
+		[Fact]
 		public void FileEncryptorRoundTripAndChecksums()
 		{
 			string plain = MakeFile("plain.bin", Infected);
@@ -644,6 +676,22 @@ namespace Tests
 			List<QuarantinedFile> read = first.GetAllQuarantinedFiles();
 			Assert.Equal(new[] { "/1", "/3" }, read.Select(q => q.OriginalFilePath).OrderBy(p => p));
 			Assert.Equal("/1", first.GetQuarantinedFile("K").OriginalFilePath);
+
+			// the other program adds a record; a load while a reader holds q.dat drops none
+			QuarantinedFile other = new QuarantinedFile();
+			other.OriginalFilePath = "/4";
+			new MetadataManager().AddFileToQuarantine(ref other);
+			using (File.OpenRead(qdat))
+			{
+				try
+				{
+					first.GetAllQuarantinedFiles();
+				}
+				catch (IOException)
+				{
+				}
+			}
+			Assert.Equal(new[] { "/1", "/3", "/4" }, first.GetAllQuarantinedFiles().Select(q => q.OriginalFilePath).OrderBy(p => p));
 
 			File.WriteAllText(qdat, "<damaged");
 			Assert.Equal(0, new MetadataManager().Count);
