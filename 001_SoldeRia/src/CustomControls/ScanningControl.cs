@@ -251,6 +251,8 @@ namespace SoldeRia.CustomControls
 				IterativeScan2();
 			} 
 			catch(Exception e){
+				// A scan that failed is logged as cancelled, not as completed.
+				cancelScan = true;
 			}
 			finally
 			{
@@ -294,38 +296,43 @@ namespace SoldeRia.CustomControls
 						return;
 					d_dir(dir);
 					m_nativeMutex.WaitOne();
-					foreach(string s in Directory.GetFiles(dir))
+					try
 					{
-						if(cancelScan)
+						foreach(string s in Directory.GetFiles(dir))
 						{
-							m_nativeMutex.ReleaseMutex();
-							return ;
-						}						
-						if(((++m_filesScanned) % 5) == 0)
-						{
-							UpdateProgress();
-						}
-						if(File.Exists(s))
-						{
-							try
+							if(cancelScan)
 							{
-								scanResults = ScanFile(s, sb);
-							}
-							catch(Exception e)
+								return ;
+							}						
+							if(((++m_filesScanned) % 5) == 0)
 							{
-							}
-							if(scanResults > 0)
-							{
-								m_virusesFound ++;
-								UpdateVirus();
 								UpdateProgress();
+							}
+							if(File.Exists(s))
+							{
+								try
+								{
+									scanResults = ScanFile(s, sb);
+								}
+								catch(Exception e)
+								{
+								}
+								if(scanResults > 0)
+								{
+									m_virusesFound ++;
+									UpdateVirus();
+									UpdateProgress();
 
-								ReportVirus(sb.ToString(), s);
-								VirusDetection.ParseVirus(s, sb.ToString());
+									ReportVirus(sb.ToString(), s);
+									VirusDetection.ParseVirus(s, sb.ToString());
+								}
 							}
 						}
 					}
-					m_nativeMutex.ReleaseMutex();
+					finally
+					{
+						m_nativeMutex.ReleaseMutex();
+					}
 				}
 			}
 		}
@@ -374,6 +381,7 @@ namespace SoldeRia.CustomControls
 				}
 			}
 			catch(System.IO.IOException e) {}
+			catch(UnauthorizedAccessException e) {}
 			return count;
 		}
 
