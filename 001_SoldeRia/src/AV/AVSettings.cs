@@ -61,6 +61,8 @@ namespace SoldeRia.AV {
 		/// Clean up any resources being used.
 		/// </summary>
 		protected override void Dispose (bool disposing) {
+			if (disposing)
+				profman.ProfileReloaded -= new EventHandler(profman_ProfileReloaded);
 			base.Dispose (disposing);
 		}
 
