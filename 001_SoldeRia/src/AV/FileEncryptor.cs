@@ -39,7 +39,8 @@ namespace SoldeRia.AV
 					catch (Exception e) 
 					{
 						FileManagement.Log("Decrypt() ex",e.Message);
-						// Data not updated; return garbage
+						// Data not updated; the null checksum tells the caller
+						data.checksum = null;
 					}
 					return data;
 				}

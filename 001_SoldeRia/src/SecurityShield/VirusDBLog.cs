@@ -179,6 +179,10 @@ namespace SoldeRia.SecurityShield
                 pmc.ResetVirusDBVersion();
                 string xlCorruptVirusDB = xl.Get( "XLthevirusdataba2" );
                 MessageBox.Show( xlCorruptVirusDB );
+                if ( File.Exists( m_dbPath ) )
+                {
+                    m_lastSize = ( int )new FileInfo( m_dbPath ).Length;
+                }
                 return 0;
             }
 
@@ -207,7 +211,8 @@ namespace SoldeRia.SecurityShield
             // Runs even when no name matched, so it depends on how the list box handles index 0 on
             // an empty list.
             this.listBox1.SelectedIndex = 0;
-            // Recorded only after a successful parse; RefreshViruses compares against this length.
+            // Recorded after a parse, as after a failed decrypt; RefreshViruses compares against
+            // this length.
             m_lastSize = ( int )new FileInfo( m_dbPath ).Length;
 
             // Count of names added, not counting the update prompt the caller may add.
