@@ -381,11 +381,11 @@ namespace Tests
 				new NumberItem(2, "22333", "Shortcode", true, true, true),
 				new NumberItem(3, "12", "Too short", true, true, false));
 			PGModule module = new PGModule();
-			module.SetCallBlock(true);
-			module.SetMessageBlock(true);
+			Assert.True(module.SetCallBlock(true));
+			Assert.True(module.SetMessageBlock(true));
 			Assert.Equal(2, module.LoadLists());
-			module.SetCallBlock(false);
-			module.SetMessageBlock(false);
+			Assert.True(module.SetCallBlock(false));
+			Assert.True(module.SetMessageBlock(false));
 			Assert.Equal(0, module.LoadLists());
 
 			Assert.True(module.SetShortcodeBlock(true));

@@ -84,9 +84,8 @@ namespace SoldeRia.PG
 			}
 
 			this.m_callBlock = enable;
+			success = true;
 
-			// This always returns false, whatever happens, so callers cannot use it to tell
-			// success from failure.
 			return success;
 		}
 
@@ -116,6 +115,7 @@ namespace SoldeRia.PG
 			}
 
 			this.m_msgBlock = enable;
+			success = true;
 
 			return success;
 		}
