@@ -140,7 +140,7 @@ namespace Tests
 		[Fact]
 		public void AddEditAndDeleteNumbersAreSavedAndSentToTheService()
 		{
-			SavePg(new NumberItem(1, "5550101111", "Server rule", true, true, true),
+			SavePg(new NumberItem(1, "+15550101111", "Server rule", true, true, true),
 				new NumberItem(2, "5550102222", "Bob", true, true, false));
 			using (Listener service = new Listener())
 			{
@@ -170,22 +170,24 @@ namespace Tests
 				Assert.Equal("5550102229", Stored("Robert").Number);
 				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
 
-				// a server entry opens read-only
+				// a server entry opens read-only, and Save leaves it as it is
 				Select(gui, "Server rule");
 				bool readOnly = false, checksOff = false;
 				Ui.Run(() => Ui.Call(gui, "menuItem5_Click", null, EventArgs.Empty), Ui.With(ec =>
 				{
 					readOnly = Ui.Field<TextBox>(ec, "txtName").ReadOnly && Ui.Field<TextBox>(ec, "txtNumber").ReadOnly;
 					checksOff = !Ui.Field<CheckBox>(ec, "checkBoxBlockCalls").Enabled && !Ui.Field<CheckBox>(ec, "checkBoxBlockMessages").Enabled;
-					Click(ec, "menuItem2_Click");
+					Click(ec, "menuItem1_Click");
 				}));
 				Assert.True(readOnly && checksOff);
+				Assert.Equal("+15550101111", Stored("Server rule").Number);
+				Assert.Equal(0, Took(service, ExtensionAPI.Commands.PassPGEvent));
 
 				// Delete Selected: server entries stay
 				Ui.Call(gui, "menuItem4_Click", null, EventArgs.Empty);
 				Select(gui, "Robert");
 				Ui.Call(gui, "menuItem4_Click", null, EventArgs.Empty);
-				Assert.Equal(new[] { "Server rule|5550101111", "Eve|1 (555) 010-3333 " }, Rows(gui));
+				Assert.Equal(new[] { "Server rule|+15550101111", "Eve|1 (555) 010-3333 " }, Rows(gui));
 				Assert.Null(Stored("Robert"));
 				Assert.True(Stored("Server rule").IsServerRule);
 				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));

@@ -65,7 +65,7 @@ namespace SoldeRia.PG
 
         /// <summary>
         /// Edit mode: Save writes straight into ni and lvi, and editDel is called with no
-        /// arguments.
+        /// arguments; a server entry is only closed.
         /// </summary>
         public EditContact(PGGUI.editContactDelegate ecd, ref NumberItem ni, ref ListViewItem lvi)
         {
@@ -248,6 +248,13 @@ namespace SoldeRia.PG
 
         private void menuItem1_Click(object sender, EventArgs e)
         {
+            // A read-only server entry is kept as it is.
+            if (m_ni != null && m_ni.m_server)
+            {
+                Close();
+                return;
+            }
+
             int minLength = 1;
             string t = txtNumber.Text;
 
