@@ -445,6 +445,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EachMissedCallersPromptKeepsItsOwnNumber()
+		{
+			StartBlocking();
+			Utility.SetRegistryValue("IgnoreCallFiltering", "1");
+			FieldInfo ignored = typeof(CallFilter).GetField("ignoredNumbers", BindingFlags.NonPublic | BindingFlags.Instance);
+			// the second call is missed while the first prompt is open: Yes to Ann, No to Ben
+			Func<Form, bool> answer = Ui.With(f => f.DialogResult = Ui.Shown[Ui.Shown.Count - 1].Contains("5550102001") ? DialogResult.Yes : DialogResult.No);
+			try
+			{
+				using (Listener service = new Listener())
+					Ui.RunUntil(() => { Call("5550102001", "Ann", true); Call("5550102002", "Ben", true); },
+						() => Seen(service, ExtensionAPI.Commands.PassPGEvent) && ((System.Collections.Hashtable)ignored.GetValue(CallFilter.GetInstance()) ?? new System.Collections.Hashtable()).ContainsKey("5550102002"),
+						answer, answer);
+			}
+			finally
+			{
+				Utility.SetRegistryValue("IgnoreCallFiltering", "0");
+			}
+			Assert.Equal(2, Ui.Shown.Count);
+			Assert.Equal(new[] { "5550102001|Ann" }, NumberItem.StaticLoadLists().Select(n => n.Number + "|" + n.Description));
+		}
+
+		[Fact]
 		public void PgDatKeepsEntriesAndServerFlagsAndRefusesAFileOfTheWrongLength()
 		{
 			SavePg(new NumberItem(7, "+1 (555) 010-1111", "Server rule", true, false, true),

@@ -166,11 +166,11 @@ namespace SoldeRia.PG
                                 // through a shorter list key leaves checkString unchanged, so it
                                 // falls back to the caller ID name.
                                 if (m_items == null)
-                                    lastName = SystemState.PhoneLastIncomingCallerName.ToString();
+                                    lastName = SystemState.PhoneLastIncomingCallerName ?? string.Empty;
                                 else if (m_items.ContainsKey(checkString))
                                     lastName = m_items[checkString].ToString();
                                 else
-                                    lastName = SystemState.PhoneLastIncomingCallerName.ToString();
+                                    lastName = SystemState.PhoneLastIncomingCallerName ?? string.Empty;
                                 WriteLog(checkString);
                             }
                             catch (NullReferenceException)
@@ -185,7 +185,7 @@ namespace SoldeRia.PG
                         if (promptForUnknownCallers)
                         {
                             lastNum = SystemState.PhoneLastIncomingCallerNumber.ToString();
-                            lastName = SystemState.PhoneLastIncomingCallerName.ToString();
+                            lastName = SystemState.PhoneLastIncomingCallerName ?? string.Empty;
                             lastNum = NumberItem.CleanNumber(lastNum);
 
                             mf = MessageFilter.GetInstance();
@@ -199,8 +199,10 @@ namespace SoldeRia.PG
                                 {
                                     // MessageBox.Show blocks until answered, so the prompt runs on
                                     // its own thread instead of inside the state-change callback.
-                                    t = new Thread(new ThreadStart(ThreadCheckMissCall));
-                                    t.Start();
+                                    // The thread gets this call's number and name, which a later
+                                    // call overwrites while the prompt is shown.
+                                    t = new Thread(new ParameterizedThreadStart(ThreadCheckMissCall));
+                                    t.Start(new string[] { lastNum, lastName });
                                 }
                             }
                         }
@@ -272,8 +274,10 @@ namespace SoldeRia.PG
             del2.EndInvoke(result);
         }
 
-        private void ThreadCheckMissCall()
+        private void ThreadCheckMissCall(object call)
         {
+            string lastNum = ((string[])call)[0];
+            string lastName = ((string[])call)[1];
             try
             {
                 // The catch covers a null lastName as well as an empty one.
