@@ -54,6 +54,7 @@ namespace SoldeRia.CustomControls
         public EditListControl(string name, bool expiration, DateTime expDate, Filters filters, int id)
         {
             InitializeComponent();
+            localizeStrings();
             this.textBoxName.Text = name;
             // Filters is tested bit by bit. A value with only Calls set checks Calls and leaves
             // Messages unchecked.

@@ -687,7 +687,9 @@ namespace SoldeRia.PG
 		//////////////////////////////////////////////////////////
 		private void menuItem8_Click(object sender, System.EventArgs e)
 		{
-			new PGSettings(new VoidDelegate(RefreshProfileInModuleLoader)).ShowDialog();
+			PGSettings ps = new PGSettings(new VoidDelegate(RefreshProfileInModuleLoader));
+			ps.ShowDialog();
+			ps.Dispose();
 		}
 		#endregion
 
