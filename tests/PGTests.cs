@@ -140,7 +140,7 @@ namespace Tests
 		[Fact]
 		public void AddEditAndDeleteNumbersAreSavedAndSentToTheService()
 		{
-			SavePg(new NumberItem(1, "5550101111", "Server rule", true, true, true),
+			SavePg(new NumberItem(1, "+15550101111", "Server rule", true, true, true),
 				new NumberItem(2, "5550102222", "Bob", true, true, false));
 			using (Listener service = new Listener())
 			{
@@ -170,22 +170,24 @@ namespace Tests
 				Assert.Equal("5550102229", Stored("Robert").Number);
 				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
 
-				// a server entry opens read-only
+				// a server entry opens read-only, and Save leaves it as it is
 				Select(gui, "Server rule");
 				bool readOnly = false, checksOff = false;
 				Ui.Run(() => Ui.Call(gui, "menuItem5_Click", null, EventArgs.Empty), Ui.With(ec =>
 				{
 					readOnly = Ui.Field<TextBox>(ec, "txtName").ReadOnly && Ui.Field<TextBox>(ec, "txtNumber").ReadOnly;
 					checksOff = !Ui.Field<CheckBox>(ec, "checkBoxBlockCalls").Enabled && !Ui.Field<CheckBox>(ec, "checkBoxBlockMessages").Enabled;
-					Click(ec, "menuItem2_Click");
+					Click(ec, "menuItem1_Click");
 				}));
 				Assert.True(readOnly && checksOff);
+				Assert.Equal("+15550101111", Stored("Server rule").Number);
+				Assert.Equal(0, Took(service, ExtensionAPI.Commands.PassPGEvent));
 
 				// Delete Selected: server entries stay
 				Ui.Call(gui, "menuItem4_Click", null, EventArgs.Empty);
 				Select(gui, "Robert");
 				Ui.Call(gui, "menuItem4_Click", null, EventArgs.Empty);
-				Assert.Equal(new[] { "Server rule|5550101111", "Eve|1 (555) 010-3333 " }, Rows(gui));
+				Assert.Equal(new[] { "Server rule|+15550101111", "Eve|1 (555) 010-3333 " }, Rows(gui));
 				Assert.Null(Stored("Robert"));
 				Assert.True(Stored("Server rule").IsServerRule);
 				Assert.Equal(1, Took(service, ExtensionAPI.Commands.PassPGEvent));
@@ -381,11 +383,11 @@ namespace Tests
 				new NumberItem(2, "22333", "Shortcode", true, true, true),
 				new NumberItem(3, "12", "Too short", true, true, false));
 			PGModule module = new PGModule();
-			module.SetCallBlock(true);
-			module.SetMessageBlock(true);
+			Assert.True(module.SetCallBlock(true));
+			Assert.True(module.SetMessageBlock(true));
 			Assert.Equal(2, module.LoadLists());
-			module.SetCallBlock(false);
-			module.SetMessageBlock(false);
+			Assert.True(module.SetCallBlock(false));
+			Assert.True(module.SetMessageBlock(false));
 			Assert.Equal(0, module.LoadLists());
 
 			Assert.True(module.SetShortcodeBlock(true));
@@ -440,6 +442,29 @@ namespace Tests
 			}
 			Assert.Empty(Ui.Shown);
 			Assert.Empty(NumberItem.StaticLoadLists());
+		}
+
+		[Fact]
+		public void EachMissedCallersPromptKeepsItsOwnNumber()
+		{
+			StartBlocking();
+			Utility.SetRegistryValue("IgnoreCallFiltering", "1");
+			FieldInfo ignored = typeof(CallFilter).GetField("ignoredNumbers", BindingFlags.NonPublic | BindingFlags.Instance);
+			// the second call is missed while the first prompt is open: Yes to Ann, No to Ben
+			Func<Form, bool> answer = Ui.With(f => f.DialogResult = Ui.Shown[Ui.Shown.Count - 1].Contains("5550102001") ? DialogResult.Yes : DialogResult.No);
+			try
+			{
+				using (Listener service = new Listener())
+					Ui.RunUntil(() => { Call("5550102001", "Ann", true); Call("5550102002", "Ben", true); },
+						() => Seen(service, ExtensionAPI.Commands.PassPGEvent) && ((System.Collections.Hashtable)ignored.GetValue(CallFilter.GetInstance()) ?? new System.Collections.Hashtable()).ContainsKey("5550102002"),
+						answer, answer);
+			}
+			finally
+			{
+				Utility.SetRegistryValue("IgnoreCallFiltering", "0");
+			}
+			Assert.Equal(2, Ui.Shown.Count);
+			Assert.Equal(new[] { "5550102001|Ann" }, NumberItem.StaticLoadLists().Select(n => n.Number + "|" + n.Description));
 		}
 
 		[Fact]
