@@ -113,6 +113,11 @@ namespace SoldeRia.AV
 		/// </summary>
 		protected override void  Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				profman.ProfileModified -= new System.EventHandler(profman_ProfileModified);
+				profman.ProfileReloaded -= new System.EventHandler(profman_ProfileModified);
+			}
 			base.Dispose (disposing);
 		}
 
