@@ -509,11 +509,31 @@ namespace Tests
 				new ModuleLoaderService().Dispatch(Commands.ResumeScheduledCommand);
 				Assert.Single(times(Commands.SetFireWall));
 				Assert.False(scheduler.IsEnqueued(Commands.SetFireWall));
+
+				// A recurring command found overdue there runs and is queued again one period on.
+				Dictionary<Commands, DateTime> events = Ui.Field<Dictionary<Commands, DateTime>>(scheduler, "m_events");
+				scheduler.RegisterRecurringEvent(TimeSpan.FromHours(1), Commands.SetFireWall);
+				events[Commands.SetFireWall] = DateTime.Now.AddSeconds(-1);
+				new ModuleLoaderService().Dispatch(Commands.ResumeScheduledCommand);
+				Assert.Equal(2, times(Commands.SetFireWall).Count);
+				Assert.True(scheduler.IsEnqueued(Commands.SetFireWall));
+				Assert.InRange(events[Commands.SetFireWall], DateTime.Now.AddMinutes(59), DateTime.Now.AddHours(1));
+				scheduler.UnregisterRecurringEvent(Commands.SetFireWall, true);
+
+				// An event 30 days ahead stays queued when the timer's longest wait, 21 days, ends.
+				scheduler.Enqueue(TimeSpan.FromDays(30), Commands.Reinit);
+				Timer capped = Ui.Field<Timer>(scheduler, "m_timer");
+				capped.Change(0, -1);
+				WaitFor(() => times(Commands.Reinit).Count > 1 || Ui.Field<Timer>(scheduler, "m_timer") != capped);
+				Assert.Single(times(Commands.Reinit));
+				Assert.True(scheduler.IsEnqueued(Commands.Reinit));
 			}
 			finally
 			{
 				scheduler.TimerHit -= hit;
 				scheduler.UnregisterRecurringEvent(Commands.ReloadFilterLists, true);
+				scheduler.UnregisterRecurringEvent(Commands.SetFireWall, true);
+				scheduler.UnregisterRecurringEvent(Commands.Reinit, true);
 			}
 
 			// The wake-up time handed to the device: file time to local file time to SYSTEMTIME.

@@ -96,7 +96,7 @@ int DeactivateDevice(void *handle)
 }
 
 /* Waking the device at a time is the phone's job. */
-int CeRunAppAtTime(const char *appName, SYSTEMTIME time)
+int CeRunAppAtTime(const char *appName, const SYSTEMTIME *time)
 {
 	return 1;
 }

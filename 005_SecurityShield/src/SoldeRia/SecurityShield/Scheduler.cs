@@ -32,7 +32,7 @@ namespace SoldeRia.SecurityShield
 
        #region WindowsCE API calls
 		[DllImport("coredll.dll", SetLastError=true)]
-		private static extern bool CeRunAppAtTime( string pwszAppName, SYSTEMTIME lpTime );
+		private static extern bool CeRunAppAtTime( string pwszAppName, ref SYSTEMTIME lpTime );
 		
 		[DllImport("coredll.dll", SetLastError=true)]
 		private static extern int FileTimeToLocalFileTime(ref long lpFileTime, ref long lpLocalFileTime);
@@ -269,9 +269,9 @@ namespace SoldeRia.SecurityShield
 						{//diff <= 0
 							toInvoke.Add(cmd);
 							if(m_recurring.ContainsKey(cmd)){							
-								// An overdue recurring command is removed and re-added one period
-								// from now on the next recalculation, so its period is the
-								// earliest the timer needs to wake for it.
+								// An overdue recurring command is run, then re-added one period
+								// from now, so its period is the earliest the timer needs to wake
+								// for it.
 								TimeSpan recurring = (TimeSpan)m_recurring[cmd];
 								if(recurring < minimum)
 								{
@@ -293,6 +293,10 @@ namespace SoldeRia.SecurityShield
 				foreach(ExtensionAPI.Commands cmd in toInvoke){
 					Dequeue(cmd);
 					DoCommand(cmd);
+					lock(ness){
+						if(m_recurring.ContainsKey(cmd) && !m_events.ContainsKey(cmd))
+							m_events.Add(cmd, now.Add(m_recurring[cmd]));
+					}
 				}
 		        SetTimer(minimum, cmdForMinimum);
 	        recalctex.ReleaseMutex();		
@@ -351,6 +355,7 @@ namespace SoldeRia.SecurityShield
 			if(ts > new TimeSpan(21, 0,0,0))
 			{
 				ts = new TimeSpan(21, 0,0,0);
+				command = ExtensionAPI.Commands.doNothing;
 			}
 			try{
 				// QuickTimerCheck reads this to decide which pending event to re-arm.
@@ -403,7 +408,7 @@ namespace SoldeRia.SecurityShield
 			FileTimeToSystemTime(ref localFiletime, ref st);
             
 			//Execute the application at the specified time
-			CeRunAppAtTime(applicationEvent, st);
+			CeRunAppAtTime(applicationEvent, ref st);
 					
 		}
 		
