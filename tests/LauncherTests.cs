@@ -385,9 +385,13 @@ namespace Tests
 				Ui.Run(delegate { Click(form, "menuItem4_Click"); });
 				Assert.Equal(new[] { t.Get("XLupdateerror") + ": " + t.Get("XLcouldnotcheckf") + "\r\nhandset not registered" }, Ui.Shown.ToArray());
 
-				// the update fails; the licence check after it offers registration, then the reason is shown
-				Ui.RunUntil(delegate { settings.PerformClick(); }, finished, Cancel);
+				// the update fails; the licence check after it offers registration, then the reason is
+				// shown, both by the launcher's thread
+				bool elsewhere = false;
+				Func<Func<Form, bool>, Func<Form, bool>> here = a => f => { elsewhere |= f.InvokeRequired; return a(f); };
+				Ui.RunUntil(delegate { settings.PerformClick(); }, finished, here(Cancel), here(Ui.Reply(DialogResult.OK)));
 				Assert.Equal(2, Ui.Shown.Count);
+				Assert.False(elsewhere);
 				Assert.Equal(t.Get("XLupdateerror") + ": " + t.Get("XLthefollowinger2") + " handset not registered\r\n\r\n" + t.Get("XLpleasetryagain"), Ui.Shown[1]);
 				Assert.Contains("Update Error\thandset not registered", ErrorLog());
 
@@ -437,6 +441,9 @@ namespace Tests
 			Assert.Equal(168, shownHours);
 			Assert.False(shownRoaming);
 			Assert.True(form.Enabled);
+
+			// the closed screen no longer listens for profile reloads
+			Assert.DoesNotContain(Ui.Field<EventHandler>(profile, "ProfileReloaded").GetInvocationList(), d => d.Target is AppSettings);
 			form.Close();
 		}
 

@@ -46,6 +46,7 @@ namespace SoldeRia.SecurityShield
 
 		protected override void Dispose( bool disposing )
 		{
+			profman.ProfileReloaded -= new EventHandler( profman_ProfileReloaded );
 			base.Dispose( disposing );
 		}
 

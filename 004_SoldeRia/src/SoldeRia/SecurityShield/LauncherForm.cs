@@ -1404,11 +1404,16 @@ namespace SoldeRia.SecurityShield
         }
 
 		/// <summary>
-		/// This runs once the settings update finishes and uses Invoke for the icon reload, so it
-		/// may be called from a thread other than the UI thread.
+		/// This runs once the settings update finishes; called from a thread other than the UI
+		/// thread, it re-enters itself through Invoke so that all UI work runs on the form's thread.
 		/// </summary>
 		private void UpdateAllSettingsCompleted(UpdateResult r)
 		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new CompletedDelegate(this.UpdateAllSettingsCompleted), new object[] { r });
+				return;
+			}
 			this.CheckLicensing();
 			this.launcher1.Invoke(new EventHandler(this.ReloadLauncherIcons));
 			this.CancelGUIRegistrationUpdate(false, r);

@@ -178,7 +178,7 @@ namespace SoldeRia.SecurityShield
 			foreach (ListViewItem i in this.listView1.Items)
 			{
 				// Each list item becomes one CRLF-terminated line.
-				logs += i.ToString() + "\r\n";
+				logs += i.Text + "\r\n";
 			}
 
 			string path = Path.Combine(SoldeRia.Utility.GetAppDir(), "supportinfo.txt");
