@@ -272,8 +272,16 @@ namespace Tests
 
 				BRModule module = new BRModule();
 				Assert.False(module.RestoreData("0123456789"));
+				string result = null;
+				DeviceUtility util = new DeviceUtility();
+				util.CompletedWork += (s, e) => result = e.Result;
+				Assert.False(util.Restore("0123456789"));
+				Assert.Equal("Restore failed. Please try again later.", result);
 				Assert.Empty(new OutlookSession().Contacts.Items);
 				loader.RestoreData(token);
+				// the same backup's contacts a second time are all there already
+				string text = File.ReadAllText(Path.Combine(Utility.GetAppDir(), "backups", token + ".txt"));
+				Assert.Equal(0, V<int>("AddContacts", new OutlookSession(), V<List<Contact>>("GetAllContacts", V<List<string>>("GetAllVCards", text))));
 			}
 			OutlookSession os = new OutlookSession();
 			Assert.Equal(2, os.Contacts.Items.Count());

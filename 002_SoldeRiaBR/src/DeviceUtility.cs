@@ -260,6 +260,8 @@ namespace SoldeRia.BR
                     OnCompleted(new CompleteEventArgs(result));
                 }
             }
+            else
+                OnCompleted(new CompleteEventArgs(xlate.Get("XLrestorefailedp")));
 
             return success;
         }

@@ -123,14 +123,13 @@ namespace SoldeRia.BR
 		}
 
 		/// <summary>
-		/// A contact counts as present only if it is the same object instance and has the same
-		/// FileAs.
+		/// A contact counts as present if one has the same FileAs and the same vCard.
 		/// </summary>
 		public static bool AlreadyIncluded(ContactCollection cc, Contact oo)
 		{
 			foreach (Contact c in cc)
 			{
-				if (c.FileAs == oo.FileAs && Object.ReferenceEquals(c, oo))
+				if (c.FileAs == oo.FileAs && ContactToVCard(c) == ContactToVCard(oo))
 					return true;
 			}
 
