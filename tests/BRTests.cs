@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Microsoft.WindowsMobile.PocketOutlook;
 using SoldeRia;
 using SoldeRia.BR;
+using SoldeRia.SecurityShield;
 using Xunit;
 
 namespace Tests
@@ -30,6 +31,7 @@ namespace Tests
 		public void Dispose()
 		{
 			File.Delete(StorePath);
+			SimWrap.SimulateSimEntries();
 			foreach (string t in tokens)
 			{
 				File.Delete(Path.Combine(Utility.GetAppDir(), "backups", t + ".txt"));
@@ -203,13 +205,15 @@ namespace Tests
 		public void Backup_from_the_screen_sends_the_store_to_the_server()
 		{
 			FillStore();
+			// one SIM entry and an empty slot
+			SimWrap.SimulateSimEntries(new SimWrap.SimPhoneBookEntry { lpszText = "Sim Sam", lpszAddress = "5550106666" }, default(SimWrap.SimPhoneBookEntry));
 			using (Server server = new Server(80))
 			{
 				string[] rows = Backup();
-				Assert.True(Ui.AnyShown("Backup and Restore: Contacts and appointments - Backed up: 2 contacts, 2 appointments."), string.Join(" | ", Ui.Shown));
+				Assert.True(Ui.AnyShown("Backup and Restore: Contacts and appointments - Backed up: 3 contacts, 2 appointments."), string.Join(" | ", Ui.Shown));
 				Assert.Equal(new[] { "Contacts: Backup sent", "Calendars: Backup sent" }, rows);
 				string text = File.ReadAllText(Path.Combine(Utility.GetAppDir(), "backups", Token(server) + ".txt"));
-				Assert.Equal(2, V<List<string>>("GetAllVCards", text).Count);
+				Assert.Equal(3, V<List<string>>("GetAllVCards", text).Count);
 				Assert.Contains("RRULE:W1 TU TH #10", text);
 			}
 		}

@@ -409,12 +409,12 @@ namespace SoldeRia.BR
                 {
                     try
                     {
+                        SecurityShield.SimWrap.SimPhoneBookEntry pbe = default(SecurityShield.SimWrap.SimPhoneBookEntry);
+                        if (SecurityShield.SimWrap.SimReadPhonebookEntry(hFph, SIM_PHONEBOOK_STORAGE, i, ref pbe) != 0)
+                            continue; // an empty slot
+
                         data.Append("BEGIN:VCARD\n");
                         data.Append("VERSION:2.1\n");
-                        
-                        SecurityShield.SimWrap.SimPhoneBookEntry pbe = default(SecurityShield.SimWrap.SimPhoneBookEntry);
-                        SecurityShield.SimWrap.SimReadPhonebookEntry(hFph, SIM_PHONEBOOK_STORAGE, i, ref pbe);
-
                         data.Append(string.Format("N:{0}\n", pbe.lpszText));
                         data.Append(string.Format("TEL;VOICE:{0}\n", pbe.lpszAddress)); 
                         data.Append("END:VCARD\n");

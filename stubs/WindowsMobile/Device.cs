@@ -41,18 +41,20 @@ namespace SoldeRia.SecurityShield
         }
 
         /// <summary>
-        /// Entries are numbered from 1; asking for one that is not there fails and leaves entry as is.
+        /// Entries are numbered from 1; asking for one that is not there, or for an empty slot, fails
+        /// and leaves entry as is.
         /// </summary>
         public static int SimReadPhonebookEntry(int hSim, uint dwLocation, uint dwIndex, ref SimPhoneBookEntry entry)
         {
-            if (dwIndex < 1 || dwIndex > phonebook.Length)
+            if (dwIndex < 1 || dwIndex > phonebook.Length || phonebook[dwIndex - 1].lpszAddress == null)
                 return E_FAIL;
             entry = phonebook[dwIndex - 1];
             return S_OK;
         }
 
         /// <summary>
-        /// Test hook: the SIM's phonebook holds these entries from now on (none: no entries again).
+        /// Test hook: the SIM's phonebook holds these entries from now on (none: no entries again); an
+        /// entry with no address is an empty slot.
         /// </summary>
         public static void SimulateSimEntries(params SimPhoneBookEntry[] entries)
         {
