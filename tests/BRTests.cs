@@ -297,15 +297,16 @@ namespace Tests
 		public void Contact_round_trip_keeps_its_fields()
 		{
 			Contact a = Alice();
+			a.Body += "\r\nCall = soon\n";
 			Contact b = RoundTrip(a);
 			foreach (PropertyInfo p in typeof(Contact).GetProperties().Where(p => p.CanWrite))
 			{
 				Assert.True(Equals(p.GetValue(a, null), p.GetValue(b, null)), p.Name + ": " + p.GetValue(b, null));
 			}
 
-			// A nickname or note line must not be read as the name.
-			Contact c = V<List<Contact>>("GetAllContacts", new List<string> { "\nN:Doe;John\nNICKNAME:Jo\nNOTE:nice\nBDAY:19990412\n" }).Single();
-			Assert.Equal(new[] { "Doe", "John", "Jo", "nice" }, new[] { c.LastName, c.FirstName, c.Nickname, c.Body });
+			// A nickname or note line must not be read as the name; a short address parameter is read too.
+			Contact c = V<List<Contact>>("GetAllContacts", new List<string> { "\nN:Doe;John\nNICKNAME:Jo\nNOTE:nice\nBDAY:19990412\nADR;DOM:;;1 Main St;Town;ST;12345;USA\n" }).Single();
+			Assert.Equal(new[] { "Doe", "John", "Jo", "nice", "1 Main St" }, new[] { c.LastName, c.FirstName, c.Nickname, c.Body, c.OtherAddressStreet });
 			Assert.Equal(new DateTime(1999, 4, 12), c.Birthday);
 		}
 

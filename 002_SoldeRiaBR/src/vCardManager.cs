@@ -218,7 +218,7 @@ namespace SoldeRia.BR
 					if (m.Success)
 					{
 						string location = m.Groups[1].Captures[0].ToString().ToUpper();
-						location = location.Substring(location.Length - 4);
+						location = location.Substring(Math.Max(0, location.Length - 4));
 
 						string raw_address = m.Groups[2].Captures[0].ToString();
 
@@ -359,6 +359,11 @@ namespace SoldeRia.BR
 				{
 					string temp2 = contactLines[i].Substring("note:".Length);
 					new_contact.Body = temp2;
+				}
+				else if (cline.StartsWith("note;encoding=quoted-printable:"))
+				{
+					string temp2 = contactLines[i].Substring("note;encoding=quoted-printable:".Length);
+					new_contact.Body = temp2.Replace("=0D", "\r").Replace("=0A", "\n").Replace("=3D", "=");
 				}
 				else if (cline.StartsWith("bday:"))
 				{
@@ -708,7 +713,11 @@ namespace SoldeRia.BR
 			// note
 			if (c.Body != String.Empty)
 			{
-				newContact.Append(string.Format("NOTE:{0}\n", c.Body));
+				// A note with line breaks is written quoted-printable, so that it stays on one line.
+				if (Regex.Match(c.Body, @"[\r\n]").Success)
+					newContact.Append(string.Format("NOTE;ENCODING=QUOTED-PRINTABLE:{0}\n", c.Body.Replace("=", "=3D").Replace("\r", "=0D").Replace("\n", "=0A")));
+				else
+					newContact.Append(string.Format("NOTE:{0}\n", c.Body));
 			}
 
 			// birthday - only export birthdays between 1900 and 2999
