@@ -320,6 +320,9 @@ namespace Tests
 			Appointment allDay = Meeting(RecurrenceType.NoRecurrence);
 			allDay.AllDayEvent = true;
 			Assert.True(RoundTrip(allDay).Single().AllDayEvent);
+			// an all-day event with dates and no times
+			Appointment dates = V<List<Appointment>>("GetAllAppointments", new List<string> { "\nBEGIN:VEVENT\nDTSTART:20240315\nDTEND:20240316\nEND:VEVENT\n" }).Single();
+			Assert.Equal(new object[] { new DateTime(2024, 3, 15), true }, new object[] { dates.Start, dates.AllDayEvent });
 
 			Appointment daily = Meeting(RecurrenceType.Daily);
 			daily.RecurrencePattern.Interval = 2;
@@ -343,6 +346,10 @@ namespace Tests
 			byWeek.RecurrencePattern.Instance = WeekOfMonth.Second;
 			byWeek.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Tuesday;
 			r = RoundTrip(byWeek).Single().RecurrencePattern;
+			Assert.Equal(new object[] { RecurrenceType.MonthByNumber, WeekOfMonth.Second, DaysOfWeek.Tuesday, true },
+				new object[] { r.RecurrenceType, r.Instance, r.DaysOfWeekMask, r.NoEndDate });
+			// and again from the MonthByNumber appointment it came back as
+			r = RoundTrip(RoundTrip(byWeek).Single()).Single().RecurrencePattern;
 			Assert.Equal(new object[] { RecurrenceType.MonthByNumber, WeekOfMonth.Second, DaysOfWeek.Tuesday, true },
 				new object[] { r.RecurrenceType, r.Instance, r.DaysOfWeekMask, r.NoEndDate });
 

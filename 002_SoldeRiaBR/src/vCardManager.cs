@@ -845,6 +845,7 @@ namespace SoldeRia.BR
 								break;
 							}
 						case RecurrenceType.Monthly:
+						case RecurrenceType.MonthByNumber:
 							{
 								newEvent.Append("RRULE:M");
 								if (ar.DayOfMonth != 0)
@@ -1711,8 +1712,9 @@ namespace SoldeRia.BR
 
 		private static DateTime VDateToDateTime(string vEventDate)
 		{
-			// Any input that the regex or ParseExact cannot handle ends up as DateTime.Today
-			// rather than throwing, so callers never see a parse failure.
+			// Input with no time part is read as a date at midnight. Any other input that the
+			// regex or ParseExact cannot handle ends up as DateTime.Today rather than throwing,
+			// so callers never see a parse failure.
 			DateTimeFormatInfo dtfi = CultureInfo.CurrentUICulture.DateTimeFormat;
 			vEventDate = Regex.Replace(vEventDate, @"[A-Za-z]", " ");
 
@@ -1729,7 +1731,7 @@ namespace SoldeRia.BR
 				// " and the groups give 20240315, 09, 30, 00. The exported form
 				// "20240315T09:30:00Z" matches the same way, because the colons are taken up by
 				// the ".*" parts.
-				String vDateA = string.Format("{0}{1}{2}{3}", m.Groups[1].Captures[0].ToString(), m.Groups[2].Captures[0].ToString(), m.Groups[3].Captures[0].ToString(), m.Groups[4].Captures[0].ToString());
+				String vDateA = string.Format("{0}{1}{2}{3}", m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value, m.Groups[4].Value);
 
 				sDate = "yyyyMMddHHmmss";
 
@@ -1744,7 +1746,7 @@ namespace SoldeRia.BR
 					DateTime dt = DateTime.ParseExact(vEventDate.Substring(0, 8), "yyyyMMdd", dtfi);
 					return dt;
 				}
-				catch (FormatException)
+				catch (Exception)
 				{
 					return DateTime.Today;
 				}
