@@ -111,7 +111,7 @@ namespace SoldeRia.BR
             {
                 filename = DownloadBackupFromServer(token);
             }
-            catch (Exception) { }
+            catch (Exception ex) { FileManagement.Log("Restore", ex.Message); }
 
             if (ProgressChanged != null)
             {
@@ -173,8 +173,7 @@ namespace SoldeRia.BR
 
                 System.Net.HttpWebRequest httpRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(tmpUrl);
 
-                System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)httpRequest.GetResponse();
-
+                using (System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)httpRequest.GetResponse())
                 using (System.IO.Stream recvStream = httpResponse.GetResponseStream())
                 using (System.IO.StreamReader reader = new StreamReader(recvStream))
                 {
@@ -186,8 +185,6 @@ namespace SoldeRia.BR
 
                     }
                 }
-
-                httpResponse.Close();
             }
             catch (Exception ex) { throw ex; }
 

@@ -356,8 +356,7 @@ namespace SoldeRia.BR
 
                 System.Net.HttpWebRequest httpRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(tmpUrl);
 
-                System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)httpRequest.GetResponse();
-
+                using (System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)httpRequest.GetResponse())
                 using (System.IO.Stream recvStream = httpResponse.GetResponseStream())
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(recvStream))
                 {
@@ -366,11 +365,11 @@ namespace SoldeRia.BR
                         err = Error.None;
                     }
                 }
-
-                httpResponse.Close();
             }
-            catch (System.Net.WebException)
+            catch (System.Net.WebException ex)
             {
+                if (ex.Response != null)
+                    ex.Response.Close();
                 err = Error.Network;
             }
             catch (Exception)
