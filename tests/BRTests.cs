@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Microsoft.WindowsMobile.PocketOutlook;
 using SoldeRia;
 using SoldeRia.BR;
+using SoldeRia.SecurityShield;
 using Xunit;
 
 namespace Tests
@@ -30,6 +31,7 @@ namespace Tests
 		public void Dispose()
 		{
 			File.Delete(StorePath);
+			SimWrap.SimulateSimEntries();
 			foreach (string t in tokens)
 			{
 				File.Delete(Path.Combine(Utility.GetAppDir(), "backups", t + ".txt"));
@@ -203,13 +205,15 @@ namespace Tests
 		public void Backup_from_the_screen_sends_the_store_to_the_server()
 		{
 			FillStore();
+			// one SIM entry and an empty slot
+			SimWrap.SimulateSimEntries(new SimWrap.SimPhoneBookEntry { lpszText = "Sim Sam", lpszAddress = "5550106666" }, default(SimWrap.SimPhoneBookEntry));
 			using (Server server = new Server(80))
 			{
 				string[] rows = Backup();
-				Assert.True(Ui.AnyShown("Backup and Restore: Contacts and appointments - Backed up: 2 contacts, 2 appointments."), string.Join(" | ", Ui.Shown));
+				Assert.True(Ui.AnyShown("Backup and Restore: Contacts and appointments - Backed up: 3 contacts, 2 appointments."), string.Join(" | ", Ui.Shown));
 				Assert.Equal(new[] { "Contacts: Backup sent", "Calendars: Backup sent" }, rows);
 				string text = File.ReadAllText(Path.Combine(Utility.GetAppDir(), "backups", Token(server) + ".txt"));
-				Assert.Equal(2, V<List<string>>("GetAllVCards", text).Count);
+				Assert.Equal(3, V<List<string>>("GetAllVCards", text).Count);
 				Assert.Contains("RRULE:W1 TU TH #10", text);
 			}
 		}
@@ -272,8 +276,16 @@ namespace Tests
 
 				BRModule module = new BRModule();
 				Assert.False(module.RestoreData("0123456789"));
+				string result = null;
+				DeviceUtility util = new DeviceUtility();
+				util.CompletedWork += (s, e) => result = e.Result;
+				Assert.False(util.Restore("0123456789"));
+				Assert.Equal("Restore failed. Please try again later.", result);
 				Assert.Empty(new OutlookSession().Contacts.Items);
 				loader.RestoreData(token);
+				// the same backup's contacts a second time are all there already
+				string text = File.ReadAllText(Path.Combine(Utility.GetAppDir(), "backups", token + ".txt"));
+				Assert.Equal(0, V<int>("AddContacts", new OutlookSession(), V<List<Contact>>("GetAllContacts", V<List<string>>("GetAllVCards", text))));
 			}
 			OutlookSession os = new OutlookSession();
 			Assert.Equal(2, os.Contacts.Items.Count());
@@ -285,15 +297,16 @@ namespace Tests
 		public void Contact_round_trip_keeps_its_fields()
 		{
 			Contact a = Alice();
+			a.Body += "\r\nCall = soon\n";
 			Contact b = RoundTrip(a);
 			foreach (PropertyInfo p in typeof(Contact).GetProperties().Where(p => p.CanWrite))
 			{
 				Assert.True(Equals(p.GetValue(a, null), p.GetValue(b, null)), p.Name + ": " + p.GetValue(b, null));
 			}
 
-			// A nickname or note line must not be read as the name.
-			Contact c = V<List<Contact>>("GetAllContacts", new List<string> { "\nN:Doe;John\nNICKNAME:Jo\nNOTE:nice\nBDAY:19990412\n" }).Single();
-			Assert.Equal(new[] { "Doe", "John", "Jo", "nice" }, new[] { c.LastName, c.FirstName, c.Nickname, c.Body });
+			// A nickname or note line must not be read as the name; a short address parameter is read too.
+			Contact c = V<List<Contact>>("GetAllContacts", new List<string> { "\nN:Doe;John\nNICKNAME:Jo\nNOTE:nice\nBDAY:19990412\nADR;DOM:;;1 Main St;Town;ST;12345;USA\n" }).Single();
+			Assert.Equal(new[] { "Doe", "John", "Jo", "nice", "1 Main St" }, new[] { c.LastName, c.FirstName, c.Nickname, c.Body, c.OtherAddressStreet });
 			Assert.Equal(new DateTime(1999, 4, 12), c.Birthday);
 		}
 
@@ -307,6 +320,9 @@ namespace Tests
 			Appointment allDay = Meeting(RecurrenceType.NoRecurrence);
 			allDay.AllDayEvent = true;
 			Assert.True(RoundTrip(allDay).Single().AllDayEvent);
+			// an all-day event with dates and no times
+			Appointment dates = V<List<Appointment>>("GetAllAppointments", new List<string> { "\nBEGIN:VEVENT\nDTSTART:20240315\nDTEND:20240316\nEND:VEVENT\n" }).Single();
+			Assert.Equal(new object[] { new DateTime(2024, 3, 15), true }, new object[] { dates.Start, dates.AllDayEvent });
 
 			Appointment daily = Meeting(RecurrenceType.Daily);
 			daily.RecurrencePattern.Interval = 2;
@@ -330,6 +346,10 @@ namespace Tests
 			byWeek.RecurrencePattern.Instance = WeekOfMonth.Second;
 			byWeek.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Tuesday;
 			r = RoundTrip(byWeek).Single().RecurrencePattern;
+			Assert.Equal(new object[] { RecurrenceType.MonthByNumber, WeekOfMonth.Second, DaysOfWeek.Tuesday, true },
+				new object[] { r.RecurrenceType, r.Instance, r.DaysOfWeekMask, r.NoEndDate });
+			// and again from the MonthByNumber appointment it came back as
+			r = RoundTrip(RoundTrip(byWeek).Single()).Single().RecurrencePattern;
 			Assert.Equal(new object[] { RecurrenceType.MonthByNumber, WeekOfMonth.Second, DaysOfWeek.Tuesday, true },
 				new object[] { r.RecurrenceType, r.Instance, r.DaysOfWeekMask, r.NoEndDate });
 

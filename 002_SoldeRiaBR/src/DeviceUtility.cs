@@ -111,7 +111,7 @@ namespace SoldeRia.BR
             {
                 filename = DownloadBackupFromServer(token);
             }
-            catch (Exception) { }
+            catch (Exception ex) { FileManagement.Log("Restore", ex.Message); }
 
             if (ProgressChanged != null)
             {
@@ -173,8 +173,7 @@ namespace SoldeRia.BR
 
                 System.Net.HttpWebRequest httpRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(tmpUrl);
 
-                System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)httpRequest.GetResponse();
-
+                using (System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)httpRequest.GetResponse())
                 using (System.IO.Stream recvStream = httpResponse.GetResponseStream())
                 using (System.IO.StreamReader reader = new StreamReader(recvStream))
                 {
@@ -186,8 +185,6 @@ namespace SoldeRia.BR
 
                     }
                 }
-
-                httpResponse.Close();
             }
             catch (Exception ex) { throw ex; }
 
@@ -260,6 +257,8 @@ namespace SoldeRia.BR
                     OnCompleted(new CompleteEventArgs(result));
                 }
             }
+            else
+                OnCompleted(new CompleteEventArgs(xlate.Get("XLrestorefailedp")));
 
             return success;
         }
@@ -407,12 +406,12 @@ namespace SoldeRia.BR
                 {
                     try
                     {
+                        SecurityShield.SimWrap.SimPhoneBookEntry pbe = default(SecurityShield.SimWrap.SimPhoneBookEntry);
+                        if (SecurityShield.SimWrap.SimReadPhonebookEntry(hFph, SIM_PHONEBOOK_STORAGE, i, ref pbe) != 0)
+                            continue; // an empty slot
+
                         data.Append("BEGIN:VCARD\n");
                         data.Append("VERSION:2.1\n");
-                        
-                        SecurityShield.SimWrap.SimPhoneBookEntry pbe = default(SecurityShield.SimWrap.SimPhoneBookEntry);
-                        SecurityShield.SimWrap.SimReadPhonebookEntry(hFph, SIM_PHONEBOOK_STORAGE, i, ref pbe);
-
                         data.Append(string.Format("N:{0}\n", pbe.lpszText));
                         data.Append(string.Format("TEL;VOICE:{0}\n", pbe.lpszAddress)); 
                         data.Append("END:VCARD\n");

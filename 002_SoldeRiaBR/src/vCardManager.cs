@@ -123,14 +123,13 @@ namespace SoldeRia.BR
 		}
 
 		/// <summary>
-		/// A contact counts as present only if it is the same object instance and has the same
-		/// FileAs.
+		/// A contact counts as present if one has the same FileAs and the same vCard.
 		/// </summary>
 		public static bool AlreadyIncluded(ContactCollection cc, Contact oo)
 		{
 			foreach (Contact c in cc)
 			{
-				if (c.FileAs == oo.FileAs && Object.ReferenceEquals(c, oo))
+				if (c.FileAs == oo.FileAs && ContactToVCard(c) == ContactToVCard(oo))
 					return true;
 			}
 
@@ -219,7 +218,7 @@ namespace SoldeRia.BR
 					if (m.Success)
 					{
 						string location = m.Groups[1].Captures[0].ToString().ToUpper();
-						location = location.Substring(location.Length - 4);
+						location = location.Substring(Math.Max(0, location.Length - 4));
 
 						string raw_address = m.Groups[2].Captures[0].ToString();
 
@@ -360,6 +359,11 @@ namespace SoldeRia.BR
 				{
 					string temp2 = contactLines[i].Substring("note:".Length);
 					new_contact.Body = temp2;
+				}
+				else if (cline.StartsWith("note;encoding=quoted-printable:"))
+				{
+					string temp2 = contactLines[i].Substring("note;encoding=quoted-printable:".Length);
+					new_contact.Body = temp2.Replace("=0D", "\r").Replace("=0A", "\n").Replace("=3D", "=");
 				}
 				else if (cline.StartsWith("bday:"))
 				{
@@ -709,7 +713,11 @@ namespace SoldeRia.BR
 			// note
 			if (c.Body != String.Empty)
 			{
-				newContact.Append(string.Format("NOTE:{0}\n", c.Body));
+				// A note with line breaks is written quoted-printable, so that it stays on one line.
+				if (Regex.Match(c.Body, @"[\r\n]").Success)
+					newContact.Append(string.Format("NOTE;ENCODING=QUOTED-PRINTABLE:{0}\n", c.Body.Replace("=", "=3D").Replace("\r", "=0D").Replace("\n", "=0A")));
+				else
+					newContact.Append(string.Format("NOTE:{0}\n", c.Body));
 			}
 
 			// birthday - only export birthdays between 1900 and 2999
@@ -837,6 +845,7 @@ namespace SoldeRia.BR
 								break;
 							}
 						case RecurrenceType.Monthly:
+						case RecurrenceType.MonthByNumber:
 							{
 								newEvent.Append("RRULE:M");
 								if (ar.DayOfMonth != 0)
@@ -1703,8 +1712,9 @@ namespace SoldeRia.BR
 
 		private static DateTime VDateToDateTime(string vEventDate)
 		{
-			// Any input that the regex or ParseExact cannot handle ends up as DateTime.Today
-			// rather than throwing, so callers never see a parse failure.
+			// Input with no time part is read as a date at midnight. Any other input that the
+			// regex or ParseExact cannot handle ends up as DateTime.Today rather than throwing,
+			// so callers never see a parse failure.
 			DateTimeFormatInfo dtfi = CultureInfo.CurrentUICulture.DateTimeFormat;
 			vEventDate = Regex.Replace(vEventDate, @"[A-Za-z]", " ");
 
@@ -1721,7 +1731,7 @@ namespace SoldeRia.BR
 				// " and the groups give 20240315, 09, 30, 00. The exported form
 				// "20240315T09:30:00Z" matches the same way, because the colons are taken up by
 				// the ".*" parts.
-				String vDateA = string.Format("{0}{1}{2}{3}", m.Groups[1].Captures[0].ToString(), m.Groups[2].Captures[0].ToString(), m.Groups[3].Captures[0].ToString(), m.Groups[4].Captures[0].ToString());
+				String vDateA = string.Format("{0}{1}{2}{3}", m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value, m.Groups[4].Value);
 
 				sDate = "yyyyMMddHHmmss";
 
@@ -1736,7 +1746,7 @@ namespace SoldeRia.BR
 					DateTime dt = DateTime.ParseExact(vEventDate.Substring(0, 8), "yyyyMMdd", dtfi);
 					return dt;
 				}
-				catch (FormatException)
+				catch (Exception)
 				{
 					return DateTime.Today;
 				}
