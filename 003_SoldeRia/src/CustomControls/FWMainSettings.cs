@@ -195,13 +195,11 @@ namespace SoldeRia.CustomControls
 		
 		private void cmbSecurity_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			// ChangingLevel is raised before the ignoreChange check, so the fallback to Off raises
-			// it a second time with no matching LevelChanged.
-			OnChangingLevel(new EventArgs());
-			bool didSucceed = true;
-
 			if (ignoreChange)
 				return;
+
+			OnChangingLevel(new EventArgs());
+			bool didSucceed = true;
 
 			switch (cmbSecurity.SelectedIndex)
 			{
@@ -213,14 +211,15 @@ namespace SoldeRia.CustomControls
 				// Low
 				case 1:
 					didSucceed = ManagedFWAPI.SetLow();
-					// If Low cannot be applied the box falls back to Off without applying Off;
-					// didSucceed stays false, so nothing is logged or saved.
+					// If Low cannot be applied the box falls back to Off, and Off is applied; its
+					// result decides what is logged and saved.
 					if(didSucceed == false)
 					{
 						ignoreChange = true;
 						cmbSecurity.SelectedIndex = 0;
 						ignoreChange = false;
 						lblDescription.Text = strOff;
+						didSucceed = ManagedFWAPI.SetOff();
 					}
 					else
 					{
@@ -236,6 +235,7 @@ namespace SoldeRia.CustomControls
 						cmbSecurity.SelectedIndex = 0;
 						ignoreChange = false;
 						lblDescription.Text = strOff;
+						didSucceed = ManagedFWAPI.SetOff();
 					}
 					else
 					{
@@ -276,13 +276,15 @@ namespace SoldeRia.CustomControls
 		public event EventHandler ChangingLevel;
 		protected virtual void OnChangingLevel(EventArgs e)
 		{
-			ChangingLevel(this, e);
+			if (ChangingLevel != null)
+				ChangingLevel(this, e);
 		}
 
 		public event EventHandler LevelChanged;
 		protected virtual void OnLevelChanged(EventArgs e)
 		{
-			LevelChanged(this, e);
+			if (LevelChanged != null)
+				LevelChanged(this, e);
 		}
 
 		private void localizeStrings()

@@ -48,8 +48,7 @@ namespace SoldeRia.FW
 			m_control = SoldeRia.SecurityShield.ControllerClient.GetController();
 			this.Text = m_control.Brand;
 
-			// FWMainSettings raises both events without a null check, so these handlers must be
-			// attached before the combo box can change.
+			// Attached before the combo box can change, so every level change reaches them.
 			fwMainSettings1.ChangingLevel += new EventHandler(fwMainSettings1_ChangingLevel);
 			fwMainSettings1.LevelChanged  += new EventHandler(fwMainSettings1_LevelChanged);
 
@@ -82,8 +81,8 @@ namespace SoldeRia.FW
 
 		/// <summary>
 		/// Saves the cursor so LevelChanged can restore it, and blocks the rule list while the
-		/// level is being applied. When the change fails and the box falls back to Off,
-		/// LevelChanged is not raised, so the wait cursor and the disabled menu stay.
+		/// level is being applied. When the change fails, the box falls back to Off and
+		/// LevelChanged follows once Off is applied.
 		/// </summary>
 		private void fwMainSettings1_ChangingLevel(object sender, EventArgs e)
 		{
