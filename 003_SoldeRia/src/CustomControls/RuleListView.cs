@@ -68,8 +68,10 @@ namespace SoldeRia.CustomControls
             Point p = PointToClient(GetMousePosition());
 			// Maps the tap to a row: the client Y position, less the offset, divided by the row
 			// height, plus the first visible row. For example, Y 95 with offset 15 and height 40
-			// at scroll 3 gives row 5.
+			// at scroll 3 gives row 5. A tap below the last row selects nothing.
 			selectedIndex = ((p.Y - screenOffset) / itemHeight) + vs.Value;
+			if (selectedIndex >= items.Count)
+				selectedIndex = -1;
             if (ShowEditMode != null)
             {               
                 ShowEditMode(this, EventArgs.Empty);
