@@ -383,7 +383,7 @@ namespace SoldeRia.FW
 		private void menuItem8_Click(object sender, System.EventArgs e)
 		{
 			// Rejects a rule that matches every IP and every port. bAllPort and bAllIP are set by
-			// ValidPage and are never cleared, so they stay true after the user changes the input.
+			// ValidPage from the last check of their page.
 			if ((cbxIP.Checked && cbxAll.Checked) || (bAllPort && cbxIP.Checked) || (bAllIP && cbxAll.Checked))
 			{
 				MessageBox.Show(Xlation.Instance.Get("XLyoumustmodifya"), 
@@ -618,8 +618,8 @@ namespace SoldeRia.FW
 			{
 				if (!cbxIP.Checked)
 				{
-					// The mask flags are set here but never cleared, so a wildcard removed later
-					// stays masked.
+					// The mask flags are set again here, so a wildcard removed later is unmasked.
+					bfirst = bsecond = bthird = bfourth = false;
 					if (Box1.Text=="*")
 					{
 						first=0;
@@ -875,6 +875,7 @@ namespace SoldeRia.FW
 				}
 				case 2:
 				{
+					bAllIP = false;
 					if (!cbxIP.Checked)
 					{
 						if ((!CheckIPBOX(Box1)) || 
@@ -900,6 +901,7 @@ namespace SoldeRia.FW
 				case 3:
 				{
 					int from, to;
+					bAllPort = false;
 					if ((!cbxAll.Checked)&& (!cbxSingle.Checked) && (!cbxRange.Checked))
 					{
 						MessageBox.Show(Xlation.Instance.Get("XLpleaseselectan"), 
@@ -1092,9 +1094,12 @@ namespace SoldeRia.FW
 				{
 					if (e.KeyChar != (char) 8)
 					{
-						// "*" is let through as it is typed, so the box text can become "**".
+						// A second "*" is dropped, so the box keeps a single wildcard.
 						if (e.KeyChar.ToString()=="*") 
+						{
+							e.Handled = true;
 							return;
+						}
 						if (Char.IsDigit(e.KeyChar)) 
 							box.Text = "";
 						else 		
