@@ -283,6 +283,7 @@ namespace SoldeRia.FW
                                 retValue = false;
                             }
                         }
+                        activeDriver.Close();
                         if (found)
                             break;
                     }

@@ -133,11 +133,15 @@ namespace SoldeRia.FW
 							buff.Length : totalSize;
 
 						// Each read asks for at most the bytes still expected. For example, a
-						// 2500-byte file is read as 1024, 1024 and 452.
-						while (fileStream.Read(buff, 0, readSize) > 0)
+						// 2500-byte file is read as 1024, 1024 and 452. The decoder keeps a
+						// character split between two reads.
+						Decoder decoder = utf8.GetDecoder();
+						char[] chars = new char[buff.Length];
+						int got;
+						while ((got = fileStream.Read(buff, 0, readSize)) > 0)
 						{
-							sb.Append(utf8.GetString(buff, 0, readSize));
-							totalSize -= readSize;
+							sb.Append(chars, 0, decoder.GetChars(buff, 0, got, chars, 0));
+							totalSize -= got;
 							if (totalSize == 0)
 								break;
 							readSize = buff.Length < totalSize ?
