@@ -192,11 +192,38 @@ namespace Tests
 				Assert.StartsWith("enabled=0|", Driver());
 				Assert.Equal(FirewallLevels.Off, ProfileManager.GetProfile().FWLevel);
 				Assert.Equal(0, Utility.GetRegistryValue("FWState", -1));
+
+				// A driver that will not enable: the box falls back to Off and the screen is usable again.
+				File.Delete(StateFile);
+				Directory.CreateDirectory(StateFile);
+				try
+				{
+					level.SelectedIndex = 2;
+				}
+				finally
+				{
+					Directory.Delete(StateFile);
+					File.Delete(StateFile + ".new");
+				}
+				Assert.Equal(0, level.SelectedIndex);
+				Assert.True(F<MenuItem>(gui, "mnuMenu_PortList").Enabled);
+				Assert.NotEqual(Cursors.WaitCursor, Cursor.Current);
 			}
 			string log = File.ReadAllText(LogFile);
 			Assert.Contains("Mode changed to High", log);
 			Assert.Contains("Mode changed to Low", log);
 			Assert.Contains("Mode changed to Off", log);
+		}
+
+		[Fact]
+		public void Level_ControlWithNoSubscribers_AppliesAndSaves()
+		{
+			using (FWMainSettings settings = new FWMainSettings())
+			{
+				F<ComboBox>(settings, "cmbSecurity").SelectedIndex = 1;
+			}
+			Assert.Equal(FirewallLevels.Low, ProfileManager.GetProfile().FWLevel);
+			Assert.Equal(1, Utility.GetRegistryValue("FWState", -1));
 		}
 
 		[Fact]
@@ -383,6 +410,16 @@ namespace Tests
 				}));
 				Assert.Equal("Disabled ssh", opened);
 				Assert.Equal(1, view.SelectedIndex);
+
+				// Below the last row: nothing is selected, and Up stays on the rules.
+				F<FWRuleList>(list, "fwRuleList").Remove(2);
+				F<FWRuleList>(list, "fwRuleList").Remove(1);
+				Cursor.Position = view.PointToScreen(new Point(20, 4 + 3 * 40 + 20));
+				Application.DoEvents();
+				Ui.Run(() => Ui.Call(view, "OnClick", EventArgs.Empty));
+				Assert.Empty(Ui.Shown);
+				Ui.Call(view, "OnKeyDown", new KeyEventArgs(Keys.Up));
+				Assert.Equal(-1, view.SelectedIndex);
 			}
 		}
 
@@ -434,7 +471,16 @@ namespace Tests
 				F<TextBox>(wiz, "Box4").Text = "1";
 				Assert.Equal(2, next("menuItem11_Click"));
 				Showed("Must be between 0 and 255");
+				// Four wildcards, then back to a single one: only that octet stays masked.
+				F<TextBox>(wiz, "Box1").Text = "*";
+				F<TextBox>(wiz, "Box2").Text = "*";
+				F<TextBox>(wiz, "Box4").Text = "*";
+				Assert.Equal(3, next("menuItem11_Click"));
+				Assert.Equal(2, next("menuItem5_Click"));
+				F<TextBox>(wiz, "Box1").Text = "10";
 				F<TextBox>(wiz, "Box2").Text = "255";
+				F<TextBox>(wiz, "Box4").Text = "1";
+				Type(F<TextBox>(wiz, "Box3"), "*");
 				Assert.Equal(3, next("menuItem11_Click"));
 
 				F<CheckBox>(wiz, "cbxAll").Checked = false;
@@ -469,6 +515,55 @@ namespace Tests
 				Ui.Run(() => Click(wiz, "menuItem8_Click"));
 				Showed("cannot cover all IP addresses and all ports");
 				Assert.Empty(returned);
+			}
+
+			// Four wildcards, then a narrower address with all ports: accepted.
+			using (Wiz wiz = new Wiz(r => returned.Add(r)))
+			{
+				F<TextBox>(wiz, "txtDescription").Text = "Rule";
+				Click(wiz, "menuItem2_Click");
+				F<CheckBox>(wiz, "cbxIP").Checked = false;
+				foreach (string box in new[] { "Box1", "Box2", "Box3", "Box4" })
+				{
+					F<TextBox>(wiz, box).Text = "*";
+				}
+				Click(wiz, "menuItem11_Click");
+				Click(wiz, "menuItem5_Click");
+				F<TextBox>(wiz, "Box1").Text = "10";
+				Click(wiz, "menuItem11_Click");
+				Click(wiz, "menuItem6_Click");
+				Ui.Run(() => Click(wiz, "menuItem8_Click"));
+				Assert.Empty(Ui.Shown);
+			}
+			// All ports, then a narrower range with all IPs: accepted.
+			using (Wiz wiz = new Wiz(r => returned.Add(r)))
+			{
+				F<TextBox>(wiz, "txtDescription").Text = "Rule";
+				Click(wiz, "menuItem2_Click");
+				Click(wiz, "menuItem11_Click");
+				F<CheckBox>(wiz, "cbxRange").Checked = true;
+				F<TextBox>(wiz, "txtRange1").Text = "0";
+				F<TextBox>(wiz, "txtRange2").Text = "65535";
+				Click(wiz, "menuItem6_Click");
+				Click(wiz, "menuItem7_Click");
+				F<TextBox>(wiz, "txtRange2").Text = "1024";
+				Click(wiz, "menuItem6_Click");
+				Ui.Run(() => Click(wiz, "menuItem8_Click"));
+				Assert.Empty(Ui.Shown);
+			}
+			Assert.Equal(2, returned.Count);
+			Assert.Equal(new uint[] { 0x0A000000, 0xFF000000, 0, 65535 }, new uint[] { (uint)returned[0].IP.Address, returned[0].IPMask, returned[0].MinPort, returned[0].MaxPort });
+			Assert.Equal(new uint[] { 0, 0, 0, 1024 }, new uint[] { (uint)returned[1].IP.Address, returned[1].IPMask, returned[1].MinPort, returned[1].MaxPort });
+		}
+
+		/// <summary>
+		/// Types into a text box as the keyboard does.
+		/// </summary>
+		private static void Type(TextBox box, string keys)
+		{
+			foreach (char key in keys)
+			{
+				Ui.Call(box, "WndProc", Message.Create(box.Handle, 0x0102, (IntPtr)key, IntPtr.Zero));
 			}
 		}
 
