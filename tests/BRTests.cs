@@ -366,5 +366,16 @@ namespace Tests
 					Assert.False((bool)Ui.Call(status, "ProperlyFormattedToken", bad), bad);
 			}
 		}
+
+		[Fact]
+		public void Loader_reports_a_failed_backup_and_restore()
+		{
+			FillStore();
+			ModuleLoader loader = new ModuleLoader();
+			loader.FindModules();
+			Assert.True(loader.StartModule("BRModule"));
+			Assert.False(loader.BackupData());
+			Assert.False(loader.RestoreData("0123456789"));
+		}
 	}
 }

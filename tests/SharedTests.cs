@@ -174,5 +174,79 @@ namespace Tests
 			Assert.False(File.Exists(FileManagement.GetAbsolutePath(path)));
 			view.Dispose();
 		}
+
+		[Fact]
+		public void XlationLoadsUnderTheInvariantCultureAndNeutralSpanishAndChinese()
+		{
+			CultureInfo old = Thread.CurrentThread.CurrentUICulture;
+			try
+			{
+				foreach (CultureInfo culture in new[] { CultureInfo.InvariantCulture, new CultureInfo("es"), new CultureInfo("zh") })
+				{
+					Thread.CurrentThread.CurrentUICulture = culture;
+					Xlation xlation = (Xlation)Activator.CreateInstance(typeof(Xlation), true);
+					Assert.Equal("Back", xlation.Get("XLback"));
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentUICulture = old;
+			}
+		}
+
+		static void Until(Func<bool> done)
+		{
+			for (int i = 0; i < 500 && !done(); i++)
+				Thread.Sleep(10);
+		}
+
+		[Fact]
+		public void VirusQueueKeepsWorkingAfterTwoProcessorsRaceForTheLastDetection()
+		{
+			VirusDetectionQueue queue = VirusDetectionQueue.GetInstance();
+			Mutex mutex = Ui.Field<Mutex>(queue, "vdQueueMutex");
+			System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+			ReportVirusDetectionDelegate report = vd => { lock (names) names.Add(vd.VirusName); };
+			// The queue is held while two processors start, so that both find its one detection.
+			mutex.WaitOne();
+			Assert.True(queue.EnqueueDetection(new VirusDetection("/a", "First", "", "2401010000")));
+			queue.StartProcessing(report);
+			queue.StartProcessing(report);
+			Thread.Sleep(200);
+			mutex.ReleaseMutex();
+			Until(() => names.Count == 1);
+			Assert.True(queue.EnqueueDetection(new VirusDetection("/b", "Second", "", "2401010000")));
+			queue.StartProcessing(report);
+			Until(() => names.Count == 2);
+			Assert.Equal(new[] { "First", "Second" }, names);
+		}
+
+		[Fact]
+		public void VirusQueueKeepsADetectionWhoseReportFailedForTheNextRun()
+		{
+			VirusDetectionQueue queue = VirusDetectionQueue.GetInstance();
+			System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+			ManualResetEvent tried = new ManualResetEvent(false);
+			Assert.True(queue.EnqueueDetection(new VirusDetection("/a", "Kept", "", "2401010000")));
+			queue.StartProcessing(vd => { tried.Set(); throw new IOException("server unreachable"); });
+			Assert.True(tried.WaitOne(5000));
+			Until(() => !queue.IsProcessing);
+			queue.StartProcessing(vd => { lock (names) names.Add(vd.VirusName); });
+			Until(() => names.Count == 1);
+			Assert.Equal(new[] { "Kept" }, names);
+		}
+
+		[Fact]
+		public void RsaPublicKeyOf1024BitsIsDecoded()
+		{
+			MethodInfo decode = typeof(RSAManager).GetNestedType("RSAUtil", BindingFlags.NonPublic).GetMethod("DecodePublicPEMKey");
+			System.Security.Cryptography.RSACryptoServiceProvider key = (System.Security.Cryptography.RSACryptoServiceProvider)decode.Invoke(null, new object[] {
+				"MIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQC7nBLC8E1nO/ibo8GeC15V+8KAc2FK3mf5g0OxYpExi4GMZYJWYgcRAbrJ4dorqeV2plJWAz4QBsjbUtZI2pXTl0P5rH/jVLf4h/xihXiffWLhIuS0XegWJUaaPKlhkP9o6VWiLC2fW69Yvs+s76iMxdY5UfsX0OeCB5VH2FIX5QIDAQAB" });
+			Assert.NotNull(key);
+			System.Security.Cryptography.RSAParameters p = key.ExportParameters(false);
+			Assert.Equal("BB9C12C2F04D673BF89BA3C19E0B5E55FBC28073614ADE67F98343B16291318B818C65825662071101BAC9E1DA2BA9E576A65256033E1006C8DB52D648DA95D39743F9AC7FE354B7F887FC6285789F7D62E122E4B45DE81625469A3CA96190FF68E955A22C2D9F5BAF58BECFACEFA88CC5D63951FB17D0E782079547D85217E5",
+				BitConverter.ToString(p.Modulus).Replace("-", ""));
+			Assert.Equal(new byte[] { 1, 0, 1 }, p.Exponent);
+		}
 	}
 }

@@ -221,6 +221,7 @@ public class OwnerDrawnList : Control
             return;
         visibleCount = clientSize.Height / ItemHeight;
         vs.Bounds = new Rectangle(ClientSize.Width - scrollWidth, 0, scrollWidth, ClientSize.Height);
+        Bitmap oldOffScreen = offScreen;
         if (items.Count > visibleCount)
         {
             vs.Visible = true;
@@ -234,6 +235,8 @@ public class OwnerDrawnList : Control
             vs.LargeChange = items.Count;
             offScreen = new Bitmap(ClientSize.Width - 1, ClientSize.Height - 2);
         }
+        if (oldOffScreen != null)
+            oldOffScreen.Dispose();
         // Never below zero: a Maximum under the Minimum would pull the Minimum and Value down to -1.
         vs.Maximum = Math.Max(items.Count - 1, 0);
     }

@@ -159,6 +159,7 @@ namespace SoldeRia
                 {
                     RegistryKey key = Registry.LocalMachine.OpenSubKey(regName, true);
                     key.DeleteValue("InstallDir", false);
+                    key.Close();
                     success = true;
                 }
                 catch (Exception e)
@@ -191,6 +192,7 @@ namespace SoldeRia
                 {
                     RegistryKey key = Registry.LocalMachine.OpenSubKey(regName, true);
                     key.DeleteValue("InstallDir", false);
+                    key.Close();
                     success = true;
                 }
                 catch (Exception e)

@@ -638,49 +638,59 @@ namespace SoldeRia
         }
 
         /// <summary>
-        /// Any failure in the module is swallowed, so the caller gets no sign that the wipe did not
-        /// happen. BackupData and RestoreData behave the same way.
+        /// Returns false when the module is not loaded or fails, so the caller learns that the wipe
+        /// did not happen. BackupData and RestoreData behave the same way.
         /// </summary>
-        public void WipeDevice()
+        public bool WipeDevice()
         {
+            bool ret = false;
             try
             {
                 if (m_loadedModules.ContainsKey("wlmodule"))
                 {
                     (m_loadedModules["wlmodule"] as IWLModule).WipeDevice();
+                    ret = true;
                 }
             }
             catch (Exception)
             {
+                ret = false;
             }
+            return ret;
         }
 
-        public void BackupData()
+        public bool BackupData()
         {
+            bool ret = false;
             try
             {
                 if (m_loadedModules.ContainsKey("brmodule"))
                 {
-                    (m_loadedModules["brmodule"] as IBRModule).BackupData();
+                    ret = (m_loadedModules["brmodule"] as IBRModule).BackupData();
                 }
             }
             catch (Exception)
             {
+                ret = false;
             }
+            return ret;
         }
 
-        public void RestoreData(string token)
+        public bool RestoreData(string token)
         {
+            bool ret = false;
             try
             {
                 if (m_loadedModules.ContainsKey("brmodule"))
                 {
-                    (m_loadedModules["brmodule"] as IBRModule).RestoreData(token);
+                    ret = (m_loadedModules["brmodule"] as IBRModule).RestoreData(token);
                 }
             }
             catch (Exception)
             {
+                ret = false;
             }
+            return ret;
         }
 
         public void SetFireWall()

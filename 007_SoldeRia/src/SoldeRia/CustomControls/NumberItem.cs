@@ -153,9 +153,8 @@ namespace SoldeRia.CustomControls
         {
             int offset = 0;
 
-            // Working buffer of 32768 bytes; the header and all entries must fit, or CopyTo
-            // throws.
-            byte[] body = new byte[65536 / 2];
+            // Working buffer, sized below for the header and all entries.
+            byte[] body;
 
             //only need to serialize because we need to know the sizeof
             int entrySize = new NumberItem(0, string.Empty, string.Empty, false, false, false).Size;
@@ -170,6 +169,7 @@ namespace SoldeRia.CustomControls
                 dataVersionNumber);
 
             byte[] hdrbytes = encoding.GetBytes(hdr);
+            body = new byte[2 + hdrbytes.Length + numbers.Length * entrySize];
 
             ushort hdrlen = (ushort)hdrbytes.Length;
             if (hdrlen == 65536)

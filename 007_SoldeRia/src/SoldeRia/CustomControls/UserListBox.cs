@@ -55,7 +55,8 @@ namespace SoldeRia.CustomControls
         }
         protected override void OnPaintBackground(PaintEventArgs e)
         {
-            e.Graphics.DrawRectangle(new Pen(SystemColors.WindowFrame), new Rectangle(0, 0, ClientRectangle.Width - 1, ClientRectangle.Height - 1));
+            using (Pen framePen = new Pen(SystemColors.WindowFrame))
+                e.Graphics.DrawRectangle(framePen, new Rectangle(0, 0, ClientRectangle.Width - 1, ClientRectangle.Height - 1));
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -64,7 +65,8 @@ namespace SoldeRia.CustomControls
             Graphics gr;
             int nameTop;
             gr = Graphics.FromImage(offScreen);
-            gr.FillRectangle(new SolidBrush(this.BackColor), ClientRectangle);
+            using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+                gr.FillRectangle(backBrush, ClientRectangle);
             nameTop = 0;
             // Draws one row beyond DrawCount so a partly visible last row still shows; the item
             // count bound stops overrun.
@@ -72,7 +74,8 @@ namespace SoldeRia.CustomControls
             {
                 if (x == SelectedIndex)
                 {
-                    gr.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, nameTop, ClientSize.Width + 1 - (vs.Visible ? vs.Width : 0), ItemHeight);
+                    using (SolidBrush highlightBrush = new SolidBrush(SystemColors.Highlight))
+                        gr.FillRectangle(highlightBrush, 0, nameTop, ClientSize.Width + 1 - (vs.Visible ? vs.Width : 0), ItemHeight);
                     lineColor = CalcTextColor(SystemColors.Highlight);
                 }
                 else
@@ -84,7 +87,8 @@ namespace SoldeRia.CustomControls
 
                 String drawString = (String)items[x];
                 
-                gr.DrawString(drawString, nameFont, new SolidBrush(lineColor), spacer, nameTop);
+                using (SolidBrush lineBrush = new SolidBrush(lineColor))
+                    gr.DrawString(drawString, nameFont, lineBrush, spacer, nameTop);
 
                 nameFont.Dispose();
                 dateFont.Dispose();

@@ -24,10 +24,10 @@ namespace SoldeRia.SecurityShield
             }
 
             string publickey = "";
-            RSAUtil.DecodePrivatePEMKey(publickey);
+            RSAUtil.DecodePublicPEMKey(publickey);
 
             string privatekey = "";
-            RSAUtil.DecodePublicPEMKey(privatekey);
+            RSAUtil.DecodePrivatePEMKey(privatekey);
 
             return DMEventTypes.Empty;
         }
@@ -118,22 +118,31 @@ namespace SoldeRia.SecurityShield
                 if (x509key[valueOffset] != 0x03)
                     return null;
 
-                // Skips the bit string tag, two length bytes and the unused-bits byte; this
-                // assumes a long-form length of 0x81 nn or 0x82 with a one-byte high part.
-                int offset = valueOffset + 3; // 0x03 (type is bit string), 0x81, 0x89 or 0x82, 0x01(length), then 0x00(notbits)
+                // Skips the bit string tag, its length (one byte, or 0x81 nn, or 0x82 nn nn) and the
+                // unused-bits byte.
+                int offset = valueOffset + 3 + (x509key[valueOffset + 1] > 0x80 ? x509key[valueOffset + 1] - 0x80 : 0); // 0x03 (type is bit string), 0x81, 0x89 or 0x82, 0x01(length), then 0x00(notbits)
                 // Next a sequence of the remaining data which contains Modulus (n) and Exponent (e)
                 if (x509key[offset] != 0x30)
                     return null;
+                // The sequence length takes one, two or three bytes in the same way.
+                offset += (x509key[offset + 1] > 0x80 ? x509key[offset + 1] - 0x80 : 0);
 
                 // Next is integer tag (coding 02), encoded length and integer data
                 if (x509key[offset + 2] != 0x02)
                     return null; //maybe integer tag
                 int index = offset + 3;
                 byte first_byte = x509key[index];
-                // Modulus length is read as one byte, so only modulus integers encoded in short
-                // form are handled here.
+                // Modulus length is one byte, or 0x81 nn or 0x82 nn nn for moduli of 1024 bits and
+                // more.
                 int modulus_length = System.Convert.ToInt16(first_byte);
                 ++index;
+                if (first_byte == 0x81)
+                    modulus_length = x509key[index++];
+                else if (first_byte == 0x82)
+                {
+                    modulus_length = x509key[index] * 256 + x509key[index + 1];
+                    index += 2;
+                }
                 // Leading zero bytes of the integer are dropped and the length reduced to match,
                 // because RSAParameters expects the unsigned magnitude.
                 while (x509key[index] == 0x00)

@@ -66,17 +66,32 @@ namespace SoldeRia.SecurityShield
 			// once; items enqueued afterwards wait for another StartProcessing call.
 			while (vdQueue.Count > 0)
 			{
-				
+				VirusDetection virus = null;
 				try 
 				{
 					vdQueueMutex.WaitOne();
-					VirusDetection virus = (VirusDetection)vdQueue.Dequeue();
-					vdQueueMutex.ReleaseMutex();
+					// Another thread may have taken the last item since Count was read; the mutex
+					// is released even when Dequeue then throws on the empty queue.
+					try
+					{
+						virus = (VirusDetection)vdQueue.Dequeue();
+					}
+					finally
+					{
+						vdQueueMutex.ReleaseMutex();
+					}
 					// call delegate
 					reporter(virus);
 				}
 				catch(System.Exception) 
 				{
+					// A detection that could not be reported goes back on the queue and waits for
+					// another StartProcessing call.
+					if (virus != null)
+					{
+						EnqueueDetection(virus);
+						break;
+					}
 				}
 			}//end while
 			this.processing = false;

@@ -31,13 +31,13 @@ namespace SoldeRia.SecurityShield
         {
             ass = Assembly.Load("Localization");
             string[] ss = ass.GetManifestResourceNames();
-            // Assumes a culture name of at least two characters; the region part is read only for
-            // Chinese and Spanish.
-            string name = CultureInfo.CurrentUICulture.Name.Substring(0,2).ToUpper();
+            // A culture name shorter than two characters (the invariant culture) takes the default
+            // set; the region part is read only for Chinese and Spanish, and only when there is one.
+            string name = CultureInfo.CurrentUICulture.Name.Length >= 2 ? CultureInfo.CurrentUICulture.Name.Substring(0,2).ToUpper() : string.Empty;
             switch(name)
             {
                 case "ZH":
-                    string name2 = CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper();
+                    string name2 = CultureInfo.CurrentUICulture.Name.Length >= 5 ? CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper() : string.Empty;
                     switch (name2)
                     {
                         case "CN":
@@ -52,7 +52,7 @@ namespace SoldeRia.SecurityShield
                     }
                     break;
                 case "ES":
-                    string name3 = CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper();
+                    string name3 = CultureInfo.CurrentUICulture.Name.Length >= 5 ? CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper() : string.Empty;
                     switch (name3)
                     {
                         case "ES":
