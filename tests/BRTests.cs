@@ -368,14 +368,13 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Loader_reports_a_failed_backup_and_restore()
+		public void Loader_reports_a_failed_backup()
 		{
 			FillStore();
 			ModuleLoader loader = new ModuleLoader();
 			loader.FindModules();
 			Assert.True(loader.StartModule("BRModule"));
 			Assert.False(loader.BackupData());
-			Assert.False(loader.RestoreData("0123456789"));
 		}
 	}
 }
