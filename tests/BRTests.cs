@@ -386,5 +386,15 @@ namespace Tests
 					Assert.False((bool)Ui.Call(status, "ProperlyFormattedToken", bad), bad);
 			}
 		}
+
+		[Fact]
+		public void Loader_reports_a_failed_backup()
+		{
+			FillStore();
+			ModuleLoader loader = new ModuleLoader();
+			loader.FindModules();
+			Assert.True(loader.StartModule("BRModule"));
+			Assert.False(loader.BackupData());
+		}
 	}
 }
