@@ -8,6 +8,7 @@ using SoldeRia;
 
 namespace SoldeRia.SecurityShield
 {
+	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
 	public class ProcessInfo													 
 	{
 		public IntPtr hProcess; 
@@ -75,11 +76,10 @@ namespace SoldeRia.SecurityShield
 				pi = new ProcessInfo();
 			}
 			// Zeroed 128-byte buffer passed as the startup-info argument; CoreDll.DLL's
-			// CreateProcess return value is ignored, so this always reports true.
+			// CreateProcess returns 0 when the process could not be created.
 			byte[] StartInfo = new byte[128];
-			CreateProcess(ExeName,CmdLine,
-				IntPtr.Zero,IntPtr.Zero,0,0,IntPtr.Zero,IntPtr.Zero,StartInfo,pi);
-			return true;
+			return CreateProcess(ExeName,CmdLine,
+				IntPtr.Zero,IntPtr.Zero,0,0,IntPtr.Zero,IntPtr.Zero,StartInfo,pi) != 0;
 		}
 		private static void Receive(Socket client) {
 			try {
@@ -91,7 +91,9 @@ namespace SoldeRia.SecurityShield
 				client.BeginReceive(state.buffer , 0, StateObject.BufferSize, 0,
 					new AsyncCallback(ReceiveCallback), state);
 			} 
-			catch {}
+			catch {
+				receiveDone.Set();
+			}
 		}
 
 		private static void ReceiveCallback( IAsyncResult ar ) {
@@ -123,6 +125,8 @@ namespace SoldeRia.SecurityShield
 				}
 			} 
 			catch {
+				// A failed read still ends the wait; SendMessage sees the socket disconnected.
+				receiveDone.Set();
 			}
 		}//end ReceiveCallback		
 
@@ -148,6 +152,7 @@ namespace SoldeRia.SecurityShield
 				sendDone.Set();
 			} 
 			catch {
+				sendDone.Set();
 			}
 		}//end SendCallback
 
@@ -244,6 +249,12 @@ namespace SoldeRia.SecurityShield
 				// Completes only when the peer closes its side (a zero-byte read), not when the
 				// reply marker arrives.
 				receiveDone.WaitOne();
+				// A send or read that failed leaves the socket disconnected and the reply lost.
+				if(!client.Connected) 
+				{
+					client.Close();
+					return false;
+				}
 				client.Shutdown(SocketShutdown.Both);
 				client.Close();
 				return true;
