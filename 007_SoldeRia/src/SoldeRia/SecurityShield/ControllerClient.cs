@@ -318,6 +318,8 @@ namespace SoldeRia.SecurityShield
             //time to reload the profile if the update was successful
             //otherwise, we would keep the old setting as is.
             //I will notify the ui.....
+            // The update has ended, so the abort timer must not report it as a failure later.
+            m_doNotAbort = true;
             if (res.success)
             {
                 //Notify the extension that profile has been updated...
@@ -423,11 +425,13 @@ namespace SoldeRia.SecurityShield
             // enqueue the message and be done with it
             m_queueMutex.WaitOne();
             m_msgQueue.Enqueue(new MessageEx(body, caption, buttons, type, resultCallback, args));
+            bool startWorker = !this.m_isProcessingMsgs;
+            this.m_isProcessingMsgs = true;
             m_queueMutex.ReleaseMutex();
 
-            // The flag is set only inside the worker, so several workers may start. The mutex
-            // makes them run one after another, and later ones find the queue empty.
-            if (!this.m_isProcessingMsgs)
+            // The flag is set here under the mutex and cleared by the worker when it finds the
+            // queue empty, so one worker shows the messages, one after another.
+            if (startWorker)
             {
                 Thread msgThread = new Thread(ProcessMessageQueue);
                 msgThread.Start();
@@ -444,6 +448,9 @@ namespace SoldeRia.SecurityShield
             while (this.m_msgQueue.Count > 0)
             {
                 MessageEx curMsg = (MessageEx)this.m_msgQueue.Dequeue();
+                // The dialog and its callback run without the mutex, so callers can queue more
+                // messages meanwhile.
+                this.m_queueMutex.ReleaseMutex();
 
                 MessageBoxIcon icon = MessageBoxIcon.Information;
                 // Errors get an exclamation icon, questions with more than an OK button get a
@@ -460,6 +467,7 @@ namespace SoldeRia.SecurityShield
                     // The callback runs on this worker thread, not on the UI thread.
                     curMsg.ResultCallback(dr, curMsg.CallbackArguments);
                 }
+                this.m_queueMutex.WaitOne();
             }
 
             this.m_isProcessingMsgs = false;
