@@ -245,10 +245,11 @@ namespace SoldeRia.SecurityShield
 
             // If an earlier request in the batch has already failed, the profile result is not
             // applied and listeners are told it failed. This path returns before the try block, so
-            // CountDown is not called for this request.
+            // it counts this request down itself.
             if (!success && m_UpdateProfileCompleted != null)
             {
                 m_UpdateProfileCompleted(false);
+                CountDown();
                 return;
             }
 
@@ -407,22 +408,27 @@ namespace SoldeRia.SecurityShield
 
         /// <summary>
         /// Decrements only while the counter is at least 1, so extra calls after the batch finishes
-        /// never drive it negative or raise UpdateCompleted twice from zero. The read of m_counter
-        /// before and after the lock is not itself locked.
+        /// never drive it negative or raise UpdateCompleted twice from zero. The count is checked
+        /// again, lowered and tested for 0 under the lock, so only one call sees it reach 0.
         /// </summary>
         private void CountDown()
         {
             if (m_counter >= 1)
             {
+                bool reachedZero = false;
                 lock (counterLock)
                 {
-                    m_counter--;
+                    if (m_counter >= 1)
+                    {
+                        m_counter--;
+                        reachedZero = (m_counter == 0);
+                    }
                 }
 
                 // UpdateCompleted fires only on the step that brings the count to 0. For example,
                 // with Counter set to 3 before three requests start, the third completed or failed
                 // request raises it.
-                if (m_UpdateCompleted != null && m_counter == 0)
+                if (m_UpdateCompleted != null && reachedZero)
                 {
                     m_UpdateCompleted(this);
                 }
