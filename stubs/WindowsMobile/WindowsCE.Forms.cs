@@ -11,9 +11,14 @@ namespace Microsoft.WindowsCE.Forms
         public IntPtr Result { get; set; }
     }
 
-    public class MessageWindow
+    public class MessageWindow : IDisposable
     {
         protected virtual void WndProc(ref Message m)
+        {
+        }
+
+        // Destroys the window; here there is none.
+        public void Dispose()
         {
         }
     }

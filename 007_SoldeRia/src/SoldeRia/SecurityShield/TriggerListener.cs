@@ -339,6 +339,8 @@ namespace SoldeRia.SecurityShield
         {
             if (disposed) return;
             disposed = true;
+            if (disposing) windowSink.Dispose();
+            base.Dispose(disposing);
         }
 
         #endregion
