@@ -25,7 +25,7 @@ namespace ExtensionAPI
         /// Calls are queued because Control.Invoke only takes an EventHandler with no room for
         /// arguments; ControlInvoke dequeues them in FIFO order.
         /// </summary>
-        Queue argumentInvokeList = new Queue(); //Due to argumentation encapsulated in objects, the methods themselves must be dequeued in their own Queue
+        Queue argumentInvokeList = Queue.Synchronized(new Queue()); //Due to argumentation encapsulated in objects, the methods themselves must be dequeued in their own Queue
         #endregion Fields
 
         #region Constructors
