@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -9,6 +11,7 @@ using System.Windows.Forms;
 using ExtensionAPI;
 using SoldeRia;
 using SoldeRia.CustomControls;
+using SoldeRia.Customization;
 using SoldeRia.SecurityShield;
 using Xunit;
 
@@ -16,6 +19,107 @@ namespace Tests
 {
 	public class SharedTests
 	{
+		[Fact]
+		public void ACommandWhoseReplyIsCutOffFailsInsteadOfWaitingForever()
+		{
+			Listener.UsePort();
+			TcpListener service = new TcpListener(IPAddress.Loopback, Listener.Port);
+			service.Start();
+			try
+			{
+				// the service reads the command, then resets the connection instead of replying
+				service.BeginAcceptSocket(delegate(IAsyncResult ar)
+				{
+					Socket s = service.EndAcceptSocket(ar);
+					s.Receive(new byte[256]);
+					s.LingerState = new LingerOption(true, 0);
+					s.Close();
+				}, null);
+				bool sent = true;
+				Thread caller = new Thread(delegate() { sent = ControllerClient.GetController().SendCommand(Commands.SetFireWall); });
+				caller.IsBackground = true;
+				caller.Start();
+				Assert.True(caller.Join(10000));
+				Assert.False(sent);
+			}
+			finally
+			{
+				service.Stop();
+			}
+		}
+
+		[Fact]
+		public void CreateProcessTellsWhetherTheProgramStarted()
+		{
+			Assert.True(AsynchronousClient.CreateProcess("true", "", null));
+			Assert.False(AsynchronousClient.CreateProcess("no-such-program.exe", "", null));
+		}
+
+		[Fact]
+		public void AFinishedSettingsUpdateIsNotAbortedLater()
+		{
+			ControllerClient control = ControllerClient.GetController();
+			UpdateResult result = new UpdateResult();
+			ManualResetEvent done = new ManualResetEvent(false);
+			result.d_Completed = delegate { done.Set(); };
+			using (new Server(8007))
+			{
+				Assert.True(control.UpdateNow(result));
+				Assert.True(done.WaitOne(40000));
+			}
+			// the 45 s guard ticks after the update has ended
+			Ui.Call(control, "TimerTick_Abort", null, EventArgs.Empty);
+			Assert.Equal("handset not registered", result.ErrorMessage.Trim());
+		}
+
+		[Fact]
+		public void AProfileResultAfterAFailedRequestStillEndsTheBatch()
+		{
+			UpdateResult result = new UpdateResult();
+			bool completed = false;
+			result.Counter = 2;
+			result.FirewallRulesCallback += delegate { throw new WebException("handset not registered"); };
+			result.UpdateProfileCompleted += delegate { };
+			result.UpdateCompleted += delegate { completed = true; };
+			result.FirewallRulesResultCompleted(null);
+			result.UpdateProfileFromServerResultCompleted(null);
+			Assert.True(completed);
+			Assert.Equal(0, result.Counter);
+		}
+
+		[Fact]
+		public void AMessageQueuedWhileAnotherIsShownDoesNotWaitForIt()
+		{
+			ICustomization custom = Ui.Field<ICustomization>(ControllerClient.GetController(), "custom");
+			int answered = 0;
+			DialogResultDelegate count = delegate { Interlocked.Increment(ref answered); };
+			bool queued = false;
+			// while the first message is up, a second is queued from another thread
+			Ui.RunUntil(delegate { custom.MessageHandler("first", "Shared test", MessageBoxButtons.OK, count); },
+				delegate { return answered == 2; },
+				Ui.With(delegate(Form first)
+				{
+					Thread second = new Thread(delegate() { custom.MessageHandler("second", "Shared test", MessageBoxButtons.OK, count); });
+					second.Start();
+					queued = second.Join(3000);
+					first.DialogResult = DialogResult.OK;
+				}));
+			Assert.True(queued);
+			Assert.Equal(new[] { "Shared test: first", "Shared test: second" }, Ui.Shown.ToArray());
+		}
+
+		[Fact]
+		public void TriggerListenerIsDisposedOnShutdown()
+		{
+			TriggerListener listener = new TriggerListener();
+			bool shutdown = false, disposed = false;
+			listener.ShutdownReceived += delegate { shutdown = true; };
+			listener.Disposed += delegate { disposed = true; };
+			listener.OnShutdownReceived(EventArgs.Empty);
+			Assert.True(shutdown);
+			Assert.True(disposed);
+		}
+
 		[Fact]
 		public void ControllerClientSendsCommandsStatusAndRestoreToTheService()
 		{
