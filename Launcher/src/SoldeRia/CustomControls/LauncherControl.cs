@@ -13,9 +13,9 @@ namespace SoldeRia.CustomControls
 	/// </summary>
 	public class LauncherControl : System.Windows.Forms.Control
 	{
-		private const int _SecurityShield_Index_VirusGuard  = (int)(0);
-		private const int _SecurityShield_Index_FireWall    = (int)(1);
-		private const int _SecurityShield_Index_PointGuard  = (int)(2);
+		private const int _SecurityShield_Index_VirusGuard  = 0;
+		private const int _SecurityShield_Index_FireWall    = 1;
+		private const int _SecurityShield_Index_PointGuard  = 2;
 		
 		private System.Windows.Forms.ListView listSecurityShield;
 		private System.Windows.Forms.ColumnHeader listSecurityShield_Description;
