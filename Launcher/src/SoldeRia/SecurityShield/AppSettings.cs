@@ -166,10 +166,10 @@ namespace SoldeRia.SecurityShield
 		{
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			TimePeriod t = (TimePeriod)periodBox.SelectedItem;
-			int sec = t.Hours;
+			int hours = t.Hours;
 
 			// update profile
-			profman.UpdatePeriodHours = (ushort)sec;
+			profman.UpdatePeriodHours = (ushort)hours;
 
 			if( m_refreshProfileDel != null )
 			{
