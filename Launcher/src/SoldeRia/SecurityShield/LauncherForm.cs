@@ -1255,8 +1255,7 @@ namespace SoldeRia.SecurityShield
 			// "Build".
 			string formatted = "v8";
 			if (version.Length > 0) {
-				// "."[0] is the '.' character, which selects the Split(params char[]) overload.
-				string[] parts = version.Split("."[0]);
+				string[] parts = version.Split('.');
 
 				if (parts.Length >= 3) {
 					formatted = String.Format("v{0}.{1} ({3} {2})", 
