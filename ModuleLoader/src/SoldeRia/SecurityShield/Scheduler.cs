@@ -43,7 +43,7 @@ namespace SoldeRia.SecurityShield
 		
 		private Dictionary<ExtensionAPI.Commands, DateTime> m_events;
 		private Dictionary<ExtensionAPI.Commands, TimeSpan> m_recurring;
-		private object ness;
+		private object m_lock;
 		private Mutex m_sync;
 		private System.Threading.Timer m_timer;
 		public event CommandDelegate TimerHit;
@@ -51,7 +51,7 @@ namespace SoldeRia.SecurityShield
 		private ExtensionAPI.Commands m_nextCommand = ExtensionAPI.Commands.MaxEnum;
 
 		private Scheduler(){
-			ness = new object();
+			m_lock = new object();
 			m_events = new Dictionary<ExtensionAPI.Commands, DateTime>();
 			m_recurring = new Dictionary<ExtensionAPI.Commands, TimeSpan>();
 			m_sync = new Mutex();
@@ -74,7 +74,7 @@ namespace SoldeRia.SecurityShield
 		private bool Dequeue(ExtensionAPI.Commands command){
 			bool retval = false;
             
-			lock(ness){
+			lock(m_lock){
 				try{
 					if(m_events.ContainsKey(command))
 					{
@@ -100,7 +100,7 @@ namespace SoldeRia.SecurityShield
 				return false;
 
 			bool retval = true;
-			lock(ness){
+			lock(m_lock){
 				if(m_recurring.ContainsKey(command))
 				{
 					m_recurring[command] = periodBetweenEvents;
@@ -122,7 +122,7 @@ namespace SoldeRia.SecurityShield
 
 		public bool UnregisterRecurringEvent(ExtensionAPI.Commands command, bool dequeueNextEvent){
 			bool retval = true;
-			lock(ness){
+			lock(m_lock){
 				try{
 					if(m_recurring.ContainsKey(command))
 					{
@@ -150,7 +150,7 @@ namespace SoldeRia.SecurityShield
 			// queuing it.
 			if(DateTime.Compare(dt, DateTime.Now) > 0 )
 			{
-				lock(ness){
+				lock(m_lock){
 					// Each command holds at most one pending time; enqueuing it again replaces the
 					// earlier time.
 					if(m_events.ContainsKey(command))
@@ -175,7 +175,7 @@ namespace SoldeRia.SecurityShield
             DateTime dt;
             TimeSpan ts;
         
-			lock(ness){
+			lock(m_lock){
 				retval = m_events.Count;
 			}
             // Re-arms the timer from the stored next event. This is useful after the process has
@@ -187,7 +187,7 @@ namespace SoldeRia.SecurityShield
                 {
                     try
                     {
-                        lock(ness){
+                        lock(m_lock){
                             dt = m_events[command];
                         }
                         // The next event has already passed, so a full recalculation runs it and
@@ -227,7 +227,7 @@ namespace SoldeRia.SecurityShield
 			ExtensionAPI.Commands cmdForMinimum;
 			ArrayList toInvoke;
 
-			lock(ness){
+			lock(m_lock){
 				// Each recurring command that has no pending event gets one a full period from
 				// now. This is how recurring events re-arm after firing.
 				foreach(KeyValuePair<ExtensionAPI.Commands, TimeSpan> kvp in m_recurring)
@@ -240,7 +240,7 @@ namespace SoldeRia.SecurityShield
 				}
 			}
 
-				lock(ness){
+				lock(m_lock){
 					countEvents = m_events.Count;
 				}
 				if(countEvents == 0)
@@ -258,7 +258,7 @@ namespace SoldeRia.SecurityShield
 				minimum = new TimeSpan(48, 1,0,0);	//just to set a large upper bound for the unlikely case that m_events.Count > 0
 				toInvoke = new ArrayList();
 		
-				lock(ness){
+				lock(m_lock){
 					foreach(KeyValuePair<ExtensionAPI.Commands, DateTime> kvp in m_events){
 						ExtensionAPI.Commands cmd = kvp.Key;
 						DateTime d = kvp.Value;
@@ -288,12 +288,12 @@ namespace SoldeRia.SecurityShield
 	                }
 	            }
 
-				// Commands run outside the lock on ness, so TimerHit handlers can call back into
+				// Commands run outside m_lock, so TimerHit handlers can call back into
 				// the scheduler without contending for that lock.
 				foreach(ExtensionAPI.Commands cmd in toInvoke){
 					Dequeue(cmd);
 					DoCommand(cmd);
-					lock(ness){
+					lock(m_lock){
 						if(m_recurring.ContainsKey(cmd) && !m_events.ContainsKey(cmd))
 							m_events.Add(cmd, now.Add(m_recurring[cmd]));
 					}
@@ -315,7 +315,7 @@ namespace SoldeRia.SecurityShield
 
 		public bool IsEnqueued(ExtensionAPI.Commands command){
 			bool retval = false;
-			lock(ness){
+			lock(m_lock){
 				retval = m_events.ContainsKey(command);
 			}
 			return retval;
@@ -324,7 +324,7 @@ namespace SoldeRia.SecurityShield
 		public int QueuedCommands{
 			get{
 				int retval = 0;
-				lock(ness){
+				lock(m_lock){
 					retval = m_events.Count;
 				}
 				return retval;
@@ -334,13 +334,13 @@ namespace SoldeRia.SecurityShield
 		public TimeSpan GetRecurringEventPeriod(ExtensionAPI.Commands command)
 		{
 			bool hasKey = false;
-			lock(ness){
+			lock(m_lock){
 				hasKey = m_recurring.ContainsKey(command);
 			}
 			// Throws TimerNotSetException when the command has no recurring period.
 			if(hasKey)
 			{
-				lock(ness){
+				lock(m_lock){
 					return m_recurring[command];
 				}
 			}else
