@@ -67,8 +67,7 @@ namespace SoldeRia.SecurityShield
 		}
 
 		public bool Enqueue(TimeSpan relativeTime, ExtensionAPI.Commands command){
-			DateTime t = DateTime.Now.Add(relativeTime);
-			return Enqueue(t, command);
+			return Enqueue(DateTime.Now.Add(relativeTime), command);
 		}
 
 		private bool Dequeue(ExtensionAPI.Commands command){
@@ -114,10 +113,9 @@ namespace SoldeRia.SecurityShield
 		}
 		
 		public bool RegisterRecurringEvent(TimeSpan periodBetweenEvents, ExtensionAPI.Commands command){
-			TimeSpan t = periodBetweenEvents;
 			// With no separate first delay, the first run comes one full period after
 			// registration.
-			return RegisterRecurringEvent(t, periodBetweenEvents, command);
+			return RegisterRecurringEvent(periodBetweenEvents, periodBetweenEvents, command);
 		}
 
 		public bool UnregisterRecurringEvent(ExtensionAPI.Commands command, bool dequeueNextEvent){
@@ -272,7 +270,7 @@ namespace SoldeRia.SecurityShield
 								// An overdue recurring command is run, then re-added one period
 								// from now, so its period is the earliest the timer needs to wake
 								// for it.
-								TimeSpan recurring = (TimeSpan)m_recurring[cmd];
+								TimeSpan recurring = m_recurring[cmd];
 								if(recurring < minimum)
 								{
 									minimum = recurring;
