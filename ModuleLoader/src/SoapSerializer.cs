@@ -49,9 +49,7 @@ public class SoapSerializer {
 		return Deserialize(xmlreader);
 	}
 	public Object Deserialize(XmlReader xmlReader) {
-		Object obj = serializer.Deserialize(xmlReader);
-
-		return obj;
+		return serializer.Deserialize(xmlReader);
 	}
 
 
