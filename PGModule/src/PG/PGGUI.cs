@@ -11,7 +11,6 @@ using Microsoft.WindowsCE.Forms;
 
 using SoldeRia.CustomControls;
 using ExtensionAPI;
-using Library;
 using SoldeRia.SecurityShield;
 using Shared;
 

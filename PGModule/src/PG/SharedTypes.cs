@@ -7,8 +7,3 @@ namespace SoldeRia.PG
 	/// </summary>
 	public delegate void Feedback(object sender, FeedbackArgs e);
 }
-
-// PGGUI names it in a using but takes nothing from it.
-namespace Library
-{
-}
