@@ -22,7 +22,7 @@ namespace SoldeRia.PG
         /// Backing delegate for SendCallFeedback; it stays null until a handler is attached, which
         /// is why ThreadCheckMissCall checks it before sending.
         /// </summary>
-        private ExtensionAPI.CallFeedBack a;
+        private ExtensionAPI.CallFeedBack callFeedback;
         private static readonly CallFilter m_instance = new CallFilter();
 
         public event ExtensionAPI.CallFeedBack SendCallFeedback
@@ -32,12 +32,12 @@ namespace SoldeRia.PG
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                a = (ExtensionAPI.CallFeedBack)Delegate.Combine(a, value);
+                callFeedback = (ExtensionAPI.CallFeedBack)Delegate.Combine(callFeedback, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                a = (ExtensionAPI.CallFeedBack)Delegate.Remove(a, value);
+                callFeedback = (ExtensionAPI.CallFeedBack)Delegate.Remove(callFeedback, value);
             }
         }
 
@@ -255,7 +255,7 @@ namespace SoldeRia.PG
             try
             {
                 ExtensionAPI.CallFeedBack fb;
-                foreach (Delegate del in a.GetInvocationList())
+                foreach (Delegate del in callFeedback.GetInvocationList())
                 {
                     fb = (ExtensionAPI.CallFeedBack)del;
                     fb.Invoke(this, message);
@@ -270,8 +270,8 @@ namespace SoldeRia.PG
         private void FeedbackSent(IAsyncResult result)
         {
             // Get the result; unpack the delegate.
-            Feedback del2 = (Feedback)result.AsyncState;
-            del2.EndInvoke(result);
+            Feedback feedback = (Feedback)result.AsyncState;
+            feedback.EndInvoke(result);
         }
 
         private void ThreadCheckMissCall(object call)
@@ -326,7 +326,7 @@ namespace SoldeRia.PG
                 lastNum = LastTenDigits(lastNum);
                 if (result == DialogResult.Yes)
                 {
-                    if (a != null)
+                    if (callFeedback != null)
                         SendCallMessage(new FeedbackArgs(lastNum, lastName));
                 }
                 else
