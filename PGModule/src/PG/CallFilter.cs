@@ -55,7 +55,7 @@ namespace SoldeRia.PG
         private bool eventRegistered;
         private string lastNum;
         private string lastName;
-        private SystemState s;
+        private SystemState incomingCallState;
         private ChangeEventHandler ceh;
         private Xlation xl = Xlation.Instance;
 
@@ -74,25 +74,25 @@ namespace SoldeRia.PG
         /// </summary>
         public void OnFilterStart()
         {
-            if (s == null)
-                s = new SystemState(SystemProperty.PhoneIncomingCall, false);
+            if (incomingCallState == null)
+                incomingCallState = new SystemState(SystemProperty.PhoneIncomingCall, false);
             if (ceh == null)
                 ceh = new ChangeEventHandler(ChangeOccurred);
             if (!eventRegistered)
             {
-                s.Changed += ceh;
+                incomingCallState.Changed += ceh;
                 eventRegistered = true;
             }
         }
 
         /// <summary>
-        /// Keeps s and ceh so a later OnFilterStart can attach the same handler again.
+        /// Keeps incomingCallState and ceh so a later OnFilterStart can attach the same handler again.
         /// </summary>
         public void OnFilterStop()
         {
-            if (s != null && eventRegistered)
+            if (incomingCallState != null && eventRegistered)
             {
-                s.Changed -= ceh;
+                incomingCallState.Changed -= ceh;
                 eventRegistered = false;
             }
         }
