@@ -328,8 +328,8 @@ namespace SoldeRia.PG
         {
             // Restacks the controls under each other only when IsHiDPI returns 1; other values
             // keep the designer positions.
-            int i = Utility.IsHiDPI(Screen.PrimaryScreen.Bounds.Height, Screen.PrimaryScreen.Bounds.Width);
-            if (i == 1) {
+            int dpi = Utility.IsHiDPI(Screen.PrimaryScreen.Bounds.Height, Screen.PrimaryScreen.Bounds.Width);
+            if (dpi == 1) {
                 txtName.Top = label1.Bottom;
                 label2.Top = txtName.Bottom;
                 txtNumber.Top = label2.Bottom;

@@ -138,10 +138,10 @@ namespace SoldeRia.PG
 
         private void PGSettings_Resize(object sender, EventArgs e)
         {
-            int i = Utility.IsHiDPI(Screen.PrimaryScreen.Bounds.Height, Screen.PrimaryScreen.Bounds.Width);
+            int dpi = Utility.IsHiDPI(Screen.PrimaryScreen.Bounds.Height, Screen.PrimaryScreen.Bounds.Width);
             // When IsHiDPI is above zero, controls stop 3 pixels short of the client width;
             // otherwise they span it fully.
-            if (i > 0) {
+            if (dpi > 0) {
                 this.label2.Width = this.ClientRectangle.Width - 3;
                 this.checkBoxPG.Width = this.ClientRectangle.Width - 3;
                 this.checkBoxSC.Width = this.ClientRectangle.Width - 3;
