@@ -22,7 +22,7 @@ namespace SoldeRia.PG
         /// Backing delegate for SendCallFeedback; it stays null until a handler is attached, which
         /// is why ThreadCheckMissCall checks it before sending.
         /// </summary>
-        private ExtensionAPI.CallFeedBack a;
+        private ExtensionAPI.CallFeedBack callFeedback;
         private static readonly CallFilter m_instance = new CallFilter();
 
         public event ExtensionAPI.CallFeedBack SendCallFeedback
@@ -32,12 +32,12 @@ namespace SoldeRia.PG
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                a = (ExtensionAPI.CallFeedBack)Delegate.Combine(a, value);
+                callFeedback = (ExtensionAPI.CallFeedBack)Delegate.Combine(callFeedback, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                a = (ExtensionAPI.CallFeedBack)Delegate.Remove(a, value);
+                callFeedback = (ExtensionAPI.CallFeedBack)Delegate.Remove(callFeedback, value);
             }
         }
 
@@ -55,7 +55,7 @@ namespace SoldeRia.PG
         private bool eventRegistered;
         private string lastNum;
         private string lastName;
-        private SystemState s;
+        private SystemState incomingCallState;
         private ChangeEventHandler ceh;
         private Xlation xl = Xlation.Instance;
 
@@ -74,25 +74,25 @@ namespace SoldeRia.PG
         /// </summary>
         public void OnFilterStart()
         {
-            if (s == null)
-                s = new SystemState(SystemProperty.PhoneIncomingCall, false);
+            if (incomingCallState == null)
+                incomingCallState = new SystemState(SystemProperty.PhoneIncomingCall, false);
             if (ceh == null)
                 ceh = new ChangeEventHandler(ChangeOccurred);
             if (!eventRegistered)
             {
-                s.Changed += ceh;
+                incomingCallState.Changed += ceh;
                 eventRegistered = true;
             }
         }
 
         /// <summary>
-        /// Keeps s and ceh so a later OnFilterStart can attach the same handler again.
+        /// Keeps incomingCallState and ceh so a later OnFilterStart can attach the same handler again.
         /// </summary>
         public void OnFilterStop()
         {
-            if (s != null && eventRegistered)
+            if (incomingCallState != null && eventRegistered)
             {
-                s.Changed -= ceh;
+                incomingCallState.Changed -= ceh;
                 eventRegistered = false;
             }
         }
@@ -255,7 +255,7 @@ namespace SoldeRia.PG
             try
             {
                 ExtensionAPI.CallFeedBack fb;
-                foreach (Delegate del in a.GetInvocationList())
+                foreach (Delegate del in callFeedback.GetInvocationList())
                 {
                     fb = (ExtensionAPI.CallFeedBack)del;
                     fb.Invoke(this, message);
@@ -270,8 +270,8 @@ namespace SoldeRia.PG
         private void FeedbackSent(IAsyncResult result)
         {
             // Get the result; unpack the delegate.
-            Feedback del2 = (Feedback)result.AsyncState;
-            del2.EndInvoke(result);
+            Feedback feedback = (Feedback)result.AsyncState;
+            feedback.EndInvoke(result);
         }
 
         private void ThreadCheckMissCall(object call)
@@ -326,7 +326,7 @@ namespace SoldeRia.PG
                 lastNum = LastTenDigits(lastNum);
                 if (result == DialogResult.Yes)
                 {
-                    if (a != null)
+                    if (callFeedback != null)
                         SendCallMessage(new FeedbackArgs(lastNum, lastName));
                 }
                 else
