@@ -125,11 +125,11 @@ namespace SoldeRia.BR
 		/// <summary>
 		/// A contact counts as present if one has the same FileAs and the same vCard.
 		/// </summary>
-		public static bool AlreadyIncluded(ContactCollection cc, Contact oo)
+		public static bool AlreadyIncluded(ContactCollection cc, Contact contact)
 		{
 			foreach (Contact c in cc)
 			{
-				if (c.FileAs == oo.FileAs && ContactToVCard(c) == ContactToVCard(oo))
+				if (c.FileAs == contact.FileAs && ContactToVCard(c) == ContactToVCard(contact))
 					return true;
 			}
 
@@ -256,11 +256,11 @@ namespace SoldeRia.BR
 					if (m.Success)
 					{
 						string email = m.Groups[1].Captures[0].ToString();
-						bool z = Regex.IsMatch(email, @"(.*)@(.*)");
+						bool hasAt = Regex.IsMatch(email, @"(.*)@(.*)");
 
 						// "=40" is the quoted-printable form of '@'. It is only replaced when no
 						// literal '@' is present.
-						if (!z)
+						if (!hasAt)
 							email = email.Replace("=40", "@");
 
 						// Up to three e-mail addresses fill slots 1–3 in order. Any more are
@@ -881,13 +881,13 @@ namespace SoldeRia.BR
 								else
 								{
 									newEvent.Append("D1 ");
-									DateTime a = new DateTime(DateTime.Now.Year, 1, 1);
-									DateTime b = new DateTime(DateTime.Now.Year, (int)ar.MonthOfYear, ar.DayOfMonth);
-									TimeSpan ts = b.Subtract(a);
+									DateTime firstDay = new DateTime(DateTime.Now.Year, 1, 1);
+									DateTime date = new DateTime(DateTime.Now.Year, (int)ar.MonthOfYear, ar.DayOfMonth);
+									TimeSpan ts = date.Subtract(firstDay);
 
-									Int32 y = ts.Days + 1;
+									Int32 dayOfYear = ts.Days + 1;
 
-									newEvent.Append(Convert.ToString(y) + " ");
+									newEvent.Append(Convert.ToString(dayOfYear) + " ");
 								}
 
 								newEvent.Append(GetRuleExpiration(ar));
