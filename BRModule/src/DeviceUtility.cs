@@ -84,9 +84,7 @@ namespace SoldeRia.BR
                     newUrl = match.Groups[0].Value;
                 }
 
-                string fetchUrl = newUrl + "/service/restore_handset.backup?tkn={0}&imei={1}&imsi={2}&did={3}&esn={4}&msisd={5}&registrationId={6}";
-
-                return fetchUrl;
+                return newUrl + "/service/restore_handset.backup?tkn={0}&imei={1}&imsi={2}&did={3}&esn={4}&msisd={5}&registrationId={6}";
             }
             catch (Exception)
             {

@@ -181,11 +181,9 @@ namespace SoldeRia.BR
 			// replace CR's with just LF's
 			v = Regex.Replace(v, "\r\n", "\n");
 			v = Regex.Replace(v, "\r", "\n");
-			
-			string temp = v;
 
 			// create a string array with the original contact lines
-			String[] contactLines = temp.Split('\n');
+			String[] contactLines = v.Split('\n');
 
 			// parse each observation line
 			for (int i = 0; i < contactLines.Length; ++i)
@@ -325,8 +323,7 @@ namespace SoldeRia.BR
 				}
 				else if (cline.StartsWith("nickname:"))
 				{
-					string temp2 = contactLines[i].Substring("nickname:".Length);
-					new_contact.Nickname = temp2;
+					new_contact.Nickname = contactLines[i].Substring("nickname:".Length);
 				}
 				else if (cline.StartsWith("org:"))
 				{
@@ -352,13 +349,11 @@ namespace SoldeRia.BR
 				}
 				else if (cline.StartsWith("title:"))
 				{
-					string temp2 = contactLines[i].Substring("title:".Length);
-					new_contact.JobTitle = temp2;
+					new_contact.JobTitle = contactLines[i].Substring("title:".Length);
 				}
 				else if (cline.StartsWith("note:"))
 				{
-					string temp2 = contactLines[i].Substring("note:".Length);
-					new_contact.Body = temp2;
+					new_contact.Body = contactLines[i].Substring("note:".Length);
 				}
 				else if (cline.StartsWith("note;encoding=quoted-printable:"))
 				{
@@ -1735,16 +1730,14 @@ namespace SoldeRia.BR
 
 				sDate = "yyyyMMddHHmmss";
 
-				DateTime dt = DateTime.ParseExact(vDateA, sDate, dtfi);
-				return dt;
+				return DateTime.ParseExact(vDateA, sDate, dtfi);
 
 			}
 			catch (FormatException)
 			{
 				try
 				{
-					DateTime dt = DateTime.ParseExact(vEventDate.Substring(0, 8), "yyyyMMdd", dtfi);
-					return dt;
+					return DateTime.ParseExact(vEventDate.Substring(0, 8), "yyyyMMdd", dtfi);
 				}
 				catch (Exception)
 				{
