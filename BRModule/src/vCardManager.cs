@@ -338,8 +338,8 @@ namespace SoldeRia.BR
 
 						if (org_rhs_raw.Length > 1)
 						{
-							new_contact.CompanyName = org_rhs_raw[0].ToString();
-							new_contact.Department = org_rhs_raw[1].ToString();
+							new_contact.CompanyName = org_rhs_raw[0];
+							new_contact.Department = org_rhs_raw[1];
 						}
 						else
 						{
