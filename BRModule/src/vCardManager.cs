@@ -125,11 +125,11 @@ namespace SoldeRia.BR
 		/// <summary>
 		/// A contact counts as present if one has the same FileAs and the same vCard.
 		/// </summary>
-		public static bool AlreadyIncluded(ContactCollection cc, Contact oo)
+		public static bool AlreadyIncluded(ContactCollection cc, Contact contact)
 		{
 			foreach (Contact c in cc)
 			{
-				if (c.FileAs == oo.FileAs && ContactToVCard(c) == ContactToVCard(oo))
+				if (c.FileAs == contact.FileAs && ContactToVCard(c) == ContactToVCard(contact))
 					return true;
 			}
 
@@ -181,11 +181,9 @@ namespace SoldeRia.BR
 			// replace CR's with just LF's
 			v = Regex.Replace(v, "\r\n", "\n");
 			v = Regex.Replace(v, "\r", "\n");
-			
-			string temp = v;
 
 			// create a string array with the original contact lines
-			String[] contactLines = temp.Split('\n');
+			String[] contactLines = v.Split('\n');
 
 			// parse each observation line
 			for (int i = 0; i < contactLines.Length; ++i)
@@ -256,11 +254,11 @@ namespace SoldeRia.BR
 					if (m.Success)
 					{
 						string email = m.Groups[1].Captures[0].ToString();
-						bool z = Regex.IsMatch(email, @"(.*)@(.*)");
+						bool hasAt = Regex.IsMatch(email, @"(.*)@(.*)");
 
 						// "=40" is the quoted-printable form of '@'. It is only replaced when no
 						// literal '@' is present.
-						if (!z)
+						if (!hasAt)
 							email = email.Replace("=40", "@");
 
 						// Up to three e-mail addresses fill slots 1–3 in order. Any more are
@@ -325,8 +323,7 @@ namespace SoldeRia.BR
 				}
 				else if (cline.StartsWith("nickname:"))
 				{
-					string temp2 = contactLines[i].Substring("nickname:".Length);
-					new_contact.Nickname = temp2;
+					new_contact.Nickname = contactLines[i].Substring("nickname:".Length);
 				}
 				else if (cline.StartsWith("org:"))
 				{
@@ -341,8 +338,8 @@ namespace SoldeRia.BR
 
 						if (org_rhs_raw.Length > 1)
 						{
-							new_contact.CompanyName = org_rhs_raw[0].ToString();
-							new_contact.Department = org_rhs_raw[1].ToString();
+							new_contact.CompanyName = org_rhs_raw[0];
+							new_contact.Department = org_rhs_raw[1];
 						}
 						else
 						{
@@ -352,13 +349,11 @@ namespace SoldeRia.BR
 				}
 				else if (cline.StartsWith("title:"))
 				{
-					string temp2 = contactLines[i].Substring("title:".Length);
-					new_contact.JobTitle = temp2;
+					new_contact.JobTitle = contactLines[i].Substring("title:".Length);
 				}
 				else if (cline.StartsWith("note:"))
 				{
-					string temp2 = contactLines[i].Substring("note:".Length);
-					new_contact.Body = temp2;
+					new_contact.Body = contactLines[i].Substring("note:".Length);
 				}
 				else if (cline.StartsWith("note;encoding=quoted-printable:"))
 				{
@@ -881,13 +876,13 @@ namespace SoldeRia.BR
 								else
 								{
 									newEvent.Append("D1 ");
-									DateTime a = new DateTime(DateTime.Now.Year, 1, 1);
-									DateTime b = new DateTime(DateTime.Now.Year, (int)ar.MonthOfYear, ar.DayOfMonth);
-									TimeSpan ts = b.Subtract(a);
+									DateTime firstDay = new DateTime(DateTime.Now.Year, 1, 1);
+									DateTime date = new DateTime(DateTime.Now.Year, (int)ar.MonthOfYear, ar.DayOfMonth);
+									TimeSpan ts = date.Subtract(firstDay);
 
-									Int32 y = ts.Days + 1;
+									Int32 dayOfYear = ts.Days + 1;
 
-									newEvent.Append(Convert.ToString(y) + " ");
+									newEvent.Append(Convert.ToString(dayOfYear) + " ");
 								}
 
 								newEvent.Append(GetRuleExpiration(ar));
@@ -1735,16 +1730,14 @@ namespace SoldeRia.BR
 
 				sDate = "yyyyMMddHHmmss";
 
-				DateTime dt = DateTime.ParseExact(vDateA, sDate, dtfi);
-				return dt;
+				return DateTime.ParseExact(vDateA, sDate, dtfi);
 
 			}
 			catch (FormatException)
 			{
 				try
 				{
-					DateTime dt = DateTime.ParseExact(vEventDate.Substring(0, 8), "yyyyMMdd", dtfi);
-					return dt;
+					return DateTime.ParseExact(vEventDate.Substring(0, 8), "yyyyMMdd", dtfi);
 				}
 				catch (Exception)
 				{
