@@ -162,25 +162,25 @@ namespace SoldeRia.FW
         public bool SetIPMask(bool first, bool second, bool third, bool fourth)
         {
             // Clearing all four wildcards gives 0xFFFFFFFF; setting all four gives 0.
-            uint tmpint = 0;
+            uint mask = 0;
             if (first == false)
             {
-                tmpint += (uint)OctetOffsets.FirstOctet * 0xFF;
+                mask += (uint)OctetOffsets.FirstOctet * 0xFF;
             }
             if (second == false)
             {
-                tmpint += (uint)OctetOffsets.SecondOctet * 0xFF;
+                mask += (uint)OctetOffsets.SecondOctet * 0xFF;
             }
             if (third == false)
             {
-                tmpint += (uint)OctetOffsets.ThirdOctet * 0xFF;
+                mask += (uint)OctetOffsets.ThirdOctet * 0xFF;
             }
             if (fourth == false)
             {
-                tmpint += (uint)OctetOffsets.FourthOctet * 0xFF;
+                mask += (uint)OctetOffsets.FourthOctet * 0xFF;
             }
 
-            m_ipMask = tmpint;
+            m_ipMask = mask;
             setMask = true;
             return true;
         }
