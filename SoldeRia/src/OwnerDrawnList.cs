@@ -271,8 +271,8 @@ public class OwnerDrawnList : Control
         {
             // Points from GetMouseMovePoints are scaled by four, so they are divided down to
             // pixels.
-            mousePoint.X = System.Convert.ToInt32(pointArray[0].X / 4);
-            mousePoint.Y = System.Convert.ToInt32(pointArray[0].Y / 4);
+            mousePoint.X = pointArray[0].X / 4;
+            mousePoint.Y = pointArray[0].Y / 4;
         }
 
         return mousePoint;
