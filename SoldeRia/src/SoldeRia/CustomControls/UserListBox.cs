@@ -82,8 +82,8 @@ namespace SoldeRia.CustomControls
                 {
                     lineColor = ForeColor;
                 }
-                Font nameFont = new Font(this.Font.Name, (float)10, FontStyle.Bold);
-                Font dateFont = new Font(this.Font.Name, (float)10, FontStyle.Regular);
+                Font nameFont = new Font(this.Font.Name, 10, FontStyle.Bold);
+                Font dateFont = new Font(this.Font.Name, 10, FontStyle.Regular);
 
                 String drawString = (String)items[x];
                 
