@@ -44,8 +44,7 @@ namespace SoldeRia.FW
 			this.ipMask = pIpMask;
             this.serverRule = pServer;
 
-            uint sizeOfData = (uint)base.GetSize();
-            this.data = new byte[sizeOfData];
+            this.data = new byte[base.GetSize()];
 		}
 
         #region Public Methods
