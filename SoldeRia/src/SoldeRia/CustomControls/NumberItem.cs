@@ -183,13 +183,13 @@ namespace SoldeRia.CustomControls
             hdrbytes.CopyTo(body, offset);
             offset += hdrbytes.Length;
 
-            byte[] no;
-            foreach (NumberItem no_raw in numbers)
+            byte[] entry;
+            foreach (NumberItem item in numbers)
             {
-                no_raw.Serialize();
-                no = no_raw.ByteArray;
-                no.CopyTo(body, offset);
-                offset += no.Length;
+                item.Serialize();
+                entry = item.ByteArray;
+                entry.CopyTo(body, offset);
+                offset += entry.Length;
             }
 
             // Only the used bytes are written, so the file length is 2 + header length + count *
@@ -247,15 +247,15 @@ namespace SoldeRia.CustomControls
                 if (pgdat.Length < (start + 1) * entrysize + offset)
                     break;
 
-                NumberItem nums = new NumberItem(0, string.Empty, string.Empty, true, true, true);
-                byte[] cp = nums.ByteArray;
+                NumberItem item = new NumberItem(0, string.Empty, string.Empty, true, true, true);
+                byte[] cp = item.ByteArray;
 
                 // An entry that fails to deserialize is skipped and its slot in the result stays
                 // null.
                 try
                 {
                     Array.Copy(pgdat, start * entrysize + offset, cp, 0, entrysize);
-                    nums.Deserialize();
+                    item.Deserialize();
                 }
                 catch (Exception)
                 {
@@ -264,13 +264,13 @@ namespace SoldeRia.CustomControls
 
                 // Duplicate IDs are bumped upward until unique, so IDs stay distinct after load
                 // even if the file holds repeats.
-                while (idlist.Contains(nums.ID))
+                while (idlist.Contains(item.ID))
                 {
-                    nums.ID++;
+                    item.ID++;
                 }
-                idlist.Add(nums.ID);
+                idlist.Add(item.ID);
 
-                allnums[start] = nums;
+                allnums[start] = item;
 
             }
 
