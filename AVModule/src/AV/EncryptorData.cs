@@ -1,4 +1,3 @@
-using MIC;
 using SoldeRia;
 using Shared;
 

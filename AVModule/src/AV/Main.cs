@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text;
 using Shared;
-using Core;
 using CustomControls=SoldeRia.CustomControls;
 using SecurityShield=SoldeRia.SecurityShield;
 using Xlation=SoldeRia.SecurityShield.Xlation;

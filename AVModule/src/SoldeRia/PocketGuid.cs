@@ -13,12 +13,3 @@ namespace SoldeRia
 		}
 	}
 }
-
-// Namespaces that files of this part name in their using directives, with no types of their own.
-namespace Core
-{
-}
-
-namespace MIC
-{
-}
