@@ -273,7 +273,7 @@ namespace SoldeRia.AV
 		/// fallback, otherwise black.
 		/// </summary>
 		private void UpdateLabel( string regValueName, 
-			string displayFormat, ref string lastKnownValue, Label mabel, string fallbackString )
+			string displayFormat, ref string lastKnownValue, Label label, string fallbackString )
 		{
 			string value = string.Empty;
 
@@ -299,23 +299,23 @@ namespace SoldeRia.AV
 				if (!value.Equals(lastKnownValue) && value.Length > 0)
 				{
 					tstamp = SecurityShield.ProfileManager.ConvertStringToDateTime(value);
-					mabel.Text = tstamp.ToString(displayFormat);
+					label.Text = tstamp.ToString(displayFormat);
 					lastKnownValue = value;
 				}
 				else if (value.Length == 0)
 				{
-					mabel.Text = fallbackString;
+					label.Text = fallbackString;
 				}
 			}
 			catch (System.FormatException)
 			{
-				mabel.Text = fallbackString;
+				label.Text = fallbackString;
 			}
 			catch (System.Exception)
 			{
-				mabel.Text = fallbackString;
+				label.Text = fallbackString;
 			}
-			mabel.ForeColor = mabel.Text.Equals(fallbackString) ? Color.Red : Color.Black;
+			label.ForeColor = label.Text.Equals(fallbackString) ? Color.Red : Color.Black;
 		}
 		/// <summary>
 		/// Background scanning is paused while the scan dialog is open and resumed afterwards, even
@@ -526,7 +526,7 @@ namespace SoldeRia.AV
 					string xlMessage2 = xl.Get("XLcouldnotobtain2");
 				
 					MessageBox.Show(xlMessage, xlTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-					int y = FileManagement.Log(xlTitle, xlMessage2);
+					FileManagement.Log(xlTitle, xlMessage2);
 				}
 				else
 				{
@@ -541,7 +541,7 @@ namespace SoldeRia.AV
 					string xlMessage = xl.Get("XLthefollowinger3");
 
 					MessageBox.Show(string.Format(xlMessage, r.ErrorMessage), xlTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-					int y = FileManagement.Log(xlTitle, r.ErrorMessage);
+					FileManagement.Log(xlTitle, r.ErrorMessage);
 				}
 			}
 			result = null;
