@@ -248,7 +248,7 @@ namespace SoldeRia.CustomControls
 			try 
 			{	
 				BlockBackgroundScans();
-				IterativeScan2();
+				IterativeScan();
 			} 
 			catch(Exception e){
 				// A scan that failed is logged as cancelled, not as completed.
@@ -283,7 +283,7 @@ namespace SoldeRia.CustomControls
 		}
 		
 		// Iterative scanning. Uses a queue and iterative calls.
-		private void IterativeScan2()
+		private void IterativeScan()
 		{
 			StringBuilder sb = new StringBuilder(64);
 			int scanResults = 0;
@@ -363,9 +363,9 @@ namespace SoldeRia.CustomControls
 		public int GetFileCountForIterative(string path)
 		{
 			m_dirQ.Clear();
-			return GetFileCount2(path);
+			return CountAndQueueFolders(path);
 		}
-		private int GetFileCount2(string path)
+		private int CountAndQueueFolders(string path)
 		{
 			int count = 0;
 			try {
@@ -376,7 +376,7 @@ namespace SoldeRia.CustomControls
 						m_dirQ.Enqueue(path);
 					foreach(string s in Directory.GetDirectories(path))
 					{
-						count += GetFileCount2(s);
+						count += CountAndQueueFolders(s);
 					}
 				}
 			}
