@@ -132,8 +132,7 @@ namespace SoldeRia.CustomControls
 		//
 		private void InvokeSetTotalFiles()
 		{
-			int c =  m_invokeTotal;
-			m_totalFiles =Math.Abs(c);
+			m_totalFiles =Math.Abs(m_invokeTotal);
 			if(progressBar1.Value > m_totalFiles)
 				progressBar1.Value = m_totalFiles;
 			progressBar1.Maximum = m_totalFiles;
@@ -185,7 +184,7 @@ namespace SoldeRia.CustomControls
 			{
 				m_nativeMutex.WaitOne();
 				InitializeKey(Utility.GetCryptKey());
-				if(InitializePath(dbPath) == 42)
+				if(InitializePath(dbPath) == AVCore.DBLoaded)
 				{
 					m_nativeMutex.ReleaseMutex();
 

@@ -30,7 +30,7 @@ namespace SoldeRia.SecurityShield
 		/// <summary>
 		/// What InitializePath returns once the database is loaded.
 		/// </summary>
-		private const int DBLoaded = 42;
+		internal const int DBLoaded = 42;
 
 		/// <summary>
 		/// The engine holds one database for the whole program, so loading and scanning never
