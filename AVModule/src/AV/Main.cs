@@ -883,8 +883,8 @@ namespace SoldeRia.AV
 
 			EnsureFormIsLoaded();
 
-			string xlVirusfound3 = xl.Get("XLdetectedvirus") + "{0}";
-			LogInfo(string.Format(xlVirusfound3, vd.FilePath));
+			string xlFormat = xl.Get("XLdetectedvirus") + "{0}";
+			LogInfo(string.Format(xlFormat, vd.FilePath));
 			// The special-cased detection is added to the list once per shown list and is never
 			// quarantined or counted. Later hits while the flag is set go through normal
 			// quarantine.
@@ -895,11 +895,11 @@ namespace SoldeRia.AV
 			}
 			else
 			{
-				QuarantinedFile x = Quarantine.AddToQuarantine(vd);
+				QuarantinedFile qf = Quarantine.AddToQuarantine(vd);
 
 				// If quarantine fails and the file is already gone, nothing is listed or counted
 				// and no display happens.
-				if (x == null)
+				if (qf == null)
 				{
 					if (File.Exists(vd.FilePath))
 					{
@@ -912,9 +912,9 @@ namespace SoldeRia.AV
 				}
 				else
 				{
-					xlVirusfound3 = xl.Get("XLquarantinedvir");
-					LogInfo(string.Format(xlVirusfound3, x.OriginalFilePath, x.QuarantinePath));
-					srf.Add(x);
+					xlFormat = xl.Get("XLquarantinedvir");
+					LogInfo(string.Format(xlFormat, qf.OriginalFilePath, qf.QuarantinePath));
+					srf.Add(qf);
 				}
 				
 				count++;

@@ -158,7 +158,7 @@ namespace SoldeRia.SecurityShield
         public int PopulateVirusList()
         {
             // Stays empty if decryption fails; that path returns before the regex runs.
-            string c = "";
+            string entries = "";
             int i = 0;
 
             // reset it
@@ -169,7 +169,7 @@ namespace SoldeRia.SecurityShield
 
             try
             {
-                c = Utility.Decrypt( sb.ToString() );
+                entries = Utility.Decrypt( sb.ToString() );
             }
             catch
             {
@@ -191,7 +191,7 @@ namespace SoldeRia.SecurityShield
             // Names may only use word characters, '.', space, '#', '(', ')', '-' and '/'; entries
             // with any other character are skipped.
             Regex regex = new Regex( @"(\d*:)?([\w\. \#\(\)\-\/]+?)=[a-fA-F0-9\*]+?;", RegexOptions.None );
-            Match m = regex.Match( c );
+            Match m = regex.Match( entries );
 
             while(m.Success)
             {
