@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text;
 using Shared;
-using Core;
 using CustomControls=SoldeRia.CustomControls;
 using SecurityShield=SoldeRia.SecurityShield;
 using Xlation=SoldeRia.SecurityShield.Xlation;
@@ -274,7 +273,7 @@ namespace SoldeRia.AV
 		/// fallback, otherwise black.
 		/// </summary>
 		private void UpdateLabel( string regValueName, 
-			string displayFormat, ref string lastKnownValue, Label mabel, string fallbackString )
+			string displayFormat, ref string lastKnownValue, Label label, string fallbackString )
 		{
 			string value = string.Empty;
 
@@ -300,23 +299,23 @@ namespace SoldeRia.AV
 				if (!value.Equals(lastKnownValue) && value.Length > 0)
 				{
 					tstamp = SecurityShield.ProfileManager.ConvertStringToDateTime(value);
-					mabel.Text = tstamp.ToString(displayFormat);
+					label.Text = tstamp.ToString(displayFormat);
 					lastKnownValue = value;
 				}
 				else if (value.Length == 0)
 				{
-					mabel.Text = fallbackString;
+					label.Text = fallbackString;
 				}
 			}
 			catch (System.FormatException)
 			{
-				mabel.Text = fallbackString;
+				label.Text = fallbackString;
 			}
 			catch (System.Exception)
 			{
-				mabel.Text = fallbackString;
+				label.Text = fallbackString;
 			}
-			mabel.ForeColor = mabel.Text.Equals(fallbackString) ? Color.Red : Color.Black;
+			label.ForeColor = label.Text.Equals(fallbackString) ? Color.Red : Color.Black;
 		}
 		/// <summary>
 		/// Background scanning is paused while the scan dialog is open and resumed afterwards, even
@@ -527,7 +526,7 @@ namespace SoldeRia.AV
 					string xlMessage2 = xl.Get("XLcouldnotobtain2");
 				
 					MessageBox.Show(xlMessage, xlTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-					int y = FileManagement.Log(xlTitle, xlMessage2);
+					FileManagement.Log(xlTitle, xlMessage2);
 				}
 				else
 				{
@@ -542,7 +541,7 @@ namespace SoldeRia.AV
 					string xlMessage = xl.Get("XLthefollowinger3");
 
 					MessageBox.Show(string.Format(xlMessage, r.ErrorMessage), xlTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-					int y = FileManagement.Log(xlTitle, r.ErrorMessage);
+					FileManagement.Log(xlTitle, r.ErrorMessage);
 				}
 			}
 			result = null;
@@ -884,8 +883,8 @@ namespace SoldeRia.AV
 
 			EnsureFormIsLoaded();
 
-			string xlVirusfound3 = xl.Get("XLdetectedvirus") + "{0}";
-			LogInfo(string.Format(xlVirusfound3, vd.FilePath));
+			string xlFormat = xl.Get("XLdetectedvirus") + "{0}";
+			LogInfo(string.Format(xlFormat, vd.FilePath));
 			// The special-cased detection is added to the list once per shown list and is never
 			// quarantined or counted. Later hits while the flag is set go through normal
 			// quarantine.
@@ -896,11 +895,11 @@ namespace SoldeRia.AV
 			}
 			else
 			{
-				QuarantinedFile x = Quarantine.AddToQuarantine(vd);
+				QuarantinedFile qf = Quarantine.AddToQuarantine(vd);
 
 				// If quarantine fails and the file is already gone, nothing is listed or counted
 				// and no display happens.
-				if (x == null)
+				if (qf == null)
 				{
 					if (File.Exists(vd.FilePath))
 					{
@@ -913,9 +912,9 @@ namespace SoldeRia.AV
 				}
 				else
 				{
-					xlVirusfound3 = xl.Get("XLquarantinedvir");
-					LogInfo(string.Format(xlVirusfound3, x.OriginalFilePath, x.QuarantinePath));
-					srf.Add(x);
+					xlFormat = xl.Get("XLquarantinedvir");
+					LogInfo(string.Format(xlFormat, qf.OriginalFilePath, qf.QuarantinePath));
+					srf.Add(qf);
 				}
 				
 				count++;
