@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using Microsoft.WindowsMobile.PocketOutlook;
 using NetApp = Microsoft.WindowsCE.Forms;
-using Launcher.LibraryWrapper;
-using InTheHand.WindowsMobile.Devices;
 
 using ExtensionAPI;
 

@@ -65,15 +65,3 @@ namespace SoldeRia
 		public delegate void CommandDelegate(ExtensionAPI.Commands command);
 	}
 }
-
-namespace SoldeRia.Forms
-{
-}
-
-namespace Launcher.LibraryWrapper
-{
-}
-
-namespace InTheHand.WindowsMobile.Devices
-{
-}
