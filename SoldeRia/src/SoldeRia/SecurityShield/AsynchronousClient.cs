@@ -22,7 +22,7 @@ namespace SoldeRia.SecurityShield
 	public class AsynchronousClient
 	{
 		// If set, will forgo searching the SoldeRia.Utility.GetRegistryValue("Syncval", 0);
-		int knownPort = (0);
+		int knownPort = 0;
 		// ManualResetEvent instances signal completion.
 		private static ManualResetEvent connectDone = new ManualResetEvent(false);
 		private static ManualResetEvent sendDone = new ManualResetEvent(false);
@@ -178,7 +178,7 @@ namespace SoldeRia.SecurityShield
 				return false;
 			}
 
-			IPAddress ip  = (IPAddress.Loopback);
+			IPAddress ip = IPAddress.Loopback;
 			bool bFirst = false;
 
 			// Placeholder endpoint; it is replaced below whenever a port is found.
@@ -188,7 +188,7 @@ namespace SoldeRia.SecurityShield
 			// A nonzero knownPort from an earlier call wins over the registry value; zero from
 			// both means the port range is tried instead.
 			int portNum = this.knownPort != 0 ? this.knownPort : 
-				(int)SoldeRia.Utility.GetRegistryValue("Syncval", 0);
+				SoldeRia.Utility.GetRegistryValue("Syncval", 0);
 		
 			// if we found the key, then we don't need to search
 			// if we can't init the endpoint the reason is unknown but try it too, has happened

@@ -414,7 +414,7 @@ namespace SoldeRia.SecurityShield
             else
             {
                 // the error is also the caption
-                this.EnqueueSimpleMessage((string)type, "Exception Handled", System.Windows.Forms.MessageBoxButtons.OK,
+                this.EnqueueSimpleMessage(type, "Exception Handled", System.Windows.Forms.MessageBoxButtons.OK,
                     MessageType.Error, null, new object[] { });
             }
         }

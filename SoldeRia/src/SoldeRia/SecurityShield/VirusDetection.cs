@@ -160,7 +160,7 @@ namespace SoldeRia.SecurityShield
 			// Optional group 1 is leading digits plus a colon, group 2 the name text; for
 			// "123:Foo.A" the name is "Foo.A" and the id "123:".
 			System.Text.RegularExpressions.Regex rex = new System.Text.RegularExpressions.Regex(@"(\d*:)?([\w\. \#\(\)\-]+)");
-			System.Text.RegularExpressions.Match m = rex.Match(virusInfo.ToString());
+			System.Text.RegularExpressions.Match m = rex.Match(virusInfo);
 			if(m.Success == true)
 			{
 				try 
