@@ -132,8 +132,6 @@ namespace SoldeRia
         }
         private void OnChanged(object source, OpenNETCF.IO.FileSystemEventArgs e)
         {
-            string change = e.ChangeType.ToString();
-            string name = e.Name;
             string path = e.FullPath;
 
             // we need only to scan file, directories, uses a lot of resources and unncessary.
@@ -145,11 +143,7 @@ namespace SoldeRia
         }
         private void OnRenamed(object source, OpenNETCF.IO.RenamedEventArgs e)
         {
-            string change = e.ChangeType.ToString();
-            string name = e.Name;
             string path = e.FullPath;
-            string oldname = e.OldName;
-            string oldpath = e.OldFullPath;
 
             // we need only to scan renamed packages...
             ScanThis(path);

@@ -215,10 +215,8 @@ namespace SoldeRia
         }
         public bool ModuleExists(string moduleName)
         {
-            bool ret = false;
             string path = GetFullPath(moduleName);
-            ret = File.Exists(path);
-            return ret;
+            return File.Exists(path);
         }
 
         /// <summary>
@@ -333,7 +331,6 @@ namespace SoldeRia
             Assembly assembly = Assembly.LoadFrom(typePath);
             try
             {
-                string stringsName = string.Format("{0}.strings.xml", assembly.GetName().Name);
                 using (StreamReader read = new StreamReader(assembly.GetManifestResourceStream(string.Format("{0}.strings.xml", assembly.GetName().Name))))
                 {
                     XmlDocument doc = new XmlDocument();

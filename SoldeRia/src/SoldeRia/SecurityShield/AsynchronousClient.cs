@@ -60,10 +60,9 @@ namespace SoldeRia.SecurityShield
 
 				// Signal that the connection has been made.
 				connectDone.Set();
-			} catch(SocketException ex) {
+			} catch(SocketException) {
 				// A failed connect lands here without setting connectDone, so the wait in
 				// SendMessage relies on the earlier branch being taken.
-				int test = ex.ErrorCode;
 			}
 			return;
 		}//end ConnectCallback

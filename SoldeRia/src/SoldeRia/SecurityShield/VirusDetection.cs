@@ -190,8 +190,7 @@ namespace SoldeRia.SecurityShield
 				virusName = virusInfo;
 				virusId = String.Empty;
 			}
-			VirusDetection vd = new VirusDetection(filePath, virusName, virusId, dateTime);
-			return vd;
+			return new VirusDetection(filePath, virusName, virusId, dateTime);
 		}//end ParseVirus
 
 		public static VirusDetection ParseVirus(string filePath, string virusInfo) 

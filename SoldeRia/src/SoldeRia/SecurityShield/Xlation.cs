@@ -30,7 +30,6 @@ namespace SoldeRia.SecurityShield
         private Xlation()
         {
             ass = Assembly.Load("Localization");
-            string[] ss = ass.GetManifestResourceNames();
             // A culture name shorter than two characters (the invariant culture) takes the default
             // set; the region part is read only for Chinese and Spanish, and only when there is one.
             string name = CultureInfo.CurrentUICulture.Name.Length >= 2 ? CultureInfo.CurrentUICulture.Name.Substring(0,2).ToUpper() : string.Empty;
