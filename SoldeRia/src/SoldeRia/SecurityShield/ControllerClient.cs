@@ -478,63 +478,63 @@ namespace SoldeRia.SecurityShield
         {
             public MessageEx(string body, string caption, System.Windows.Forms.MessageBoxButtons buttons, MessageType type, DialogResultDelegate resultCallback, params object[] args)
             {
-                this.b = body;
-                this.c = caption;
-                this.butt = buttons;
-                this.t = type;
-                this.drd = resultCallback;
-                this.a = args;
+                this.body = body;
+                this.caption = caption;
+                this.buttons = buttons;
+                this.type = type;
+                this.resultCallback = resultCallback;
+                this.args = args;
             }
 
             public string Display
             {
-                get { return c; }
+                get { return caption; }
             }
 
             public override string ToString()
             {
-                return c;
+                return caption;
             }
 
             public string Body
             {
-                get { return b; }
-                set { b = value; }
+                get { return body; }
+                set { body = value; }
             }
 
             public string Caption
             {
-                get { return c; }
-                set { c = value; }
+                get { return caption; }
+                set { caption = value; }
             }
 
             public MessageBoxButtons Buttons
             {
-                get { return butt; }
-                set { butt = value; }
+                get { return buttons; }
+                set { buttons = value; }
             }
 
             public MessageType Type
             {
-                get { return t; }
-                set { t = value; }
+                get { return type; }
+                set { type = value; }
             }
 
             public DialogResultDelegate ResultCallback
             {
-                get { return drd; }
+                get { return resultCallback; }
             }
 
             public object[] CallbackArguments
             {
-                get { return a; }
+                get { return args; }
             }
 
-            private string b, c;
-            private System.Windows.Forms.MessageBoxButtons butt;
-            private MessageType t;
-            private DialogResultDelegate drd;
-            private object[] a;
+            private string body, caption;
+            private System.Windows.Forms.MessageBoxButtons buttons;
+            private MessageType type;
+            private DialogResultDelegate resultCallback;
+            private object[] args;
         }
 
         public enum MessageType : int
