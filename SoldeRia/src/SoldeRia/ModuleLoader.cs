@@ -453,8 +453,8 @@ namespace SoldeRia
                         IWLModule m_wlImpl = null;
                         try
                         {
-                            object obj_sc = assembly.CreateInstance("SoldeRia.WL.WLModule");
-                            m_wlImpl = obj_sc as IWLModule;
+                            object obj_wl = assembly.CreateInstance("SoldeRia.WL.WLModule");
+                            m_wlImpl = obj_wl as IWLModule;
                         }
                         catch (Exception)
                         {

@@ -16,7 +16,7 @@ namespace SoldeRia.SecurityShield
         private ResourceManager rm;
         private CultureInfo cult;
         private Assembly ass;
-        private ResourceManager bu;
+        private ResourceManager fallback;
         private static readonly Xlation instance = new Xlation();
 
         public static Xlation Instance
@@ -36,8 +36,8 @@ namespace SoldeRia.SecurityShield
             switch(name)
             {
                 case "ZH":
-                    string name2 = CultureInfo.CurrentUICulture.Name.Length >= 5 ? CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper() : string.Empty;
-                    switch (name2)
+                    string chineseRegion = CultureInfo.CurrentUICulture.Name.Length >= 5 ? CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper() : string.Empty;
+                    switch (chineseRegion)
                     {
                         case "CN":
                             rm = new ResourceManager("Localization.output.cns", ass);
@@ -51,8 +51,8 @@ namespace SoldeRia.SecurityShield
                     }
                     break;
                 case "ES":
-                    string name3 = CultureInfo.CurrentUICulture.Name.Length >= 5 ? CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper() : string.Empty;
-                    switch (name3)
+                    string spanishRegion = CultureInfo.CurrentUICulture.Name.Length >= 5 ? CultureInfo.CurrentUICulture.Name.Substring(3, 2).ToUpper() : string.Empty;
+                    switch (spanishRegion)
                     {
                         case "ES":
                             rm = new ResourceManager("Localization.output.esp", ass);
@@ -90,7 +90,7 @@ namespace SoldeRia.SecurityShield
             // English uses the default set directly, so no fallback manager is needed.
             if (name != "EN")
             {
-                bu = new ResourceManager("Localization.output", ass);
+                fallback = new ResourceManager("Localization.output", ass);
             }
             cult = System.Globalization.CultureInfo.CurrentCulture;
         }
@@ -102,9 +102,9 @@ namespace SoldeRia.SecurityShield
             {
                 string s = rm.GetString(key, cult);
                 // A missing key falls back to the default set, then to an empty string.
-                if ((s == null)&&(bu!=null))
+                if ((s == null)&&(fallback!=null))
                 {
-                    s = bu.GetString(key, cult);
+                    s = fallback.GetString(key, cult);
                 }
                 return s ?? string.Empty;
             }
@@ -112,9 +112,9 @@ namespace SoldeRia.SecurityShield
             {
                 try
                 {
-                    if (bu != null)
+                    if (fallback != null)
                     {
-                        return bu.GetString(key, cult) ?? string.Empty;
+                        return fallback.GetString(key, cult) ?? string.Empty;
                     }
                     else
                     {

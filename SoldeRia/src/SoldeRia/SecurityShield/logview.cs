@@ -272,10 +272,10 @@ namespace SoldeRia.SecurityShield
 
 		private void LogView_Resize(object sender, System.EventArgs e)
 		{
-			Rectangle prime1 = Screen.PrimaryScreen.Bounds;
+			Rectangle screenBounds = Screen.PrimaryScreen.Bounds;
 			// A value of 2 is the only case that gets a taller title, 30 pixels instead of the
 			// designer's 20.
-			int hidpi = Utility.IsHiDPI(prime1.Height, Screen.PrimaryScreen.Bounds.Width);
+			int hidpi = Utility.IsHiDPI(screenBounds.Height, Screen.PrimaryScreen.Bounds.Width);
 			if (hidpi == 2)
 			{
 				this.labelTitle.Height = 30;
