@@ -15,7 +15,7 @@ namespace SoldeRia.SecurityShield
     {
         private ResourceManager rm;
         private CultureInfo cult;
-        private Assembly ass;
+        private Assembly localization;
         private ResourceManager fallback;
         private static readonly Xlation instance = new Xlation();
 
@@ -29,7 +29,7 @@ namespace SoldeRia.SecurityShield
 
         private Xlation()
         {
-            ass = Assembly.Load("Localization");
+            localization = Assembly.Load("Localization");
             // A culture name shorter than two characters (the invariant culture) takes the default
             // set; the region part is read only for Chinese and Spanish, and only when there is one.
             string name = CultureInfo.CurrentUICulture.Name.Length >= 2 ? CultureInfo.CurrentUICulture.Name.Substring(0,2).ToUpper() : string.Empty;
@@ -40,13 +40,13 @@ namespace SoldeRia.SecurityShield
                     switch (chineseRegion)
                     {
                         case "CN":
-                            rm = new ResourceManager("Localization.output.cns", ass);
+                            rm = new ResourceManager("Localization.output.cns", localization);
                             break;
                         case "TW":
-                            rm = new ResourceManager("Localization.output.cnt", ass);
+                            rm = new ResourceManager("Localization.output.cnt", localization);
                             break;
                         default:
-                            rm = new ResourceManager("Localization.output.cns", ass);
+                            rm = new ResourceManager("Localization.output.cns", localization);
                             break;
                     }
                     break;
@@ -55,42 +55,42 @@ namespace SoldeRia.SecurityShield
                     switch (spanishRegion)
                     {
                         case "ES":
-                            rm = new ResourceManager("Localization.output.esp", ass);
+                            rm = new ResourceManager("Localization.output.esp", localization);
                             break;
                         case "MX":
-                            rm = new ResourceManager("Localization.output.es_MX", ass);
+                            rm = new ResourceManager("Localization.output.es_MX", localization);
                             break;
                         default:
-                            rm = new ResourceManager("Localization.output.esp", ass);
+                            rm = new ResourceManager("Localization.output.esp", localization);
                             break;
                     }
                     break;
                 case "KO":
-                    rm = new ResourceManager("Localization.output.kr", ass);
+                    rm = new ResourceManager("Localization.output.kr", localization);
                     break;
                 case "JA":
-                    rm = new ResourceManager("Localization.output.jp", ass);
+                    rm = new ResourceManager("Localization.output.jp", localization);
                     break;
                 case "FR":
-                    rm = new ResourceManager("Localization.output.fe", ass);
+                    rm = new ResourceManager("Localization.output.fe", localization);
                     break;
                 case "IT":
-                    rm = new ResourceManager("Localization.output.ita", ass);
+                    rm = new ResourceManager("Localization.output.ita", localization);
                     break;
                 case "DE":
-                    rm = new ResourceManager("Localization.output.ger", ass);
+                    rm = new ResourceManager("Localization.output.ger", localization);
                     break;
                 case "SV":
-                    rm = new ResourceManager("Localization.output.swe", ass);
+                    rm = new ResourceManager("Localization.output.swe", localization);
                     break;
                 default:
-                    rm = new ResourceManager("Localization.output", ass);
+                    rm = new ResourceManager("Localization.output", localization);
                     break;
             }
             // English uses the default set directly, so no fallback manager is needed.
             if (name != "EN")
             {
-                fallback = new ResourceManager("Localization.output", ass);
+                fallback = new ResourceManager("Localization.output", localization);
             }
             cult = System.Globalization.CultureInfo.CurrentCulture;
         }
