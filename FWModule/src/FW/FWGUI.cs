@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 
 using SoldeRia.SecurityShield;
 using SoldeRia.CustomControls;
-using SoldeRia.DebugLog;
 
 namespace SoldeRia.FW
 {

@@ -17,7 +17,3 @@ namespace SoldeRia.FW
 		High = 2
 	}
 }
-
-namespace SoldeRia.DebugLog
-{
-}
