@@ -56,11 +56,11 @@ namespace SoldeRia.FW
 			// Only level 2 gets the double-size banner; level 1 and 0 both use the 227x43 image.
 			if (hidpi == 2)
 			{
-				pictureBoxBanner.Image = (Image) SoldeRia.ModuleLoader.GetBitmap("CustomizationDll", "454x86_banner.png");
+				pictureBoxBanner.Image = SoldeRia.ModuleLoader.GetBitmap("CustomizationDll", "454x86_banner.png");
 			}
 			else
 			{
-				pictureBoxBanner.Image = (Image) SoldeRia.ModuleLoader.GetBitmap("CustomizationDll", "227x43_banner.png");
+				pictureBoxBanner.Image = SoldeRia.ModuleLoader.GetBitmap("CustomizationDll", "227x43_banner.png");
 			}
 
 			// The picture box is resized to fit whichever bitmap was loaded, replacing the

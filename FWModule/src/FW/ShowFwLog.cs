@@ -183,7 +183,6 @@ namespace SoldeRia.FW
 		/// </summary>
 		public static bool SaveFile(string filename, string body, FileMode fm)
 		{
-			string strPath = filename;
 			bool returnValue = false;
 			// Get time
 			DateTime now = DateTime.Now;
@@ -201,9 +200,9 @@ namespace SoldeRia.FW
 					// Convert the body to byte array
 					byte[] utfData = m_encoding.GetBytes(body);
 
-					Directory.CreateDirectory(Path.GetDirectoryName(strPath));
+					Directory.CreateDirectory(Path.GetDirectoryName(filename));
 					// Open stream and write to file
-					using (FileStream stream = File.Open(strPath, fm,
+					using (FileStream stream = File.Open(filename, fm,
 						FileAccess.Write, FileShare.Read))
 					{
 						// Returns false on any I/O exception. The file mode decides whether the

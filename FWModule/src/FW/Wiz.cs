@@ -440,7 +440,7 @@ namespace SoldeRia.FW
                 }
                 else if (cbxRange.Checked)
                 {
-                    rule.SetPort((uint)Convert.ToUInt32(txtRange1.Text),(uint)Convert.ToUInt32(txtRange2.Text));
+                    rule.SetPort(Convert.ToUInt32(txtRange1.Text),Convert.ToUInt32(txtRange2.Text));
                 }
                 else
                 {
@@ -1664,9 +1664,8 @@ namespace SoldeRia.FW
             {
                 ((CheckBox)(sender)).Checked = !((CheckBox)(sender)).Checked;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                string msg = exc.Message;
             }
         }
 

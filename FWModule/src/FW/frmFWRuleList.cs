@@ -577,8 +577,7 @@ namespace SoldeRia.FW
 			bool disable = !rule.Enabled;
 			bool serverRule = (rule.RuleSource == FirewallRule.RuleSources.Server);
 			uint ip = (uint)rule.IP.Address;
-			FwRule newRule = new FwRule(block, disable, serverRule, rule.FilterOutbound, rule.FilterInbound, (ushort)rule.MinPort, (ushort)rule.MaxPort, ip, rule.IPMask, rule.Description);
-			return newRule;
+			return new FwRule(block, disable, serverRule, rule.FilterOutbound, rule.FilterInbound, (ushort)rule.MinPort, (ushort)rule.MaxPort, ip, rule.IPMask, rule.Description);
 		}
 
 		private void SetFWRuleIndex(int index)
