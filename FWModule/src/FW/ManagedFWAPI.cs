@@ -98,25 +98,25 @@ namespace SoldeRia.FW
                 for (int i = 0; i < count; i++)
                 {
                     FwRule rule = ruleList[i];
-                    bool value = false;
+                    bool applyRule = false;
                     // In a locked profile only server rules apply and the disable flag is ignored.
                     // Otherwise every rule that is not disabled applies, whatever its source.
                     if (ProfileManager.GetProfile().FWLocked)
                     {
-                        value = rule.serverRule;
+                        applyRule = rule.serverRule;
                     }
                     else
                     {
-                        value = !rule.disable;
+                        applyRule = !rule.disable;
                     }
 
-                    if (value)
+                    if (applyRule)
                     {
                         // A rule marked both outbound and inbound is written twice, once per
                         // direction. A rule with neither flag writes nothing.
                         if (rule.outbound)
                         {
-                            SetRuleAndLog(rule.description,
+                            SetRule(rule.description,
                                 rule.block,
                                 true,
                                 rule.minPort,
@@ -127,7 +127,7 @@ namespace SoldeRia.FW
 
                         if (rule.inbound)
                         {
-                            SetRuleAndLog(rule.description,
+                            SetRule(rule.description,
                                 rule.block,
                                 false,
                                 rule.minPort,
@@ -165,20 +165,20 @@ namespace SoldeRia.FW
                 for (int i = 0; i < count; i++)
                 {
                     FwRule rule = ruleList[i];
-                    bool value = false;
+                    bool applyRule = false;
                     if (ProfileManager.GetProfile().FWLocked)
                     {
-                        value = rule.serverRule;
+                        applyRule = rule.serverRule;
                     }
                     else
                     {
-                        value = !rule.disable;
+                        applyRule = !rule.disable;
                     }
-                    if (value)
+                    if (applyRule)
                     {
                         if (rule.outbound)
                         {
-                            SetRuleAndLog(rule.description,
+                            SetRule(rule.description,
                                 rule.block,
                                 true,
                                 rule.minPort,
@@ -188,7 +188,7 @@ namespace SoldeRia.FW
                         }
                         if (rule.inbound)
                         {
-                            SetRuleAndLog(rule.description,
+                            SetRule(rule.description,
                                 rule.block,
                                 false,
                                 rule.minPort,
@@ -302,7 +302,7 @@ namespace SoldeRia.FW
 		/// The description is not passed to the driver. The native return code is handed back
 		/// unchanged.
 		/// </summary>
-		private static int SetRuleAndLog(string description,
+		private static int SetRule(string description,
 			bool block, bool outbound, uint lowPort, uint highPort,
 			uint IpAddress, uint IpMask)
 		{
