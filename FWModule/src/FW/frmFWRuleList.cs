@@ -123,28 +123,28 @@ namespace SoldeRia.FW
             // Look at Profile for current lock status instead of relying on m_locked in this class
             bool isLocked = ProfileManager.GetProfile().FWLocked;
 
-            bool addEnabled = (!isLocked) ? true : false;
-            bool deleteEnabled = (!isLocked) ? true : false;
             bool toggleEnabled = (!isLocked) ? true : false;
-            bool dfEnabled = (!isLocked) ? true : false;
+            bool deleteEnabled = (!isLocked) ? true : false;
+            bool addEnabled = (!isLocked) ? true : false;
+            bool copyEnabled = (!isLocked) ? true : false;
 
             switch (mode)
             {
                 case MenuModes.Local:
                     mnuMain.MenuItems[eindex].Enabled = true;
                     mnuMain.MenuItems[dindex].Enabled = deleteEnabled;
-                    mnuMain.MenuItems[pindex].Enabled = addEnabled;
-                    mnuMain.MenuItems[addindex].Enabled = toggleEnabled;
-                    mnuMain.MenuItems[copyindex].Enabled = dfEnabled;
+                    mnuMain.MenuItems[pindex].Enabled = toggleEnabled;
+                    mnuMain.MenuItems[addindex].Enabled = addEnabled;
+                    mnuMain.MenuItems[copyindex].Enabled = copyEnabled;
                     break;
 
                 // Server rules can be viewed but never deleted from here.
                 case MenuModes.Server:
                     mnuMain.MenuItems[eindex].Enabled = true;
                     mnuMain.MenuItems[dindex].Enabled = false;
-                    mnuMain.MenuItems[pindex].Enabled = addEnabled;
-                    mnuMain.MenuItems[addindex].Enabled = toggleEnabled;
-                    mnuMain.MenuItems[copyindex].Enabled = dfEnabled;                    
+                    mnuMain.MenuItems[pindex].Enabled = toggleEnabled;
+                    mnuMain.MenuItems[addindex].Enabled = addEnabled;
+                    mnuMain.MenuItems[copyindex].Enabled = copyEnabled;                    
                     break;
 
                 // With nothing selected, only Add (subject to the lock) and Restore Defaults stay
@@ -154,7 +154,7 @@ namespace SoldeRia.FW
                     mnuMain.MenuItems[eindex].Enabled = false;
                     mnuMain.MenuItems[dindex].Enabled = false;
                     mnuMain.MenuItems[pindex].Enabled = false;
-                    mnuMain.MenuItems[addindex].Enabled = toggleEnabled;
+                    mnuMain.MenuItems[addindex].Enabled = addEnabled;
                     mnuMain.MenuItems[copyindex].Enabled = false;                    
                     break;
             }
