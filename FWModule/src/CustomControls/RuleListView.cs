@@ -48,7 +48,7 @@ namespace SoldeRia.CustomControls
             col2 = GetOptimalWidth(detailString, boldFont, spacer) + spacer;
 
 			// A single tap both selects the row under the pointer and asks for edit mode.
-			SingleClick += new EventHandler(PortListView_DoubleClick);
+			SingleClick += new EventHandler(PortListView_SingleClick);
             this.KeyDown +=new KeyEventHandler(PortListView_KeyDown);
         }
 
@@ -63,7 +63,7 @@ namespace SoldeRia.CustomControls
             }
         }
 
-        private void PortListView_DoubleClick(Object sender, EventArgs e)
+        private void PortListView_SingleClick(Object sender, EventArgs e)
         {
             Point p = PointToClient(GetMousePosition());
 			// Maps the tap to a row: the client Y position, less the offset, divided by the row
