@@ -183,7 +183,7 @@ namespace SoldeRia.FW
 			uint tmpMax = rule.MaxPort;
 			
 			// Ports 0 to 65535 is treated as All, equal ends as Single, anything else as Range.
-			if ((tmpMin == 0) && (tmpMax == 65535))
+			if ((tmpMin == MINPORT) && (tmpMax == MAXPORT))
 			{
 				cbxAll.Checked = true;
 			}
@@ -985,7 +985,7 @@ namespace SoldeRia.FW
 		/// true - valid, false - invalid.
 		private bool ValidPort(int port)
 		{
-			if ((port >= 0) && (port <= MAXPORT))
+			if ((port >= MINPORT) && (port <= MAXPORT))
 				return true;
 
 			return false;
