@@ -358,7 +358,7 @@ namespace SoldeRia.FW
 			// blocks.
 			Cursor oldCursor = Cursor.Current;
 			Cursor.Current = Cursors.WaitCursor;
-			Wiz portDialog = new global::SoldeRia.FW.Wiz(new ReturnRule(SaveRule), fwRuleList.SelectedItem, displayAsLocked);
+			Wiz portDialog = new Wiz(new ReturnRule(SaveRule), fwRuleList.SelectedItem, displayAsLocked);
 			Cursor.Current = oldCursor;
 			portDialog.ShowDialog();
             
