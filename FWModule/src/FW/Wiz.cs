@@ -183,7 +183,7 @@ namespace SoldeRia.FW
 			uint tmpMax = rule.MaxPort;
 			
 			// Ports 0 to 65535 is treated as All, equal ends as Single, anything else as Range.
-			if ((tmpMin == 0) && (tmpMax == 65535))
+			if ((tmpMin == MINPORT) && (tmpMax == MAXPORT))
 			{
 				cbxAll.Checked = true;
 			}
@@ -440,7 +440,7 @@ namespace SoldeRia.FW
                 }
                 else if (cbxRange.Checked)
                 {
-                    rule.SetPort((uint)Convert.ToUInt32(txtRange1.Text),(uint)Convert.ToUInt32(txtRange2.Text));
+                    rule.SetPort(Convert.ToUInt32(txtRange1.Text),Convert.ToUInt32(txtRange2.Text));
                 }
                 else
                 {
@@ -985,7 +985,7 @@ namespace SoldeRia.FW
 		/// true - valid, false - invalid.
 		private bool ValidPort(int port)
 		{
-			if ((port >= 0) && (port <= MAXPORT))
+			if ((port >= MINPORT) && (port <= MAXPORT))
 				return true;
 
 			return false;
@@ -1664,9 +1664,8 @@ namespace SoldeRia.FW
             {
                 ((CheckBox)(sender)).Checked = !((CheckBox)(sender)).Checked;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                string msg = exc.Message;
             }
         }
 
