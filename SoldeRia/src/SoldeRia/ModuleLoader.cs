@@ -228,8 +228,8 @@ namespace SoldeRia
         {
             // Loads the module DLL by absolute path. A missing file throws, and so does a module
             // with no resource ending in ".icon.ico".
-            string tp = FileManagement.GetAbsolutePath(moduleName + ".dll");
-            Assembly assembly = Assembly.LoadFrom(tp);
+            string dllPath = FileManagement.GetAbsolutePath(moduleName + ".dll");
+            Assembly assembly = Assembly.LoadFrom(dllPath);
             string[] names = assembly.GetManifestResourceNames();
             string resourceName = string.Empty;
             for (int i = 0; i < names.Length; i++)
@@ -254,8 +254,8 @@ namespace SoldeRia
         /// <returns></returns>
         public Bitmap GetBitmap(string moduleName)
         {
-            string tp = FileManagement.GetAbsolutePath(moduleName + ".dll");
-            Assembly assembly = Assembly.LoadFrom(tp);
+            string dllPath = FileManagement.GetAbsolutePath(moduleName + ".dll");
+            Assembly assembly = Assembly.LoadFrom(dllPath);
             string[] names = assembly.GetManifestResourceNames();
             string resourceName = string.Empty;
             for (int i = 0; i < names.Length; i++)
@@ -297,8 +297,8 @@ namespace SoldeRia
         /// </summary>
         public static Bitmap GetBitmap(string moduleName, string imageName)
         {
-            string tp = FileManagement.GetAbsolutePath(moduleName + ".dll");
-            Assembly assembly = Assembly.LoadFrom(tp);
+            string dllPath = FileManagement.GetAbsolutePath(moduleName + ".dll");
+            Assembly assembly = Assembly.LoadFrom(dllPath);
             string[] names = assembly.GetManifestResourceNames();
             string resourceName = string.Empty;
             for (int i = 0; i < names.Length; i++)
